@@ -1,0 +1,16 @@
+namespace XmlVifEditor
+{
+    /// <summary>
+    /// Validation state of one item.
+    /// </summary>
+    public enum ItemState
+    {
+        NotRequired,
+
+        Fixed,
+
+        Invalid,
+
+        Valid
+    }
+}

@@ -1,0 +1,3620 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Controls;
+using System.ComponentModel;
+using System.Collections.ObjectModel;
+using System.Runtime.InteropServices;
+using System.Linq;
+using System.Collections;
+
+namespace XmlVifEditor
+{
+    /// <summary>
+    /// Contains all the editable VIF fields, grouped and in display order
+    /// </summary>
+    public static class VIFDefs
+    {
+        public const string BadStringEditDiagnosticText = "This field shall have at least one non-whitespace character.";
+
+        // Initialization
+
+        public static string VifName { get; set; }
+
+        static Dictionary<VIFId, VIFField>                  TempUnorderedBaseFields;
+        static readonly Dictionary<VIFId, VIFFieldBuilder>  VifFieldBuilders;
+        static readonly Dictionary<BundleId, CollectionBuilder>  CollectionBuilders;
+        static readonly Dictionary<ValidatableId, IDescendentBuilder> Builders;
+        public static readonly Dictionary<string, ObsoleteFieldAndType> ObsoleteVifIdToString;
+        public static readonly Dictionary<VIFId, List<BundleId>> FieldTypes;
+        public static readonly List<DependencyGroupBuilder> DependencyGroupBuilders;
+
+
+        // Controls
+
+        public static char[] BadFileNameChars { get; }
+
+        public static ObservableCollection<ComponentBundle> ComponentList { get; }
+
+        public static int ComponentIndex { get; set; }
+
+        public static Dictionary<VIFId, ControlInterface> ComponentControls { get; private set; }
+
+        static ComponentBundle ComponentDataBundleSchema { get; set; }
+
+        static Dictionary<ValidatableId, ValidatableItem> ProductData { get; set; }
+
+        public static Dictionary<BundleId, ControlInterface> CollectionControls { get; private set; }
+    
+        public static DebugOptions DebugOptions { get; set; }
+
+        static AncestorBuilder AncestorBuilder { get; set; }
+
+        public static VIFTabControl VIFTabControl { private get; set; }
+
+        public static string GenerateTextOutput(VIF vif, int i)
+        {
+            return VIFTabControl.GenerateTextOutput(vif, i);
+        }
+
+        public static void UpdateControlSets(DataBundle data)
+        {
+            if(data.ControlSets == null)
+            {
+                return;
+            }
+
+            foreach(var controlSet in data.ControlSets)
+            {
+                if(controlSet != null)
+                {
+                    controlSet.UpdateDisplay();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Begins the initialization of the VIF Fields
+        /// </summary>
+        public static void BeginFieldDefsInit(Dictionary<VIFId, VIFField> fields)
+        {
+            bool    fieldError  = false;
+            string  msg         = "";
+
+            // Errors are collected for every field first, then reported in one exception listing
+            // all of them.
+            foreach(var fieldDefsKvp in fields)
+            {
+                try
+                {
+                    // A field already present or one with no builder is rejected; the others are
+                    // still added.
+                    if(TempUnorderedBaseFields.ContainsKey(fieldDefsKvp.Key))
+                    {
+                        throw new VIFEditDuplicateFieldException(
+                            "VIF Field '" 
+                            + fieldDefsKvp.Key.ToString() 
+                            + "' already initialized.");
+                    }
+
+                    if(!VifFieldBuilders.ContainsKey(fieldDefsKvp.Key))
+                    {
+                        throw new VIFEditNoFieldException(
+                            "VIFFieldDefs.BeginFieldDefsInit: No such field: " 
+                            + fieldDefsKvp.Key.ToString() 
+                            + ".");
+                    }
+
+                    TempUnorderedBaseFields.Add(fieldDefsKvp.Key, fieldDefsKvp.Value);
+                }
+                catch(VIFEditorException e)
+                {
+                    fieldError = true;
+                    msg += "\n  " + fieldDefsKvp.Key.ToString();
+                    App.Log(e, LogLevel.Verbose, LogMsgBox.NoShow);
+                }
+            }
+
+            if(fieldError)
+            {
+                string message  = "VIFFieldDefs.BeginFieldDefsInit: unable to add the following fields:"
+                                + msg;
+
+                App.Log(message, LogLevel.Normal, LogMsgBox.NoShow);
+                throw new VIFEditorException(message);
+            }
+        }
+
+        public static void InitRootContainerDef()
+        {
+            // The root container will be created if it hasn't
+            // already.
+
+            if(ComponentDataBundleSchema == null)
+            {
+                ComponentDataBundleSchema = new ComponentBundle();
+            }
+        }
+
+        public static ComponentBundle GetCurrentComponent()
+        {
+            // With no components, the schema stands in as the current component.
+            if(ComponentList == null || ComponentList.Count == 0)
+            {
+                return ComponentDataBundleSchema;
+            }
+
+            // A negative ComponentIndex passes this check, and the indexer then throws
+            // ArgumentOutOfRangeException.
+            if(ComponentIndex < ComponentList.Count)
+            {
+                return ComponentList[ComponentIndex];
+            }
+
+            throw new VIFEditorException(string.Format(
+                "Component {0} does not exist.  Valid components are in the range 0 to {1}.",
+                ComponentIndex,
+                (ComponentList.Count - 1)));
+        }
+
+        public static int AlignValueColumn { get; } = 53;
+        public static int AlignCommentComment { get; } = 100;
+
+        public static Dictionary<ObsoleteVIFId, ObsoleteVifFields>  ObsoleteFieldValues { get; } = new Dictionary<ObsoleteVIFId, ObsoleteVifFields>();
+
+        private static void AddCollectionBuilder(
+            Dictionary<BundleId, CollectionBuilder> dict,
+            BundleId type,
+            Func<ValidatableItem, ValidatableItem, DataBundle, bool> isreq,
+            Action<ValidatableItem> update,
+            Func<ValidatableItem, ValidatableItem, DataBundle, bool> isvalid,
+            List<VIFId> fieldParents,
+            List<BundleId> dataBundleParents = null,
+            Action<ValidatableItem> onload = null)
+        {
+            if(dict == null)
+            {
+                throw new VIFEditBadArgumentsException("Null CollectionBuilders Definitions Dictionary.  Cannot add field " + type.ToString() + ".");
+            }
+
+            if(dict.ContainsKey(type))
+            {
+                throw new VIFEditBadArgumentsException(type.ToString() + " field has already been added to VifFieldBuilders Definitions Dictionary.");
+            }
+
+            List<ValidatableId> parents = new List<ValidatableId>();
+            if(fieldParents != null)
+            {
+                foreach(var parent in fieldParents)
+                {
+                    parents.Add(new ValidatableId(parent));
+                }
+            }
+
+            if(dataBundleParents != null)
+            {
+                foreach(var parent in dataBundleParents)
+                {
+                    parents.Add(new ValidatableId(parent));
+                }
+            }
+
+            dict[type] = new CollectionBuilder(type, isreq, update, isvalid, parents, onload);
+        }
+
+        private static void AddVifFieldBuilder(
+            Dictionary<VIFId, VIFFieldBuilder> dict, 
+            VIFId                              id,
+            Func<ValidatableItem, ValidatableItem, DataBundle, bool> isRequired,
+            Action<ValidatableItem>            Update,
+            Func<ValidatableItem, ValidatableItem, DataBundle, bool> isValid,
+            List<VIFId>                        fieldParents,
+            List<BundleId> objectParents = null,
+            Action<ValidatableItem> onLoad = null)
+        {
+            if (dict == null)
+            {
+                throw new VIFEditBadArgumentsException("Null VifFieldBuilders Definitions Dictionary.  Cannot add field " + id.ToString() + ".");
+            }
+
+            if (dict.ContainsKey(id))
+            {
+                throw new VIFEditBadArgumentsException(id.ToString() + " field has already been added to VifFieldBuilders Definitions Dictionary.");
+            }
+
+            List<ValidatableId> parents = new List<ValidatableId>();
+            if(fieldParents != null )
+            {
+                foreach(VIFId parent in fieldParents)
+                {
+                    parents.Add(new ValidatableId(parent));
+                }
+            }
+
+            if (objectParents != null)
+            {
+                foreach(BundleId parent in objectParents)
+                {
+                    parents.Add(new ValidatableId(parent));
+                }
+            }
+
+
+            dict[id]                      = new VIFFieldBuilder(id, isRequired, Update, isValid, parents, onLoad);
+        }
+
+        public static void CallOnLoadFunctions(DataBundle container, bool doProductLevel)
+        {
+            var validatables = doProductLevel ?
+                container.Validatables :
+                container.Items;
+            // Recurses into every bundle of each collection, so on-load actions run for nested
+            // PDOs, SVIDs and routers.
+            foreach(var kvp in validatables.Keys)
+            {
+                if(kvp.FieldId != VIFId.Unassigned)
+                {
+                    CallOnLoadFunction(kvp.FieldId, container);
+                }
+                else if(kvp.BundleId != BundleId.Unassigned)
+                {
+                    foreach(var data in ((DataBundleCollection) validatables[kvp]).Bundles.Values)
+                    {
+                        CallOnLoadFunctions(data, doProductLevel);
+                    }
+                }
+            }
+        }
+
+        public static readonly string ToolTipAddendum   = 
+            "Use ComponentState.ClearChanges to notify component selection not to update.";
+
+        internal static void AddCollectionControl(DataBundleControlSet controlSet)
+        {
+            CollectionControls[controlSet.BundleId]   = 
+                new ControlInterfaceControlSet(
+                    controlSet.ListBoxDataBundles, 
+                    controlSet.LabelControlSet);
+        }
+
+        public static DataBundle GetFieldContainer(ComponentBundle component, VIFId id, List<int> indexes)
+        {
+            DataBundle cont = component;
+            if (!FieldTypes.ContainsKey(id))
+            {
+                return cont;
+            }
+
+            if(indexes == null || indexes.Count == 0)
+            {
+                return cont;
+            }
+
+            var types   = FieldTypes[id];
+            // One index is needed per nested bundle type; for example, a mode field needs an SVID
+            // index and a mode index.
+            if (types.Count != indexes.Count)
+            {
+                throw new VIFEditBadArgumentsException("Number of indexes does not equal number of types.");
+            }
+
+            // Stops at the first missing child and returns null.
+            for(int i = 0; i < types.Count && cont != null; ++ i)
+            {
+                cont = cont.GetChildDataBundle(types[i], indexes[i]);
+                if(cont == null)
+                {
+                    break;
+                }
+            }
+
+            return cont;
+        }
+
+        public static void CheckIfAdded(Dictionary<VIFId, VIFField> dict, VIFId id)
+        {
+            if(dict == null)
+            {
+                throw new VIFEditBadArgumentsException("Target Initialization dictionary is null.  Cannot create field " + id.ToString() + ".");
+            }
+
+            if(dict.ContainsKey(id))
+            {
+                throw new VIFEditBadArgumentsException(id.ToString() + " field already added to dictionary.");
+            }
+
+            // Each field id may register its controls only once across all components.
+            if(ComponentControls.Keys.Contains(id))
+            {
+                throw new VIFEditBadArgumentsException(string.Format("{0} controls already added to dictionary.", id));
+            }
+        }
+
+        private static void AppendToVifProductLevel(VIFField field)
+        {
+        }
+
+        private static void AppendToVifProductLevel(DataBundleCollection collection)
+        {
+        }
+
+        public static void AddFieldString(
+            Dictionary<VIFId, VIFField> dict,
+            VIFId       id,
+            bool        componentLevel,
+            long[]      allowedProductTypes,
+            BundleId    bundleType,
+            TextBox     field,
+            Label       label,
+            DataBundle  container = null,
+            bool        hideIfNotRequired = false)
+        {
+            CheckIfAdded(dict, id);
+            // With no container given, the field belongs to the root schema.
+            dict[id]                = new VIFFieldString(id, componentLevel, allowedProductTypes, bundleType, container ?? ComponentDataBundleSchema, hideIfNotRequired);
+            AppendToVifProductLevel(dict[id]);
+            ComponentControls[id]   = new ControlInterfaceEdit(field, label);
+        }
+
+        public static void AddFieldString(
+            Dictionary<VIFId, VIFField> dict,
+            VIFId       id,
+            bool        componentLevel,
+            long[]      allowedProductTypes,
+            BundleId    bundleType,
+            int         count,
+            DataBundle  container = null,
+            bool        hideIfNotRequired = false)
+        {
+            CheckIfAdded(dict, id);
+            dict[id]                = new VIFFieldString(id, componentLevel, allowedProductTypes, bundleType, container ?? ComponentDataBundleSchema, hideIfNotRequired);
+            AppendToVifProductLevel(dict[id]);
+        }
+
+        public static void AddFieldHexDigits(
+            Dictionary<VIFId, VIFField> dict,
+            VIFId       id,
+            bool        componentLevel,
+            long[]      allowedProductTypes,
+            BundleId    bundleType,
+            TextBox     field,
+            Label       label,
+            int         count,
+            DataBundle  container = null,
+            bool        hideIfNotRequired = false)
+        {
+            CheckIfAdded(dict, id);
+            dict[id]                = new VIFFieldHexDigits(id, componentLevel, allowedProductTypes, bundleType, count, container ?? ComponentDataBundleSchema, hideIfNotRequired);
+            AppendToVifProductLevel(dict[id]);
+            ComponentControls[id]   = new ControlInterfaceEdit(field, label);
+        }
+
+        public static void AddFieldHexDigits(
+            Dictionary<VIFId, VIFField> dict,
+            VIFId       id,
+            bool        componentLevel,
+            long[]      allowedProductTypes,
+            BundleId    bundleType,
+            int         count,
+            DataBundle  container = null,
+            bool        hideIfNotRequired = false)
+        {
+            CheckIfAdded(dict, id);
+            dict[id]                = new VIFFieldHexDigits(id, componentLevel, allowedProductTypes, bundleType, count, container ?? ComponentDataBundleSchema, hideIfNotRequired);
+            AppendToVifProductLevel(dict[id]);
+        }
+
+        public static void AddFieldNumericEdit(
+            Dictionary<VIFId, VIFField> dict,
+            VIFId       id,
+            bool        componentLevel,
+            long[]      allowedProductTypes,
+            BundleId    bundleType,
+            TextBox     field,
+            Label       label,
+            long        min,
+            long        max,
+            long        factor = 1L,
+            string      units = "",
+            DataBundle  container = null,
+            bool        hideIfNotRequired = false)
+        {
+            CheckIfAdded(dict, id);
+            dict[id]                = new VIFFieldEdit(id, componentLevel, allowedProductTypes, bundleType, min, max, factor, units, container ?? ComponentDataBundleSchema, hideIfNotRequired);
+            AppendToVifProductLevel(dict[id]);
+            ComponentControls[id]   = new ControlInterfaceEdit(field, label);
+        }
+
+        public static void AddFieldNumericEdit(
+            Dictionary<VIFId, VIFField> dict,
+            VIFId       id,
+            bool        componentLevel,
+            long[]      allowedProductTypes,
+            BundleId    bundleType,
+            long        min,
+            long        max,
+            long        factor = 1L,
+            string      units = "",
+            DataBundle  container = null,
+            bool        hideIfNotRequired = false)
+        {
+            CheckIfAdded(dict, id);
+            dict[id]                = new VIFFieldEdit(id, componentLevel, allowedProductTypes, bundleType, min, max, factor, units, container ?? ComponentDataBundleSchema, hideIfNotRequired);
+            AppendToVifProductLevel(dict[id]);
+        }
+
+        public static void AddFieldPulldown(
+            Dictionary<VIFId, VIFField> dict,
+            VIFId       id,
+            bool        componentLevel,
+            long[]      allowedProductTypes,
+            BundleId    bundleType,
+            SortedList<long, string> entries,
+            DataBundle  container = null,
+            bool        hideIfNotRequired = false)
+        {
+            CheckIfAdded(dict, id);
+            dict[id]                = new VIFFieldCombo(id, componentLevel, allowedProductTypes, bundleType, entries, container ?? ComponentDataBundleSchema, hideIfNotRequired);
+            AppendToVifProductLevel(dict[id]);
+        }
+
+        public static void AddFieldPulldown(
+            Dictionary<VIFId, VIFField> dict,
+            VIFId       id,
+            bool        componentLevel,
+            long[]      allowedProductTypes,
+            BundleId    bundleType,
+            ComboBox    field,
+            Label       label,
+            SortedList<long, string> entries,
+            DataBundle  container = null,
+            bool        hideIfNotRequired = false)
+        {
+            CheckIfAdded(dict, id);
+            dict[id]                = new VIFFieldCombo(id, componentLevel, allowedProductTypes, bundleType, entries, container ?? ComponentDataBundleSchema, hideIfNotRequired);
+            AppendToVifProductLevel(dict[id]);
+            ComponentControls[id]   = new ControlInterfaceCombo(field, label);
+        }
+
+        public static void AddFieldYesNo(
+            Dictionary<VIFId, VIFField> dict,
+            VIFId       id,
+            bool        componentLevel,
+            long[]      allowedProductTypes,
+            BundleId    bundleType,
+            ComboBox    field,
+            Label       label,
+            DataBundle  container = null,
+            bool        hideIfNotRequired = false)
+        {
+            CheckIfAdded(dict, id);
+            dict[id]                = new VIFFieldComboYesNo(id, componentLevel, allowedProductTypes, bundleType, container ?? ComponentDataBundleSchema, hideIfNotRequired);
+            AppendToVifProductLevel(dict[id]);
+            ComponentControls[id]   = new ControlInterfaceCombo(field, label);
+        }
+
+        public static void AddFieldYesNo(
+            Dictionary<VIFId, VIFField> dict,
+            VIFId       id,
+            bool        componentLevel,
+            long[]      allowedProductTypes,
+            BundleId    bundleType,
+            DataBundle  container = null,
+            bool        hideIfNotRequired = false)
+        {
+            CheckIfAdded(dict, id);
+            dict[id]                = new VIFFieldComboYesNo(id, componentLevel, allowedProductTypes, bundleType, container ?? ComponentDataBundleSchema, hideIfNotRequired);
+            AppendToVifProductLevel(dict[id]);
+        }
+
+        /// <summary>
+        /// The argument is not used; items come from the initial base fields and the schema's
+        /// control sets.
+        /// </summary>
+        public static Dictionary<ValidatableId, ValidatableItem> ComponentPopulator(DataBundle doNotUse)
+        {
+            var items   = new Dictionary<ValidatableId, ValidatableItem>();
+
+            foreach(var kvp in TempUnorderedBaseFields)
+            {
+                items[new ValidatableId(kvp.Key)]   = kvp.Value;
+            }
+
+            if(ComponentDataBundleSchema.ControlSets != null)
+            {
+                foreach(var controlSet in ComponentDataBundleSchema.ControlSets)
+                {
+                    if(controlSet.Collection != null)
+                    {
+                        items[new ValidatableId(controlSet.BundleId)]   = controlSet.Collection;
+                    }
+                }
+            }
+
+            return items;
+        }
+
+        public static Dictionary<ValidatableId, ValidatableItem> Usb4RouterPopulator(DataBundle container)
+        {
+            var fields  = new Dictionary<VIFId, VIFField>();
+
+            // Router IDs run from 0 to 16; lane adapters from 2 to 62.
+            AddFieldNumericEdit(fields, VIFId.USB4_Router_ID,               false, new long[] { 0L }, BundleId.USB4RouterList, 0L, 16L, 1L, "", container);
+            AddFieldHexDigits(  fields, VIFId.USB4_Silicon_VID,             false, new long[] { 0L }, BundleId.USB4RouterList, 4, container);
+            AddFieldNumericEdit(fields, VIFId.USB4_Num_Lane_Adapters,       false, new long[] { 0L }, BundleId.USB4RouterList, 2L, 62L, 1L, "", container);
+            AddFieldNumericEdit(fields, VIFId.USB4_Num_USB3_DN_Adapters,    false, new long[] { 0L }, BundleId.USB4RouterList, 1L, 63L, 1L, "", container);
+            AddFieldNumericEdit(fields, VIFId.USB4_Num_DP_IN_Adapters,      false, new long[] { 0L }, BundleId.USB4RouterList, 0L, 63L, 1L, "", container);
+            AddFieldNumericEdit(fields, VIFId.USB4_Num_DP_OUT_Adapters,     false, new long[] { 0L }, BundleId.USB4RouterList, 0L, 63L, 1L, "", container);
+            AddFieldNumericEdit(fields, VIFId.USB4_Num_PCIe_DN_Adapters,    false, new long[] { 0L }, BundleId.USB4RouterList, 0L, 63L, 1L, "", container);
+            AddFieldPulldown(   fields, VIFId.USB4_TBT3_Not_Supported,      false, new long[] { 0L }, BundleId.USB4RouterList,
+                new SortedList<long, string>
+                {
+                    { 0L, "TBT3 Compatible" },
+                    { 1L, "Not TBT3-Compatible" }
+                },
+                container);
+            AddFieldYesNo(      fields, VIFId.USB4_PCIe_Wake_Supported,     false, new long[] { 0L }, BundleId.USB4RouterList, container);
+            AddFieldYesNo(      fields, VIFId.USB4_USB3_Wake_Supported,     false, new long[] { 0L }, BundleId.USB4RouterList, container);
+            AddFieldNumericEdit(fields, VIFId.USB4_Num_Unused_Adapters,     false, new long[] { 0L }, BundleId.USB4RouterList, 0L, 63L, 1L, "", container);
+            AddFieldHexDigits(  fields, VIFId.USB4_TBT3_VID,                false, new long[] { 0L }, BundleId.USB4RouterList, 4, container);
+            AddFieldHexDigits(  fields, VIFId.USB4_PCIe_Switch_Vendor_ID,   false, new long[] { 0L }, BundleId.USB4RouterList, 4, container);
+            AddFieldHexDigits(  fields, VIFId.USB4_PCIe_Switch_Device_ID,   false, new long[] { 0L }, BundleId.USB4RouterList, 4, container);
+            AddFieldNumericEdit(fields, VIFId.USB4_Num_PCIe_Endpoints,      false, new long[] { 0L }, BundleId.USB4RouterList, 0L, 64L, 1L, "", container);
+
+            var items   = new Dictionary<ValidatableId, ValidatableItem>();
+            foreach(var kvp in fields)
+            {
+                items[new ValidatableId(kvp.Key)]   = kvp.Value;
+            }
+
+            items[new ValidatableId(BundleId.PCIeEndpointList)] =
+                new DataBundleCollection(BundleId.PCIeEndpointList, false, new long[] { 0L }, BundleId.USB4RouterList, container);
+
+            return items;
+        }
+
+        public static Dictionary<ValidatableId, ValidatableItem> PcieEndpointPopulator(DataBundle container)
+        {
+            var fields  = new Dictionary<VIFId, VIFField>();
+
+            AddFieldHexDigits(fields, VIFId.USB4_PCIe_Endpoint_Vendor_ID,   false, new long[] { 0L }, BundleId.PCIeEndpointList, 4, container);
+            AddFieldHexDigits(fields, VIFId.USB4_PCIe_Endpoint_Device_ID,   false, new long[] { 0L }, BundleId.PCIeEndpointList, 4, container);
+            AddFieldHexDigits(fields, VIFId.USB4_PCIe_Endpoint_Class_Code,  false, new long[] { 0L }, BundleId.PCIeEndpointList, 6, container);
+
+            var items   = new Dictionary<ValidatableId, ValidatableItem>();
+            foreach(var kvp in fields)
+            {
+                items[new ValidatableId(kvp.Key)]   = kvp.Value;
+            }
+
+            return items;
+        }
+
+        public static Dictionary<ValidatableId, ValidatableItem> SourcePdoPopulator(DataBundle container)
+        {
+            var fields  = new Dictionary<VIFId, VIFField>();
+
+            AddFieldPulldown(   fields, VIFId.Src_PDO_Supply_Type,          true, new long[] { 0L }, BundleId.SrcPdoList,
+                new SortedList<long, string>
+                {
+                    { 0L, "Fixed" },
+                    { 1L, "Battery" },
+                    { 2L, "Variable" },
+                    { 3L, "PPS" }
+                },
+                container, true);
+            AddFieldPulldown(   fields, VIFId.Src_PDO_Peak_Current,         true, new long[] { 0L }, BundleId.SrcPdoList,
+                new SortedList<long, string>
+                {
+                    { 0L, "100% IOC" },
+                    { 1L, "130% IOC" },
+                    { 2L, "150% IOC" },
+                    { 3L, "200% IOC" }
+                },
+                container, true);
+            // Voltages use 50 mV steps up to 20 V; min and max voltages go up to 21 V.
+            AddFieldNumericEdit(fields, VIFId.Src_PDO_Voltage,              true, new long[] { 0L }, BundleId.SrcPdoList, 0L, 20000L,  50L,  "mV",   container, true);
+            AddFieldNumericEdit(fields, VIFId.Src_PDO_Max_Power,            true, new long[] { 0L }, BundleId.SrcPdoList, 0L, 100000L, 250L, "mW",   container, true);
+            AddFieldNumericEdit(fields, VIFId.Src_PDO_Min_Voltage,          true, new long[] { 0L }, BundleId.SrcPdoList, 0L, 21000L,  50L,  "mV",   container, true);
+            AddFieldNumericEdit(fields, VIFId.Src_PDO_Max_Voltage,          true, new long[] { 0L }, BundleId.SrcPdoList, 0L, 21000L,  50L,  "mV",   container, true);
+            AddFieldNumericEdit(fields, VIFId.Src_PDO_Max_Current,          true, new long[] { 0L }, BundleId.SrcPdoList, 0L, 5000L,   10L,  "mA",   container, true);
+            AddFieldNumericEdit(fields, VIFId.Src_PD_OCP_OC_Debounce,       true, new long[] { 0L }, BundleId.SrcPdoList, 0L, 1000L,   1L,   "msec", container, true);
+            AddFieldNumericEdit(fields, VIFId.Src_PD_OCP_OC_Threshold,      true, new long[] { 0L }, BundleId.SrcPdoList, 0L, 10000L,  10L,  "mA",   container, true);
+            AddFieldNumericEdit(fields, VIFId.Src_PD_OCP_UV_Debounce,       true, new long[] { 0L }, BundleId.SrcPdoList, 0L, 1000L,   1L,   "msec", container, true);
+            AddFieldPulldown(   fields, VIFId.Src_PD_OCP_UV_Threshold_Type, true, new long[] { 0L }, BundleId.SrcPdoList,
+                new SortedList<long, string>
+                {
+                    { 0L, "Value" },
+                    { 1L, "Percentage" }
+                },
+                container, true);
+            // Min and max start at 0; UvThresholdValueTypeMaxCalc sets the real maximum from the
+            // PDO voltage.
+            AddFieldNumericEdit(fields, VIFId.Src_PD_OCP_UV_Threshold,      true, new long[] { 0L }, BundleId.SrcPdoList, 0L, 0L,      1L,   "",     container, true);
+
+            var items   = new Dictionary<ValidatableId, ValidatableItem>();
+            foreach(var kvp in fields)
+            {
+                items[new ValidatableId(kvp.Key)]   = kvp.Value;
+            }
+
+            return items;
+        }
+
+        public static Dictionary<ValidatableId, ValidatableItem> SinkPdoPopulator(DataBundle container)
+        {
+            var fields  = new Dictionary<VIFId, VIFField>();
+
+            AddFieldPulldown(   fields, VIFId.Snk_PDO_Supply_Type,  true, new long[] { 0L }, BundleId.SnkPdoList,
+                new SortedList<long, string>
+                {
+                    { 0L, "Fixed" },
+                    { 1L, "Battery" },
+                    { 2L, "Variable" },
+                    { 3L, "PPS" }
+                },
+                container, true);
+            AddFieldNumericEdit(fields, VIFId.Snk_PDO_Voltage,      true, new long[] { 0L }, BundleId.SnkPdoList, 0L, 20000L,  50L,  "mV", container, true);
+            AddFieldNumericEdit(fields, VIFId.Snk_PDO_Op_Power,     true, new long[] { 0L }, BundleId.SnkPdoList, 0L, 100000L, 250L, "mW", container, true);
+            AddFieldNumericEdit(fields, VIFId.Snk_PDO_Min_Voltage,  true, new long[] { 0L }, BundleId.SnkPdoList, 0L, 21000L,  50L,  "mV", container, true);
+            AddFieldNumericEdit(fields, VIFId.Snk_PDO_Max_Voltage,  true, new long[] { 0L }, BundleId.SnkPdoList, 0L, 21000L,  50L,  "mV", container, true);
+            AddFieldNumericEdit(fields, VIFId.Snk_PDO_Op_Current,   true, new long[] { 0L }, BundleId.SnkPdoList, 0L, 5000L,   10L,  "mA", container, true);
+
+            var items   = new Dictionary<ValidatableId, ValidatableItem>();
+            foreach(var kvp in fields)
+            {
+                items[new ValidatableId(kvp.Key)]   = kvp.Value;
+            }
+
+            return items;
+        }
+
+        public static Dictionary<ValidatableId, ValidatableItem> SopSvidPopulator(DataBundle container)
+        {
+            var fields  = new Dictionary<VIFId, VIFField>();
+
+            AddFieldHexDigits(  fields, VIFId.SVID_SOP,                 true, new long[] { 0L }, BundleId.SOPSVIDList, 4, container);
+            AddFieldYesNo(      fields, VIFId.SVID_Modes_Fixed_SOP,     true, new long[] { 0L }, BundleId.SOPSVIDList, container);
+            AddFieldNumericEdit(fields, VIFId.SVID_Num_Modes_Min_SOP,   true, new long[] { 0L }, BundleId.SOPSVIDList, 1L, 6L, 1L, "", container);
+            AddFieldNumericEdit(fields, VIFId.SVID_Num_Modes_Max_SOP,   true, new long[] { 0L }, BundleId.SOPSVIDList, 1L, 6L, 1L, "", container);
+
+            var items   = new Dictionary<ValidatableId, ValidatableItem>();
+            foreach(var kvp in fields)
+            {
+                items[new ValidatableId(kvp.Key)]   = kvp.Value;
+            }
+
+            items[new ValidatableId(BundleId.SOPSVIDModeList)]  =
+                new DataBundleCollection(BundleId.SOPSVIDModeList, true, new long[] { 0L }, BundleId.SOPSVIDList, container);
+
+            return items;
+        }
+
+        public static Dictionary<ValidatableId, ValidatableItem> SopSvidModePopulator(DataBundle container)
+        {
+            var fields  = new Dictionary<VIFId, VIFField>();
+
+            AddFieldYesNo(      fields, VIFId.SVID_Mode_Enter_SOP,          true, new long[] { 0L }, BundleId.SOPSVIDModeList, container, true);
+            AddFieldHexDigits(  fields, VIFId.SVID_Mode_Recog_Mask_SOP,     true, new long[] { 0L }, BundleId.SOPSVIDModeList, 8, container, true);
+            AddFieldHexDigits(  fields, VIFId.SVID_Mode_Recog_Value_SOP,    true, new long[] { 0L }, BundleId.SOPSVIDModeList, 8, container, true);
+
+            var items   = new Dictionary<ValidatableId, ValidatableItem>();
+            foreach(var kvp in fields)
+            {
+                items[new ValidatableId(kvp.Key)]   = kvp.Value;
+            }
+
+            return items;
+        }
+
+        public static Dictionary<ValidatableId, ValidatableItem> CableSvidPopulator(DataBundle container)
+        {
+            var fields  = new Dictionary<VIFId, VIFField>();
+
+            AddFieldHexDigits(  fields, VIFId.SVID,                 true, new long[] { 1L }, BundleId.CableSVIDList, 4, container);
+            AddFieldYesNo(      fields, VIFId.SVID_Modes_Fixed,     true, new long[] { 1L }, BundleId.CableSVIDList, container);
+            AddFieldNumericEdit(fields, VIFId.SVID_Num_Modes_Min,   true, new long[] { 1L }, BundleId.CableSVIDList, 1L, 6L, 1L, "", container);
+            AddFieldNumericEdit(fields, VIFId.SVID_Num_Modes_Max,   true, new long[] { 1L }, BundleId.CableSVIDList, 1L, 6L, 1L, "", container);
+
+            var items   = new Dictionary<ValidatableId, ValidatableItem>();
+            foreach(var kvp in fields)
+            {
+                items[new ValidatableId(kvp.Key)]   = kvp.Value;
+            }
+
+            items[new ValidatableId(BundleId.CableSVIDModeList)]    =
+                new DataBundleCollection(BundleId.CableSVIDModeList, true, new long[] { 1L }, BundleId.CableSVIDList, container);
+
+            return items;
+        }
+
+        public static Dictionary<ValidatableId, ValidatableItem> CableSvidModePopulator(DataBundle container)
+        {
+            var fields  = new Dictionary<VIFId, VIFField>();
+
+            AddFieldYesNo(      fields, VIFId.SVID_Mode_Enter,          true, new long[] { 1L }, BundleId.CableSVIDModeList, container, true);
+            AddFieldHexDigits(  fields, VIFId.SVID_Mode_Recog_Mask,     true, new long[] { 1L }, BundleId.CableSVIDModeList, 8, container, true);
+            AddFieldHexDigits(  fields, VIFId.SVID_Mode_Recog_Value,    true, new long[] { 1L }, BundleId.CableSVIDModeList, 8, container, true);
+
+            var items   = new Dictionary<ValidatableId, ValidatableItem>();
+            foreach(var kvp in fields)
+            {
+                items[new ValidatableId(kvp.Key)]   = kvp.Value;
+            }
+
+            return items;
+        }
+
+        public static void CallOnLoadFunction(VIFId id, DataBundle container)
+        {
+            container.Field(id).OnLoad();
+        }
+
+        /// <summary>
+        /// Finishes the initialization of the VIF Fields
+        /// </summary>
+        public static void FinishFieldDefsInit()
+        {
+            VIFEditorException error    = null;
+
+            try
+            {
+                // Any failure while building the ancestor lists is wrapped and thrown only after
+                // the validity check below.
+                AncestorBuilder = new AncestorBuilder(Builders, DependencyGroupBuilders);
+            }
+            catch(Exception e)
+            {
+                error   = new VIFEditorException("Field Dependency Failure", e);
+            }
+
+            if(error == null)
+            {
+                if(AncestorBuilder == null || !AncestorBuilder.IsValid)
+                {
+                    error   = new VIFEditorException("Unable to generate full ancestor list for all validatable items.");
+                }
+            }
+
+            if(error != null)
+            {
+                throw error;
+            }
+
+            // Order matters: the schema must have its items before the first component is copied
+            // from it and selected.
+            ComponentDataBundleSchema.AddValidatableItems();
+            // Component 0 is a full copy of the schema, so later changes do not affect the schema.
+            ComponentList.Add((ComponentBundle) ComponentDataBundleSchema.MakeCopy(CopyLevel.AllCopy, false));
+            SwitchToComponent(0);
+        }
+
+        public static ComponentBundle MakeNewComponent(VIF vif)
+        {
+            return (ComponentBundle) ComponentDataBundleSchema.MakeCopy(CopyLevel.ComponentCopy, false);
+        }
+
+        public static ValidatableItem FindInHeirarchy(
+            ValidatableId                                   id,
+            SortedList<ValidatableId, ValidatableItem>      items,
+            DataBundle                                      parentBundle)
+        {
+            // Checks the given items first, then each parent bundle up to the root, and throws if
+            // the id is not found anywhere.
+            if(items.ContainsKey(id))
+            {
+                return items[id];
+            }
+
+            while(parentBundle != null)
+            {
+                if(parentBundle.Validatables.ContainsKey(id))
+                {
+                    return parentBundle.Validatables[id];
+                }
+
+                parentBundle    = parentBundle.Parent;
+            }
+
+            throw new VIFEditBadArgumentsException("Couldn't find field " + id.ToString() + ".");
+        }
+
+        private static List<DependencyGroup> GetDependencyGroupsFromValidatableItems(SortedList<ValidatableId, ValidatableItem> items)
+        {
+            var groups  = new List<DependencyGroup>();
+
+            foreach(var item in items.Values)
+            {
+                if(item.DependencyGroup != null && !groups.Contains(item.DependencyGroup))
+                {
+                    groups.Add(item.DependencyGroup);
+                }
+            }
+
+            return groups;
+        }
+
+        public static bool ValidatableItemsAreValid(SortedList<ValidatableId, ValidatableItem> items)
+        {
+            foreach(var kvp in items)
+            {
+                // Items outside groups are checked on their own; a group is checked only if it is
+                // required, and its members only if they appear in items.
+                if(kvp.Value.DependencyGroup == null
+                    && kvp.Value.IsRequired(false)
+                    && !kvp.Value.IsValid())
+                {
+                    return false;
+                }
+            }
+
+            foreach(var group in GetDependencyGroupsFromValidatableItems(items))
+            {
+                if(group.IsRequired())
+                {
+                    group.Validate();
+
+                    foreach(var id in group.GetIds())
+                    {
+                        if(items.ContainsKey(id)
+                            && group.ItemIsRequired(id)
+                            && !group.ItemIsValid(id))
+                        {
+                            return false;
+                        }
+                    }
+                }
+            }
+
+            return true;
+        }
+
+        public static void UpdateAncestors(Dictionary<ValidatableId, ValidatableItem> items, DataBundle parentBundle)
+        {
+            foreach(var id in Builders.Keys)
+            {
+                if(items.ContainsKey(id))
+                {
+                    Builders[id].Ancestors  = AncestorBuilder.GetAncestors(id);
+                    items[id].Initialize(Builders[id]);
+                }
+            }
+        }
+
+        public static ValidatableItem GetItem(VIFId id, DataBundle container)
+        {
+            return GetItem(new ValidatableId(id), container);
+        }
+
+        public static ValidatableItem GetItem(BundleId id, DataBundle container)
+        {
+            return GetItem(new ValidatableId(id), container);
+        }
+
+        public static ValidatableItem GetItem(ValidatableId id, DataBundle container)
+        {
+            if(container == null)
+            {
+                // A null container means the current component; ComponentIndex must be a valid
+                // position.
+                container = ComponentList[ComponentIndex];
+            }
+
+            return FindInHeirarchy(id, container.Validatables, container);
+        }
+
+        private static bool CompleteValidation { get; set; }
+
+        public static void ValidateDataBundle(DataBundle data)
+        {
+           if(data == null)
+            {
+                throw new VIFEditBadArgumentsException("Null Data Bundle: cannot validate.");
+            }
+            // Full validation marks every item for update; the trigger passed is just the first
+            // key, and the flag is reset in finally even if validation throws.
+            CompleteValidation = true;
+            try
+            {
+                ValidateDataBundle(data.Validatables.Keys[0], data);
+            }
+            finally
+            {
+                CompleteValidation = false;
+            }
+        }
+
+        public static void ValidateDataBundle(ValidatableId trigger, DataBundle data)
+        {
+            if (data == null)
+            {
+                throw new VIFEditBadArgumentsException("Null Data Bundle: cannot validate.");
+            }
+
+            // Guards against re-entry when an Update action causes the same bundle to validate
+            // again.
+            if(data.CurrentlyValidating)
+            {
+                return;
+            }
+            data.CurrentlyValidating = true;
+ 
+            try
+            {
+                // Need to do two loops, to prevent an
+                // interdependent field from updating
+                // in the middle of the process, due
+                // to an invoked update routine
+
+                foreach(var validatable in data.Validatables.Values)
+                {
+                    if(CompleteValidation)
+                    {
+                        validatable.HasBeenUpdated  = false;
+                    }
+                    else
+                    {
+                        // Descendants of the trigger are marked as already updated, so their
+                        // Update actions are skipped. Group members outside the descendants are
+                        // updated only when their group contains the trigger.
+                        bool isDescendant    = validatable.IsDescendantOf(trigger);
+
+                        // Do not update descendant fields
+                        validatable.HasBeenUpdated  = !isDescendant;
+
+                        if(validatable.DependencyGroup != null
+                            && !isDescendant)
+                        {
+                            validatable.HasBeenUpdated  = !validatable.DependencyGroup.HasItem(trigger);
+                        }
+                    }
+
+                    validatable.HasBeenValidated    = false; 
+                }
+
+                // Call the "Update" action predicate for each
+                // field.  Don't call if the field's
+                // "HasBeenUpdated" flag is set to true
+                // by the above loop.
+                foreach(var validatable in data.Validatables.Values)
+                {
+                    // An item in a group that is not required is neither updated nor reset.
+                    if(!validatable.HasBeenUpdated)
+                    {
+                        if(validatable.DependencyGroup == null)
+                        {
+                            validatable.Update(validatable.IsRequired(false));
+                        }
+                        else if(validatable.DependencyGroup.IsRequired())
+                        {
+                            validatable.DependencyGroup.Update(trigger);
+                        }
+                    }
+                }
+
+                // According to the validation order of fields
+                // within this DataBundle, update all of the
+                // validation strings.  Ignore fields not
+                // needing to be validated ("IsRequired" == false).
+
+                foreach(var validatable in data.Validatables.Values)
+                {
+                    // Send in a flag to ignore the "opt_m"-type
+                    // of required
+
+                    if(validatable.IsRequired(false)
+                        && !validatable.HasBeenValidated)
+                    {
+                        if(validatable.DependencyGroup == null)
+                        {
+                            validatable.Validate();
+                        }
+                        else
+                        {
+                            validatable.DependencyGroup.Validate();
+                        }
+                    }
+                }
+
+                // Tab visibility changes only when the bundle belongs to the open VIF.
+                if(data.VIF == App.VIF)
+                {
+                    foreach(VIFTabItem tab in VIFTabControl.VIFTabItems)
+                    {
+                        tab.Show(tab.IsRequired(ComponentIndex));
+                    }
+                        
+                }
+            }
+            finally
+            {
+                // Runs even after an exception, so tooltips and flags never stay stale.
+                foreach (var validatable in data.Validatables.Values)
+                {
+                    validatable.UpdateToolTip();
+                    validatable.HasBeenUpdated      = false;
+                    validatable.HasBeenValidated    = false;
+                }
+
+                // Allow re-entry even if an exception occurs.
+                data.CurrentlyValidating = false;
+                
+            }
+
+        }
+
+        private static VIFField FindFieldById(VIFId id, DataBundle container = null)
+        {
+            VIFField field;
+
+            if(container == null)
+            {
+                container = ComponentList[ComponentIndex];
+            }
+
+            // Returns null and logs the id when the field is missing, so callers must check for
+            // null.
+            if (container.TryGetValue(id, out field))
+            {
+                if (field != null)
+                {
+                    return field;
+                }
+            }
+
+            App.Log("Couldn't find field: " + id.ToString() + ".", LogLevel.Normal, LogMsgBox.NoShow);
+            return null;
+        }
+
+        public static bool ParseInputField(
+            FileType        fileType,
+            VIFId           id,
+            string          value,
+            DataBundle      container)
+        {
+            VIFField field = FindFieldById(id, container);
+            if (field == null)
+            {
+                return false;
+            }
+            field.ParseInput(fileType, value);
+            return true;
+        }
+
+        static bool DfpNumberValidate(DependencyGroup group)
+        {
+            var portLabel       = (VIFFieldString)  group.Container.Field(VIFId.Port_Label);
+            var port            = (VIFFieldNumeric) group.Container.Field(VIFId.DFP_VDO_Port_Number);
+            
+            // Port number may be blank (when it's not required)
+            // In that case, we'll just let the port label validate on its own.
+            bool matches = !port.IsRequired(false);
+            if(port.IsRequired(false))
+            {
+                var portNum         = port.NumericValue;
+
+                string label        = portLabel.StringValue.Trim();
+
+                // Peel off the leading digits of the label...
+                string s            = label;
+                // Takes the leading digits of the trimmed label, so "12 Left" gives "12". A label
+                // with no leading digits gives "" and TryParse fails, which keeps matches false.
+                for(int i = 0; i < label.Length; ++ i)
+                {
+                    if(!char.IsDigit(label[i]))
+                    {
+                        s   = label.Substring(0, i);
+                        break;
+                    }
+                }
+
+                long val;
+                if(Int64.TryParse(s, out val))
+                {
+                    matches = val == portNum;
+                }
+            }
+
+            if(portLabel.IsRequired(false))
+            {
+                group.ItemIsValid(portLabel.Id, portLabel.IsValid() && matches);
+            }
+            if(port.IsRequired(false))
+            {
+                group.ItemIsValid(port.Id, port.IsValid() && matches);
+            }
+
+            // Both items are read from the group even if one was not set above; the group's stored
+            // state for that item decides.
+            bool   isValid = group.ItemIsValid(portLabel.Id)
+                            && group.ItemIsValid(port.Id);
+
+            var format              = "{0} must take the same value as {1}";
+            if(portLabel.IsRequired(false))
+            {
+                portLabel.AddDiagnosticMessage(format, matches, false, false, portLabel, port);
+            }
+            if(port.IsRequired(false))
+            {
+                port.AddDiagnosticMessage(format, matches, false, false, port, portLabel);
+            }
+
+            return isValid;
+        }
+
+        static void PdUsbDataPortUpdate(ValidatableId trigger, DependencyGroup group)
+        {
+            var deviceCapable   = (VIFFieldNumeric) group.GetValidatableItem(VIFId.Type_C_Can_Act_As_Device);
+            var hostCapable     = (VIFFieldNumeric) group.GetValidatableItem(VIFId.Type_C_Can_Act_As_Host);
+
+            var inUsb4Product   = (VIFFieldNumeric) group.Container.Field(VIFId.USB4_DFP_Supported);
+            var canDoDrd        = (VIFFieldNumeric) group.Container.Field(VIFId.USB4_DFP_Supported);
+
+            // Conditions are listed in priority order. For example, PD_Port_Type 5 forces device
+            // capable to YES and host capable to NO.
+            var setDevice       = 
+                VIFDefsHelperFunctions.SetIf(
+                    deviceCapable,
+                    new List<ConditionalUpdate<long>>
+                    {
+                        new ConditionalUpdate<long>(
+                            VIFDefsHelperFunctions.IsEqual(VIFId.PD_Port_Type, 5),
+                            1),
+                        new ConditionalUpdate<long>(
+                            VIFDefsHelperFunctions.And(
+                                VIFDefsHelperFunctions.Unequal(VIFId.USB_PD_Support, 1),
+                                VIFDefsHelperFunctions.IsEqual(VIFId.Type_C_State_Machine, 0)),
+                            0),
+                        new ConditionalUpdate<long>(
+                            VIFDefsHelperFunctions.IsEqual(VIFId.USB_Comms_Capable, 0),
+                            0),
+                        new ConditionalUpdate<long>(
+                            VIFDefsHelperFunctions.And(
+                                VIFDefsHelperFunctions.IsEqual(VIFId.Type_C_Port_On_Hub, 0),
+                                VIFDefsHelperFunctions.IsEqual(VIFId.USB4_DFP_Supported, 1)),
+                            1)
+                    });
+
+            var setHost         = 
+                VIFDefsHelperFunctions.SetIf(
+                    hostCapable,
+                    new List<ConditionalUpdate<long>>
+                    {
+                        new ConditionalUpdate<long>(
+                            VIFDefsHelperFunctions.IsEqual(VIFId.PD_Port_Type, 5),
+                            0),
+                        new ConditionalUpdate<long>(
+                            VIFDefsHelperFunctions.And(
+                                VIFDefsHelperFunctions.Unequal(VIFId.USB_PD_Support, 1),
+                                VIFDefsHelperFunctions.IsEqual(VIFId.Type_C_State_Machine, 1)),
+                            0),
+                        new ConditionalUpdate<long>(
+                            VIFDefsHelperFunctions.IsEqual(VIFId.USB_Comms_Capable, 0),
+                            0)
+                    });
+            
+            // Skipped when the user edited one of these two fields, so the user's own choice is
+            // not overwritten in the same pass.
+            if (trigger.FieldId != VIFId.Type_C_Can_Act_As_Device
+                && trigger.FieldId != VIFId.Type_C_Can_Act_As_Host)
+            {
+                if (group.ItemIsRequired(new ValidatableId(VIFId.Type_C_Can_Act_As_Device)))
+                {
+                    setDevice(group.GetValidatableItem(VIFId.Type_C_Can_Act_As_Device));
+                }
+
+                if (group.ItemIsRequired(new ValidatableId(VIFId.Type_C_Can_Act_As_Host)))
+                {
+                    setHost(group.GetValidatableItem(VIFId.Type_C_Can_Act_As_Host));
+                }
+            }
+        }
+
+        static bool PdUsbDataPortValidate(DependencyGroup group)
+        {
+            // These rules apply only to ports (product type 0); cables always pass.
+            if(group.Container.VIF.VIF_Product_Type != 0)
+            {
+                return true;
+            }
+
+            var commsCapable        = (VIFFieldNumeric) group.Container.Field(VIFId.USB_Comms_Capable);
+            var pdSupport           = (VIFFieldNumeric) group.Container.Field(VIFId.USB_PD_Support);
+
+            var inUsb4Product       = (VIFFieldNumeric) group.Container.Field(VIFId.USB4_Supported);
+
+            var deviceCapable       = (VIFFieldNumeric) group.GetValidatableItem(VIFId.Type_C_Can_Act_As_Device);
+            var hostCapable         = (VIFFieldNumeric) group.GetValidatableItem(VIFId.Type_C_Can_Act_As_Host);
+            var dfpSupported        = (VIFFieldNumeric) group.Container.Field(VIFId.USB4_DFP_Supported);
+            var ufpSupported        = (VIFFieldNumeric) group.Container.Field(VIFId.USB4_UFP_Supported);
+
+            var deviceIsRequired    = deviceCapable.IsRequired(false);
+            var hostIsRequired      = hostCapable.IsRequired(false);
+            var dfpIsRequired       = dfpSupported.IsRequired(false);
+            var ufpIsRequired       = ufpSupported.IsRequired(false);
+
+            var deviceInitiallyValid = deviceCapable.IsValid();
+            var hostInitiallyValid   = hostCapable.IsValid();
+            var dfpInitiallyValid    = dfpSupported.IsValid();
+            var ufpInitiallyValid    = ufpSupported.IsValid();
+
+            // Initialize all to true;  anything which breaks will flip to false.
+            var deviceIsValid           = true;
+            var hostIsValid             = true;
+            var atLeastOneDrd           = true;
+
+            var legacyString            = string.Empty;
+            var deviceHostString        = string.Empty;
+
+            if(commsCapable.NumericValue == 1)
+            {
+                legacyString  = string.Format(
+                    "When {0} is set to YES, at least one of {{0}} and {{1}} shall be set to YES.",
+                    commsCapable.Id);
+
+                if(deviceIsRequired)
+                {
+                    deviceIsValid   =      deviceCapable.NumericValue == 1
+                                        || hostCapable.NumericValue == 1;
+                }
+
+                if(hostIsRequired)
+                {
+                    hostIsValid     =      hostCapable.NumericValue == 1
+                                        || deviceCapable.NumericValue == 1;
+                }
+
+                deviceHostString  = string.Format(
+                    "At most one USB Data Port can have {{0}} set to NO.");
+
+                // Counts ports that are comms-capable with host set to NO; fewer than 2 is
+                // required, so at most one such port may exist.
+                atLeastOneDrd   = VIFDefsHelperFunctions.DataBundleCountLessThan(
+                   VIFDefsHelperFunctions.And(
+                       VIFDefsHelperFunctions.IsEqual(VIFId.USB_Comms_Capable, 1),
+                       VIFDefsHelperFunctions.IsEqual(VIFId.Type_C_Can_Act_As_Host, 0)),
+                    2L, 1L, BundleId.Unassigned, false, null)(hostCapable, null, hostCapable.Container);
+            }
+            else if(commsCapable.NumericValue == 0)
+            {
+                legacyString  = string.Format(
+                    "When {0} is set to NO, then neither of {{0}} and {{1}} may be set to YES.",
+                    commsCapable.Id);
+
+                if(deviceIsRequired)
+                {
+                    deviceIsValid   = deviceCapable.NumericValue == 0;
+                }
+
+                if(hostIsRequired)
+                {
+                    hostIsValid     = hostCapable.NumericValue == 0;
+                }
+            }
+
+            // Initialize flags to true.  Any that break will eventually flip to false.
+            var dfpIsValid             = true;
+            var ufpIsValid             = true;
+            var atLeastOneUsb4DRD      = true;
+            var usb4ProductIsValid     = true;
+
+            var usb4String              = string.Empty;
+            var usb4DfpUfpString        = string.Empty;
+            var usb4GoodProductString   = string.Empty;
+
+            if(inUsb4Product.NumericValue == 1)
+            {
+                usb4String  = string.Format(
+                    "When {0} is set to YES, at least one of {{0}} and {{1}} shall be set to YES.",
+                    inUsb4Product.Id);
+
+                if(dfpIsRequired)
+                {
+                    dfpIsValid   =      dfpSupported.NumericValue == 1
+                                        || ufpSupported.NumericValue == 1;
+                }
+
+                if(ufpIsRequired)
+                {
+                    ufpIsValid     =      ufpSupported.NumericValue == 1
+                                        || dfpSupported.NumericValue == 1;
+                }
+
+                usb4DfpUfpString  = string.Format(
+                    "At most one USB4 Port can have {{0}} set to NO.");
+
+                // The same rule applied to USB4 ports with DFP set to NO.
+                atLeastOneUsb4DRD   = VIFDefsHelperFunctions.DataBundleCountLessThan(
+                   VIFDefsHelperFunctions.And(
+                       VIFDefsHelperFunctions.IsEqual(VIFId.USB4_Supported, 1),
+                       VIFDefsHelperFunctions.IsEqual(VIFId.USB4_DFP_Supported, 0)),
+                    2L, 1L, BundleId.Unassigned, false, null)(dfpSupported, null, dfpSupported.Container);
+
+                usb4GoodProductString   = "A USB4 Product must be a Peripheral (one USB4 UFP), "
+                                        + "a Hub (one USB4 UFP, one or more USB4 DFPs), "
+                                        + "or a Host (one or more USB4 DFPs or USB4 DRDs).";
+
+                usb4ProductIsValid  = IsUsb4GoodProduct(
+                        inUsb4Product, null, inUsb4Product.Container);
+
+            }
+
+            var legacyUsb4String        = "When {{0}} is set to {0}, {{1}} should also be set to {0}.";
+            var legacyUsb4YesString     = string.Format(legacyUsb4String, "YES");
+            var legacyUsb4NoString      = string.Format(legacyUsb4String, "NO");
+
+            var deviceUfpIsValid        = true;
+            var ufpDeviceIsValid        = true;
+
+            var deviceUfpString         = string.Empty;
+            var ufpDeviceString         = string.Empty;
+
+            // Cross-checks run only when both fields are already valid on their own, so one bad
+            // value does not raise two messages.
+            if (   commsCapable.NumericValue == 1
+                && inUsb4Product.NumericValue == 1
+                && deviceInitiallyValid && ufpInitiallyValid)
+            {
+                // Fails only when device is NO while UFP is YES. Device YES with UFP NO still
+                // passes.
+                bool deviceMatchesUfp = deviceCapable.NumericValue != 0 || ufpSupported.NumericValue != 1;
+
+                ufpDeviceString = legacyUsb4NoString;
+                if(ufpIsRequired)
+                {
+                    ufpDeviceIsValid = deviceMatchesUfp;
+                }
+
+                deviceUfpString = legacyUsb4YesString;
+                if(deviceIsRequired)
+                {
+                    deviceUfpIsValid = deviceMatchesUfp;
+                }
+            }
+
+            var hostDfpIsValid          = true;
+            var dfpHostIsValid          = true;
+
+            var hostDfpString           = string.Empty;
+            var dfpHostString           = string.Empty;
+
+            if (   commsCapable.NumericValue == 1
+                && inUsb4Product.NumericValue == 1
+                && hostInitiallyValid && dfpInitiallyValid)
+            {
+                // Fails only when host is NO while DFP is YES.
+                bool hostMatchesDfp = hostCapable.NumericValue != 0 || dfpSupported.NumericValue != 1;
+
+                dfpHostString   = legacyUsb4NoString;
+                if(dfpIsRequired)
+                {
+                    dfpHostIsValid = hostMatchesDfp;
+                }
+
+                hostDfpString   = legacyUsb4YesString;
+                if(hostIsRequired)
+                {
+                    hostDfpIsValid = hostMatchesDfp;
+                }
+            }
+
+            // Now marry up all the variables...
+
+            if(deviceIsRequired)
+            {
+                // An item is valid only if every rule it takes part in holds; each message below
+                // still reports its own rule.
+                group.ItemIsValid(deviceCapable.Id, deviceInitiallyValid && deviceIsValid && deviceUfpIsValid && atLeastOneDrd);
+            }
+
+            if(hostIsRequired)
+            {
+                group.ItemIsValid(hostCapable.Id, hostInitiallyValid && hostIsValid && hostDfpIsValid && atLeastOneDrd);
+            }
+
+            if(dfpIsRequired)
+            {
+                group.ItemIsValid(dfpSupported.Id, dfpInitiallyValid && dfpIsValid && dfpHostIsValid && atLeastOneUsb4DRD && usb4ProductIsValid);
+            }
+
+            if(ufpIsRequired)
+            {
+                group.ItemIsValid(ufpSupported.Id, ufpInitiallyValid && ufpIsValid && ufpDeviceIsValid && atLeastOneUsb4DRD && usb4ProductIsValid);
+            }
+
+            var isValid =   group.ItemIsValid(deviceCapable.Id)
+                            && group.ItemIsValid(hostCapable.Id)
+                            && group.ItemIsValid(dfpSupported.Id)
+                            && group.ItemIsValid(ufpSupported.Id);
+
+
+            if(!string.IsNullOrEmpty(legacyString))
+            {
+                if(deviceIsRequired)
+                {
+                    deviceCapable.AddDiagnosticMessage(
+                        legacyString,
+                        deviceIsValid,
+                        false,
+                        false,
+                        deviceCapable, hostCapable);
+                }
+                
+                if(hostIsRequired)
+                {
+                    hostCapable.AddDiagnosticMessage(
+                        legacyString,
+                        hostIsValid,
+                        false,
+                        false,
+                        hostCapable, deviceCapable);
+                }
+            }
+
+            if(!string.IsNullOrEmpty(deviceHostString))
+            {
+                if(deviceIsRequired)
+                {
+                    deviceCapable.AddDiagnosticMessage(
+                        deviceHostString,
+                        atLeastOneDrd,
+                        false,
+                        false,
+                        hostCapable);
+                }
+                
+                if(hostIsRequired)
+                {
+                    hostCapable.AddDiagnosticMessage(
+                        deviceHostString,
+                        atLeastOneDrd,
+                        false,
+                        false,
+                        hostCapable);
+                }
+            }
+
+            if(!string.IsNullOrEmpty(usb4GoodProductString))
+            {
+                if(dfpIsRequired)
+                {
+                    dfpSupported.AddDiagnosticMessage(
+                        usb4GoodProductString,
+                        usb4ProductIsValid,
+                        false,
+                        false);
+                }
+                
+                if(ufpIsRequired)
+                {
+                    ufpSupported.AddDiagnosticMessage(
+                        usb4GoodProductString,
+                        usb4ProductIsValid,
+                        false,
+                        false);
+                }
+            }
+
+            if(!string.IsNullOrEmpty(usb4String))
+            {
+                if(dfpIsRequired)
+                {
+                    dfpSupported.AddDiagnosticMessage(
+                        usb4String,
+                        dfpIsValid,
+                        false,
+                        false,
+                        dfpSupported, ufpSupported);
+                }
+                
+                if(ufpIsRequired)
+                {
+                    ufpSupported.AddDiagnosticMessage(
+                        usb4String,
+                        ufpIsValid,
+                        false,
+                        false,
+                        ufpSupported, dfpSupported);
+                }
+            }
+
+            if(!string.IsNullOrEmpty(usb4DfpUfpString))
+            {
+                if(ufpIsRequired)
+                {
+                    ufpSupported.AddDiagnosticMessage(
+                        usb4DfpUfpString,
+                        atLeastOneUsb4DRD,
+                        false,
+                        false,
+                        dfpSupported);
+                }
+                
+                if(dfpIsRequired)
+                {
+                    dfpSupported.AddDiagnosticMessage(
+                        usb4DfpUfpString,
+                        atLeastOneUsb4DRD,
+                        false,
+                        false,
+                        dfpSupported);
+                }
+            }
+
+            if(!string.IsNullOrEmpty(ufpDeviceString))
+            {
+                if(ufpIsRequired)
+                {
+                    ufpSupported.AddDiagnosticMessage(
+                        ufpDeviceString,
+                        ufpDeviceIsValid,
+                        false,
+                        false,
+                        deviceCapable, ufpSupported);
+                }
+            }
+
+            if(!string.IsNullOrEmpty(deviceUfpString))
+            {
+                if(deviceIsRequired)
+                {
+                    deviceCapable.AddDiagnosticMessage(
+                        deviceUfpString,
+                        deviceUfpIsValid,
+                        false,
+                        false,
+                        ufpSupported, deviceCapable);
+                }
+            }
+
+            if(!string.IsNullOrEmpty(dfpHostString))
+            {
+                if(dfpIsRequired)
+                {
+                    dfpSupported.AddDiagnosticMessage(
+                        dfpHostString,
+                        dfpHostIsValid,
+                        false,
+                        false,
+                        hostCapable, dfpSupported);
+                }
+            }
+
+            if(!string.IsNullOrEmpty(hostDfpString))
+            {
+                if(hostIsRequired)
+                {
+                    hostCapable.AddDiagnosticMessage(
+                        hostDfpString,
+                        hostDfpIsValid,
+                        false,
+                        false,
+                        dfpSupported, hostCapable);
+                }
+            }
+
+            return isValid;
+        }
+
+        private struct MinMaxFields
+        {
+            public VIFFieldEdit min;
+            public VIFFieldEdit max;
+        }
+
+        static bool BatteriesValidate(DependencyGroup group)
+        {
+            var fixedBatteries      = (VIFFieldEdit) group.GetValidatableItem(VIFId.Num_Fixed_Batteries);
+            var swappableBatteries  = (VIFFieldEdit) group.GetValidatableItem(VIFId.Num_Swappable_Battery_Slots);
+            var battPowered         = (VIFFieldComboYesNo) group.Container.Field(VIFId.Port_Battery_Powered);
+
+            var ok                  = true;
+            var diagnosticFormat    = string.Empty;
+
+            bool fixedValid         = fixedBatteries.IsValid();
+            bool swappableValid     = swappableBatteries.IsValid();
+            bool fixedRange         = true;
+            bool swappableRange     = true;
+
+            if(battPowered.NumericValue == 1)
+            {
+                diagnosticFormat    = string.Format("When {0} is set to YES, then the sum of {{0}} and {{1}} shall be greater than 0.",
+                                        battPowered.Id);
+
+                // With battery power on, both fields pass when either count is positive, so 0
+                // fixed and 2 swappable is accepted. A -1 means blank and does not count.
+                fixedRange          = (    fixedBatteries.NumericValue     != -1
+                                        && fixedBatteries.NumericValue     > 0L)
+                                    || (   swappableBatteries.NumericValue != -1
+                                        && swappableBatteries.NumericValue > 0L);
+
+                swappableRange      = (   swappableBatteries.NumericValue  != -1
+                                       && swappableBatteries.NumericValue  > 0L)
+                                    || (    fixedBatteries.NumericValue    != -1
+                                        && fixedBatteries.NumericValue     > 0L);
+            }
+
+            if(fixedBatteries.IsRequired(false))
+            {
+                group.ItemIsValid(fixedBatteries.Id, fixedValid && fixedRange);
+            }
+
+            if(swappableBatteries.IsRequired(false))
+            {
+                group.ItemIsValid(swappableBatteries.Id, swappableValid && swappableRange);
+            }
+
+            ok                      = group.ItemIsValid(fixedBatteries.Id) 
+                                    && group.ItemIsValid(swappableBatteries.Id);
+
+            if(fixedBatteries.IsRequired(false))
+            {
+                fixedBatteries.AddDiagnosticMessage(diagnosticFormat, fixedRange, false, false, fixedBatteries, swappableBatteries);
+            }
+
+            if(swappableBatteries.IsRequired(false))
+            {
+                swappableBatteries.AddDiagnosticMessage(diagnosticFormat, swappableRange, false, false, swappableBatteries, fixedBatteries);
+            }
+
+            return ok;
+        }
+
+        static bool TrySrcSnkValidate(DependencyGroup group)
+        {
+            var trySrc          = (VIFFieldNumeric) group.GetValidatableItem(VIFId.Type_C_Implements_Try_SRC);
+            var trySnk          = (VIFFieldNumeric) group.GetValidatableItem(VIFId.Type_C_Implements_Try_SNK);
+
+            var srcSnkFormat    = "{0} and {1} cannot both be set to YES.";
+            
+            var srcValid        = trySrc.IsValid();
+            var snkValid        = trySnk.IsValid();
+            // Both flags hold the same rule: Try.SRC and Try.SNK may not both be YES.
+            bool validSrc       = trySrc.NumericValue != 1 || trySnk.NumericValue != 1;
+            bool validSnk       = trySrc.NumericValue != 1 || trySnk.NumericValue != 1;
+
+            if(trySrc.IsRequired(false))
+            {
+                group.ItemIsValid(trySrc.Id, srcValid && validSrc);
+            }
+
+            if(trySnk.IsRequired(false))
+            {
+                group.ItemIsValid(trySnk.Id, snkValid && validSnk);
+            }
+             
+            bool srcSnkValid   = group.ItemIsValid(trySnk.Id)
+                                       && group.ItemIsValid(trySrc.Id);
+            
+            if(trySrc.IsRequired(false))
+            {
+                trySrc.AddDiagnosticMessage(srcSnkFormat, validSrc, false, false, trySrc, trySnk);
+            }
+
+            if(trySnk.IsRequired(false))
+            {
+                trySnk.AddDiagnosticMessage(srcSnkFormat, validSnk, false, false, trySnk, trySrc);
+            }
+
+            return srcSnkValid;
+        }
+
+        static void TrySrcSnkUpdate(ValidatableId trigger, DependencyGroup group)
+        {
+            var trySrc              = (VIFFieldNumeric) group.GetValidatableItem(VIFId.Type_C_Implements_Try_SRC);
+            var trySnk              = (VIFFieldNumeric) group.GetValidatableItem(VIFId.Type_C_Implements_Try_SNK);
+
+            VIFFieldNumeric source  = null;
+            if(group.HasItem(trigger))
+            {
+                source  = (VIFFieldNumeric) group.GetValidatableItem(trigger);
+            }
+            
+            VIFFieldNumeric update  = null;
+
+            if(source == trySrc)
+            {
+                update  = trySnk;
+            }else if(source == trySnk)
+            {
+                update  = trySrc;
+            }
+            
+            // After one field is set to YES, the other is cleared to NO when it is also YES. Only
+            // a trigger inside the group does this.
+            if(source != null && update != null && source.NumericValue == 1 && update.NumericValue == 1)
+            {
+                update.NumericValue = 0;
+            }
+        }
+
+        /// <summary>
+        /// All of the fields in the collection with these fieldId's shall have unique corresponding values.
+        /// </summary>
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> SvidCollectionIsValid(VIFId svid)
+        {
+            return
+                delegate(ValidatableItem validatable, ValidatableItem caller, DataBundle doNotUse)
+                {
+                    var dataBundles         = (DataBundleCollection) validatable;
+
+                    // For each datum within the bundle, find the number of entries
+                    // with the same value for the validating ID.
+                    // && validate the entire collection at the same time,
+                    // to make sure any state-change within the validation is reflected
+                    // in the final diagnostic output.
+
+                    var valid       = true;
+
+                    foreach(var item in dataBundles.Bundles)
+                    {
+                        var svidField = (VIFFieldString) item.Value.Field(svid);
+
+                        // Counts bundles with the same SVID string, including the bundle itself,
+                        // so any count above 1 means a duplicate. Empty strings also count as
+                        // equal to each other.
+                        var sumEqual =  dataBundles.Bundles.Values.Count(
+                            obj =>
+                            ((VIFFieldString) obj.Field(svid)).StringValue == svidField.StringValue);
+
+                        if(sumEqual > 1)
+                        {
+                            valid   = false;
+                        }
+                    }
+
+                    if(caller != null)
+                    {
+                        caller.AddDiagnosticMessage("No two SVIDs may have the same value for {0}.", valid, false, false, svid);
+                    }
+                    return valid;
+                };
+        }
+
+        public static string MakeNonFixedModeStringContent(VIFFieldString mask, VIFFieldString value)
+        {
+            string maskStr          = string.IsNullOrEmpty(mask.StringValue) ?
+                                      "--------" :
+                                      "0x" + mask.StringValue;
+            string valueStr         = string.IsNullOrEmpty(value.StringValue) ?
+                                      "--------" :
+                                      "0x" + value.StringValue;
+            // Shown when either mask or value is empty; otherwise the mode ID is mask AND value,
+            // printed as eight hex digits.
+            string resultStr        = "---------";
+
+            if( !string.IsNullOrEmpty(mask.StringValue)
+                && !string.IsNullOrEmpty(value.StringValue))
+            {
+                resultStr   = string.Format("0x{0:X8}",
+                                VIFDefsHelperFunctions.HexStringAnd(mask, value));
+            }
+
+            return "mask: " + maskStr + ", value: " + valueStr
+                            + " (mode ID: " + resultStr + ").";
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> PdoCollectionIsValid(VIFId supplyTypeId, VIFId voltageId)
+        {
+            return
+                delegate(ValidatableItem validatable, ValidatableItem caller, DataBundle doNotUse)
+                {
+                    var dataBundles         = (DataBundleCollection) validatable;
+
+                    // An empty PDO list passes.
+                    if(dataBundles.Bundles.Count == 0)
+                    {
+                        return true;
+                    }
+
+                    // The first PDO is looked up by InitialBundleNumber, not by position 0.
+                    DataBundle pdo1         = dataBundles.Bundles[dataBundles.InitialBundleNumber];
+
+                    var sourceSupplyType    = (VIFFieldNumeric) pdo1.Field(supplyTypeId);
+                    var voltage             = (VIFFieldNumeric) pdo1.Field(voltageId);
+
+                    bool typeIfFixed        = sourceSupplyType.NumericValue == 0L;
+                    // The first PDO must be Fixed at 5000 mV.
+                    bool typeIfFive         = voltage.NumericValue          == 5000L;
+
+                    bool ok                 = typeIfFixed && typeIfFive;
+
+                    if(caller != null)
+                    {
+                        caller.AddDiagnosticMessage("In the first PDO, {0} shall be set to \"Fixed\".", typeIfFixed, false, false, sourceSupplyType);
+                        caller.AddDiagnosticMessage("In the first PDO, {0} shall be set to {1} mV.", typeIfFive, false, false, voltage, 5000L);
+                    }
+
+                    return ok;
+                };
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> SvidModeCollectionIsValid(
+            VIFId isFixedId, VIFId entryId, VIFId maskId, VIFId valueId)
+        {
+            return
+                delegate(ValidatableItem validatable, ValidatableItem caller, DataBundle doNotUse)
+                {
+                    var dataBundles         = (DataBundleCollection) validatable;
+                    var isFixed             = (VIFFieldCombo) GetItem(isFixedId, dataBundles.Container);
+
+                    // Stays false when isFixed is neither 0 nor 1, and format stays empty.
+                    bool valid              = false;
+                    string format           = string.Empty;
+
+                    // For non-fixed modes, each mode's mask AND value must be unique and
+                    // non-negative. The count includes the mode itself, so it must be exactly 1.
+                    if(isFixed.NumericValue == 0L)
+                    {
+                        valid   = true;
+
+                        foreach(var item in dataBundles.Bundles)
+                        {
+                            var maskField   = (VIFFieldString) item.Value.Field(maskId);
+                            var valueField  = (VIFFieldString) item.Value.Field(valueId);
+
+                            var sumEqual    = dataBundles.Bundles.Values.Count(
+                                obj =>
+                                {
+                                    long modeId     = VIFDefsHelperFunctions.HexStringAnd(maskField, valueField);
+                                    long otherId    = VIFDefsHelperFunctions.HexStringAnd(
+                                                        (VIFFieldString) obj.Field(maskId),
+                                                        (VIFFieldString) obj.Field(valueId));
+
+                                    return modeId >= 0L && otherId >= 0L && modeId == otherId;
+                                });
+
+                            if(sumEqual != 1)
+                            {
+                                valid   = false;
+                            }
+
+                            format  = string.Format(
+                                "No two mode IDs shall have the same value.  The mode ID is calculated by taking the boolean OR of {0} and {1}.",
+                                new ValidatableId(maskId).IdString(),
+                                new ValidatableId(valueId));
+                        }
+                    }
+                    else if(isFixed.NumericValue == 1L)
+                    {
+                        // For fixed modes, at least one mode must have Enter set to YES. An empty
+                        // collection fails here, as does an isFixed value that is neither 0 nor 1.
+                        valid   = dataBundles.Bundles.Values.Count(
+                                    obj => ((VIFFieldNumeric) obj.Field(entryId)).NumericValue == 1L) > 0;
+
+                        format  = string.Format(
+                                    "In at least one mode, {0} shall be set to YES.",
+                                    new ValidatableId(entryId).FullIdString());
+                    }
+
+                    if(caller != null)
+                    {
+                        caller.AddDiagnosticMessage(format, valid, false, false);
+                    }
+
+                    return valid;
+                };
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> Usb4RouterCollectionIsValid()
+        {
+            return
+                delegate(ValidatableItem validatable, ValidatableItem caller, DataBundle doNotUse)
+                {
+                    var routers         = ((DataBundleCollection) validatable).Bundles.Values;
+
+                    bool hasRouters     = routers.Count > 0;
+                    bool uniqueIds      = true;
+                    bool hostHasDpIn    = false;
+
+                    if(hasRouters)
+                    {
+                        foreach(var router in routers)
+                        {
+                            var routerId    = (VIFFieldNumeric) router.Validatables[new ValidatableId(VIFId.USB4_Router_ID)];
+
+                            var sumEqual    = routers.Count(
+                                obj => ((VIFFieldNumeric) obj.Field(VIFId.USB4_Router_ID)).NumericValue == routerId.NumericValue);
+
+                            // Stops at the first duplicate ID, so later routers are not checked
+                            // for DP IN.
+                            if(sumEqual > 1)
+                            {
+                                uniqueIds   = false;
+                                break;
+                            }
+
+                            // For a USB4 host, at least one router needs a DP IN adapter; a
+                            // product that is not a host passes this check.
+                            if(!hostHasDpIn)
+                            {
+                                if(IsUsb4Host(validatable, null, doNotUse))
+                                {
+                                    var dpIn    = (VIFFieldNumeric) router.Validatables[new ValidatableId(VIFId.USB4_Num_DP_IN_Adapters)];
+
+                                    if(dpIn.IsRequired(false) && !dpIn.IsEmpty() && dpIn.NumericValue > 0L)
+                                    {
+                                        hostHasDpIn = true;
+                                    }
+                                }
+                                else
+                                {
+                                    hostHasDpIn = true;
+                                }
+                            }
+                        }
+                    }
+
+                    if(caller != null)
+                    {
+                        caller.AddDiagnosticMessage("A USB4™ Product shall have one or more Routers.", hasRouters, false, false);
+                        caller.AddDiagnosticMessage("No two USB4™ Routers may have the same value for {0}.", uniqueIds, false, false, VIFId.USB4_Router_ID);
+                        caller.AddDiagnosticMessage("A USB4™ Host shall have at least one DP IN adapter.", hostHasDpIn, false, false);
+                    }
+
+                    return hasRouters && hostHasDpIn && uniqueIds;
+                };
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> PcieEndpointCollectionIsValid()
+        {
+            return
+                delegate(ValidatableItem validatable, ValidatableItem caller, DataBundle doNotUse)
+                {
+                    var dataBundles     = (DataBundleCollection) validatable;
+
+                    // The endpoint count field must equal the number of endpoint bundles.
+                    bool valid          = ((VIFFieldNumeric) GetItem(VIFId.USB4_Num_PCIe_Endpoints, dataBundles.Container)).NumericValue
+                                            == dataBundles.Bundles.Values.Count;
+
+                    string msg          = "The number of PCIe endpoints shall be equal to USB4_Num_PCIe_Endpoints";
+
+                    if(caller != null)
+                    {
+                        caller.AddDiagnosticMessage(msg, valid, false, false);
+                    }
+
+                    return valid;
+                };
+        }
+
+        internal static void SetVoltageFactor(long stype, VIFFieldEdit field)
+        {
+            // PPS supply type (3) uses a 100 step for voltages; all other supply types use 50.
+            if (stype == 3L)
+            {
+                field.Factor    = 100L;
+            }
+            else
+            {
+                field.Factor    = 50L;
+            }
+        }
+
+        internal static bool HasValue(VIFFieldNumeric field)
+        {
+            // The -1 check is already covered by ">= 0"; any negative value counts as having no
+            // value.
+            return   field.NumericValue != -1L && field.NumericValue >= 0L;
+        }
+
+        static bool BothHaveValues(ref MinMaxFields b)
+        {
+            return HasValue(b.min) && HasValue(b.max);
+        }
+
+        static bool OnlyOneHasValue(VIFFieldNumeric field, ref MinMaxFields b)
+        {
+            return HasValue(field) && !BothHaveValues(ref b);
+        }
+
+        static bool SvidModesMinMaxValidate(DependencyGroup group,
+            VIFId isFixed,
+            VIFId min,
+            VIFId max,
+            BundleId svidCollection)
+        {
+            Func<VIFFieldNumeric, bool, string> minAndMaxFormatString =
+                delegate (VIFFieldNumeric isFixedYN, bool isMinField)
+                {
+                    var format  = string.Empty;
+                    if (isFixedYN.NumericValue == 1)
+                    {
+                        format  = string.Format("When {0} is set to YES, then {{0}} shall be equal to {{1}}.",
+                            isFixedYN.Id);
+                    }
+                    else if (isFixedYN.NumericValue == 0)
+                    {
+                        format  = string.Format("When {0} is set to NO, then {{0}} shall be {1} than or equal to {{1}}.",
+                            isFixedYN.Id,
+                            isMinField ? "less" : "greater");
+                    }
+
+                    return format;
+                };
+
+            var fixedYN             = (VIFFieldNumeric) group.Container.Field(isFixed);
+            var minYn               = (VIFFieldNumeric) group.GetValidatableItem(min);
+            var maxYn               = (VIFFieldNumeric) group.GetValidatableItem(max);
+            var svidCollectionField = (DataBundleCollection) group.GetValidatableItem(svidCollection);
+
+            bool minValid           = minYn.IsValid();
+            bool maxValid           = maxYn.IsValid();
+            // A blank max lets min pass, and the reverse for maxRange. When the modes are fixed,
+            // min and max must be equal; otherwise min must not exceed max.
+            bool minRange           =  maxYn.NumericValue == -1
+                                    || (    fixedYN.NumericValue == 1
+                                         && minYn.NumericValue == maxYn.NumericValue)
+                                    || (    fixedYN.NumericValue == 0
+                                         && minYn.NumericValue <= maxYn.NumericValue);
+            bool maxRange           =  minYn.NumericValue == -1
+                                    || (    fixedYN.NumericValue == 1
+                                         && minYn.NumericValue == maxYn.NumericValue)
+                                    || (    fixedYN.NumericValue == 0
+                                         && minYn.NumericValue <= maxYn.NumericValue);
+
+            if(minYn.IsRequired(false))
+            {
+                group.ItemIsValid(minYn.Id, minValid && minRange);
+            }
+
+            // Max must equal the number of bundles in the mode collection unless max is blank.
+            var maxSvidNumber       = maxYn.NumericValue == svidCollectionField.Bundles.Count
+                                        || maxYn.NumericValue == -1;
+
+            if(maxYn.IsRequired(false))
+            {
+                group.ItemIsValid(maxYn.Id, maxValid && maxRange && maxSvidNumber);
+            }
+
+            var svidCollectionHasRange  = maxYn.NumericValue == svidCollectionField.Bundles.Count
+                                            || maxYn.NumericValue == -1;
+            var svidCollectionValid     = svidCollectionField.IsValid() && svidCollectionHasRange;
+
+            if(svidCollectionField.IsRequired(false))
+            {
+                group.ItemIsValid(svidCollectionField.Id, svidCollectionValid);
+            }
+
+            string tryFormatStr  = "{0} shall be equal to the number of {1}s in {2}.";
+            if(minYn.IsRequired(false))
+            {
+                minYn.AddDiagnosticMessage(
+                    minAndMaxFormatString(fixedYN, true),
+                    minRange,
+                    false,
+                    false,
+                    minYn, maxYn);
+            }
+            if(maxYn.IsRequired(false))
+            {
+                maxYn.AddDiagnosticMessage(
+                    minAndMaxFormatString(fixedYN, false),
+                    maxRange,
+                    false,
+                    false,
+                    maxYn, minYn);
+                maxYn.AddDiagnosticMessage(
+                    tryFormatStr,
+                    maxSvidNumber,
+                    false,
+                    false,
+                    maxYn, svidCollectionField.IdString(), svidCollectionField);
+            }
+            if (svidCollectionField.IsRequired(false))
+            {
+                svidCollectionField.AddDiagnosticMessage(
+                    tryFormatStr,
+                    svidCollectionHasRange,
+                    false,
+                    false,
+                    maxYn, svidCollectionField.IdString(), svidCollectionField);
+            }
+
+            return group.ItemIsValid(new ValidatableId(min))
+                && group.ItemIsValid(new ValidatableId(max))
+                && group.ItemIsValid(new ValidatableId(svidCollection));
+        }
+
+        static void SvidModesMinMaxUpdate(ValidatableId id, DependencyGroup group, VIFId isFixed, VIFId min, VIFId max, BundleId svidCollection)
+        {
+            var fixedYN             = GetItem(new ValidatableId(isFixed), group.Container)
+                                            as VIFFieldCombo;
+            var svidCollectionField = (DataBundleCollection) group.GetValidatableItem(svidCollection);
+
+            if (id.FieldId == isFixed)
+            {
+                svidCollectionField.UpdateDisplay();
+            }
+        }
+
+        static Func<DependencyGroup, bool> FieldMatchesCollectionSize(VIFId id, BundleId type)
+        {
+            return
+                delegate(DependencyGroup group)
+                {
+                    var maxYn               = (VIFFieldNumeric) group.GetValidatableItem(id);
+                    var svidCollectionField = (DataBundleCollection) group.GetValidatableItem(type);
+
+                    var maxIdFull           = new ValidatableId(id);
+                    var svidCollectionFull  = new ValidatableId(type);
+
+                    var maxSvidNumberValid  = maxYn.NumericValue == svidCollectionField.Bundles.Count;
+                    var maxSvidNumberRange  = maxSvidNumberValid || maxYn.NumericValue == -1;
+
+                    var svidCollectionRange = maxSvidNumberValid || maxYn.NumericValue == -1;
+
+                    if(maxYn.IsRequired(false))
+                    {
+                        group.ItemIsValid(maxIdFull, maxYn.IsValid() && maxSvidNumberRange);
+                    }
+
+                    if(svidCollectionField.IsRequired(false))
+                    {
+                        group.ItemIsValid(svidCollectionFull, svidCollectionField.IsValid() && svidCollectionRange);
+                    }
+
+                    // Note that we really don't care how the individual checks turn out
+                    var isValid             = group.ItemIsValid(maxIdFull) && group.ItemIsValid(svidCollectionFull);
+
+                    string format  = "{0} shall be equal to the number of {1}s in {2}.";
+
+                    if(maxYn.IsRequired(false))
+                    {
+                        maxYn.AddDiagnosticMessage(
+                            format,
+                            maxSvidNumberRange,
+                            false,
+                            false,
+                            maxYn, svidCollectionField.IdString(), svidCollectionField);
+                    }
+                    if(svidCollectionField.IsRequired(false))
+                    {
+                        svidCollectionField.AddDiagnosticMessage(
+                            format,
+                            svidCollectionRange,
+                            false,
+                            false,
+                            maxYn, svidCollectionField.IdString(), svidCollectionField);
+                    }
+
+                    return isValid;
+                };
+        }
+
+        static Func<DependencyGroup, bool> SvidModesMinMaxValidateFunc(VIFId isFixed, VIFId min, VIFId max, BundleId svidCollection)
+        {
+            return
+                delegate(DependencyGroup group)
+                {
+                    return SvidModesMinMaxValidate(group, isFixed, min, max, svidCollection);
+                };
+        }
+
+        static Action<ValidatableId, DependencyGroup> SvidModesMinMaxUpdateFunc(VIFId isFixed, VIFId min, VIFId max, BundleId svidCollection)
+        {
+            return
+                delegate(ValidatableId id, DependencyGroup group)
+                {
+                    SvidModesMinMaxUpdate(id, group, isFixed, min, max, svidCollection);
+                };
+        }
+
+        /// <summary>
+        /// Forces the field to 1 when the port supports USB4 DFP.
+        /// </summary>
+        static Action<ValidatableItem> RespondsDiscoverIdSopUpdate()
+        {
+            return VIFDefsHelperFunctions.SetIf(
+                IsUsb4DFP,
+                1L);
+        }
+        
+        static void DpAdaptersUpdate(ValidatableId trigger, DependencyGroup group)
+        {
+            VIFFieldNumeric inAdapters   = (VIFFieldNumeric) group.GetValidatableItem(VIFId.USB4_Num_DP_IN_Adapters);
+            VIFFieldNumeric outAdapters  = (VIFFieldNumeric) group.GetValidatableItem(VIFId.USB4_Num_DP_OUT_Adapters);
+
+            VIFDefsHelperFunctions.Set(inAdapters.NumericValue, false);
+            var setOutAdapters          = VIFDefsHelperFunctions.SetIf(
+                                            outAdapters,
+                                            new List<ConditionalUpdate<long>>
+                                            {
+                                                new ConditionalUpdate<long>(
+                                                    IsUsb4Hub,
+                                                    VIFDefsHelperFunctions.Min(1)),
+                                                new ConditionalUpdate<long>(
+                                                    VIFDefsHelperFunctions.AlwaysTrue,
+                                                    VIFDefsHelperFunctions.Min(0))
+                                            });
+
+            // As with the other update handlers, nothing is forced when the user edited one of the
+            // two adapter counts.
+            if( trigger.FieldId != VIFId.USB4_Num_DP_IN_Adapters
+                && trigger.FieldId != VIFId.USB4_Num_DP_OUT_Adapters)
+            {
+                if (group.ItemIsRequired(new ValidatableId(VIFId.USB4_Num_DP_IN_Adapters)))
+                {
+                    setOutAdapters((VIFField) group.GetValidatableItem(VIFId.USB4_Num_DP_IN_Adapters));
+                }
+
+                if (group.ItemIsRequired(new ValidatableId(VIFId.USB4_Num_DP_OUT_Adapters)))
+                {
+                    setOutAdapters((VIFField) group.GetValidatableItem(VIFId.USB4_Num_DP_OUT_Adapters));
+                }
+            }
+        }
+
+        static bool DpAdaptersValidate(DependencyGroup group)
+        {
+            VIFFieldNumeric inAdapters   = (VIFFieldNumeric) group.GetValidatableItem(VIFId.USB4_Num_DP_IN_Adapters);
+            VIFFieldNumeric outAdapters  = (VIFFieldNumeric) group.GetValidatableItem(VIFId.USB4_Num_DP_OUT_Adapters);
+
+            string msg      = string.Empty;
+            var inValid     = inAdapters.IsValid();
+            var outValid    = outAdapters.IsValid();
+            var inProd      = true;
+            var outProd     = true;
+
+            // The rule applies only to a USB4 peripheral with DP tunneling on its UFP in this
+            // router.
+            if( IsUsb4Peripheral(inAdapters, null, inAdapters.Container)
+                && VIFDefsHelperFunctions.GreaterThan(
+                    PortsInRouterCount(
+                        VIFDefsHelperFunctions.And(
+                            IsUsb4UFP,
+                            VIFDefsHelperFunctions.IsEqual(VIFId.USB4_DP_Tunneling_Supported, 1)),
+                        1),
+                    0)
+                    (inAdapters,
+                        null,
+                        inAdapters.Container))
+            {
+                msg     = string.Format(
+                            "A USB4 Peripheral that supports DP Tunneling "
+                                + "shall have at least one DP Adapter (either IN or OUT or both).");
+
+                // Blank or unrequired adapter counts are taken as 0; the sum of IN and OUT must be
+                // positive.
+                var inVal   = inAdapters.IsRequired(false) && !inAdapters.IsEmpty() ? inAdapters.NumericValue : 0;
+                var outVal  = outAdapters.IsRequired(false) && !outAdapters.IsEmpty() ? outAdapters.NumericValue : 0;
+
+                var sum     = inVal + outVal;
+
+                if(inAdapters.IsRequired(false))
+                {
+                    inProd  = sum > 0;
+                }
+
+                if(outAdapters.IsRequired(false))
+                {
+                    outProd = sum > 0;
+                }
+            }
+
+            if(inAdapters.IsRequired(false))
+            {
+                group.ItemIsValid(inAdapters.Id, inValid && inProd);
+            }
+
+            if(outAdapters.IsRequired(false))
+            {
+                group.ItemIsValid(outAdapters.Id, outValid && outProd);
+            }
+
+            var isValid = group.ItemIsValid(inAdapters.Id)
+                            && group.ItemIsValid(outAdapters.Id);
+
+            if(!string.IsNullOrEmpty(msg))
+            {
+                if(inAdapters.IsRequired(false))
+                {
+                    inAdapters.AddDiagnosticMessage(msg, inProd, false, false, inAdapters, outAdapters);
+                }
+
+                if(outAdapters.IsRequired(false))
+                {
+                    outAdapters.AddDiagnosticMessage(msg, outProd, false, false, outAdapters, inAdapters);
+                }
+            }
+
+            return isValid;
+        }
+
+        static bool CaptiveOrSourcesVconnValidate(DependencyGroup group)
+        {
+            VIFFieldNumeric captive = (VIFFieldNumeric) group.GetValidatableItem(VIFId.Captive_Cable);
+            VIFFieldNumeric sources = (VIFFieldNumeric) group.GetValidatableItem(VIFId.Type_C_Sources_VCONN);
+
+            bool captiveValid       = captive.IsValid();
+            bool sourcesValid       = sources.IsValid();
+
+            // Captive cable and sourcing VCONN may not both be YES.
+            bool validCaptive       = captive.NumericValue != 1 || sources.NumericValue != 1;
+            bool validSources       = captive.NumericValue != 1 || sources.NumericValue != 1;
+
+            if(captive.IsRequired(false))
+            {
+                group.ItemIsValid(captive.Id, captiveValid && validCaptive);
+            }
+
+            if(sources.IsRequired(false))
+            {
+                group.ItemIsValid(sources.Id, sourcesValid && validSources);
+            }
+
+            // When one field is not required, the result comes from the other field alone and no
+            // diagnostic is added.
+            if (!captive.IsRequired(false))
+            {
+                return group.ItemIsValid(sources.Id);
+            }
+
+            if (!sources.IsRequired(false))
+            {
+                return group.ItemIsValid(captive.Id);
+            }
+
+            bool isValid            = group.ItemIsValid(captive.Id)
+                                        && group.ItemIsValid(sources.Id);
+
+            var format  = "{0} and {1} cannot both be set to YES.";
+            if(captive.IsRequired(false))
+            {
+                captive.AddDiagnosticMessage(format, validCaptive, false, false, captive, sources);
+            }
+
+            if(sources.IsRequired(false))
+            {
+                sources.AddDiagnosticMessage(format, validSources, false, false, sources, captive);
+            }
+
+            return isValid;
+        }
+
+        static void CaptiveOrSourcesVconnUpdate(ValidatableId trigger, DependencyGroup group)
+        {
+            VIFFieldCombo captive       = (VIFFieldCombo) group.GetValidatableItem(VIFId.Captive_Cable);
+            captive.ResetOptions();
+
+            VIFFieldCombo sources       = (VIFFieldCombo) group.GetValidatableItem(VIFId.Type_C_Sources_VCONN);
+            sources.ResetOptions();
+
+            var pdType              = (VIFFieldNumeric) GetItem(VIFId.PD_Port_Type, group.Container);
+
+            // An eMarker (PD port type 5) must be a captive cable and must not source VCONN.
+            if(pdType.NumericValue == 5L)
+            {
+                captive.SetOptions(new List<long>{ 1L });
+                if(sources.IsRequired(false))
+                {
+                    sources.SetOptions(new List<long>{ 0L });
+                }
+            }
+            else
+            {
+                if(sources.IsRequired(false))
+                {
+                    VIFDefsHelperFunctions.SetIf(
+                        sources,
+                        VIFDefsHelperFunctions.IsEqual(VIFId.VCONN_Swap_To_On_Supported, 1),
+                        1L
+                    )(sources);
+
+                    // Once VCONN sourcing is fixed at YES, the captive cable option is limited to
+                    // NO.
+                    if(sources.IsFullyConstrained && sources.NumericValue == 1)
+                    {
+                        captive.SetOptions(new List<long>{ 0L });
+                    }
+                }
+            }
+        }
+
+        static Action<ValidatableId, DependencyGroup> PdoMinMaxVoltageUpdate(
+            VIFId supplyTypeId, VIFId minId, VIFId maxId)
+        {
+            return
+                delegate(ValidatableId trigger, DependencyGroup group)
+                {
+                    var supplyType  = GetItem(supplyTypeId, group.Container) as VIFFieldCombo;
+                    var min         = (VIFFieldEdit) group.GetValidatableItem(minId);
+                    var max         = (VIFFieldEdit) group.GetValidatableItem(maxId);
+
+                    if(min.IsRequired(false))
+                    {
+                        SetVoltageFactor(supplyType.NumericValue, min);
+                    }
+
+                    if(max.IsRequired(false))
+                    {
+                        SetVoltageFactor(supplyType.NumericValue, max);
+                    }
+                };
+        }
+
+        static Func<DependencyGroup, bool> PdoMinMaxVoltageValidate(
+            VIFId minId, VIFId maxId)
+        {
+            return
+                delegate(DependencyGroup group)
+                {
+                    MinMaxFields b;
+                    b.min         = (VIFFieldEdit) group.GetValidatableItem(minId);
+                    b.max         = (VIFFieldEdit) group.GetValidatableItem(maxId);
+
+                    var minValid    = b.min.IsValid();
+                    var maxValid    = b.max.IsValid();
+
+                    // Integer division by each field's Factor compares the values in step units;
+                    // with Factor 50, 5000 and 5049 both give 100, so they count as equal and fail
+                    // the "strictly less" test.
+                    var ascOrder    =     b.min.NumericValue / b.min.Factor
+                                        < b.max.NumericValue / b.max.Factor;
+
+                    // The message flags are true when both fields have values in ascending order,
+                    // when only one field has a value, or when the field is blank, so the
+                    // diagnostic shows as satisfied in those cases.
+                    var minErr      =      BothHaveValues(ref b) && ascOrder
+                                        || OnlyOneHasValue(b.min, ref b)
+                                        || b.min.NumericValue == -1L;
+                    var maxErr      =      BothHaveValues(ref b) && ascOrder
+                                        || OnlyOneHasValue(b.max, ref b)
+                                        || b.max.NumericValue == -1L;                    
+
+                    if(b.min.IsRequired(false))
+                    {
+                        // Validity requires ascending order unless the other field is blank (-1).
+                        group.ItemIsValid(b.min.Id, minValid && (ascOrder || b.max.NumericValue == -1L));
+                    }
+
+                    if(b.max.IsRequired(false))
+                    {
+                        group.ItemIsValid(b.max.Id, maxValid && (ascOrder || b.min.NumericValue == -1L));
+                    }
+
+                    var result      = group.ItemIsValid(b.min.Id) && group.ItemIsValid(b.max.Id);
+                    if(b.min.IsRequired(false))
+                    {
+                        b.min.AddDiagnosticMessage("{0} shall be strictly less than {1}.", minErr, false, false, b.min, b.max);
+                    }
+
+                    if(b.max.IsRequired(false))
+                    {
+                        b.max.AddDiagnosticMessage("{0} shall be strictly greater than {1}.", maxErr, false, false, b.max, b.min);        
+                    }
+
+                    return result;
+                };
+        }
+
+        /// <summary>
+        /// Replaces illegal file name characters with '-'
+        /// </summary>
+        public static string SanitizeFileName(string rawName)
+        {
+            // Each bad character is replaced one-for-one by '-', so "a/b:c" becomes "a-b-c"; an
+            // empty input gives an empty string.
+            string[] s  = rawName.Split(BadFileNameChars);
+            string  val = "";
+            bool isFirst = true;
+            foreach (var substring in s)
+            {
+                if(!isFirst)
+                {
+                    val += "-";
+                }
+
+                isFirst = false;
+                val += substring;
+            }
+            return val;
+        }
+
+        static bool CanGenerateDefaultComponentName(DataBundle dataBundle)
+        {
+            if(dataBundle == null)
+            {
+                return false;
+            }
+
+            if(!string.IsNullOrEmpty(dataBundle.VIF.Vendor_Name))
+            {
+                return true;
+            }
+
+            if(!string.IsNullOrEmpty(dataBundle.VIF.Model_Part_Number))
+            {
+                return true;
+            }
+
+            if(!string.IsNullOrEmpty(dataBundle.VIF.Product_Revision))
+            {
+                return true;
+            }
+
+            if(!string.IsNullOrEmpty(dataBundle.VIF.TID))
+            {
+                return true;
+            }
+
+            if(dataBundle.Validatables.ContainsKey(new ValidatableId(VIFId.Port_Label)))
+            {
+                return true;
+            }
+
+            return false;
+        }
+
+        public static string GenerateDefaultComponentName(
+            ComponentBundle dataBundle,
+            DefaultNameOnEmpty emptyName,
+            IncludePortLabelInDefaultName includePortLabel = IncludePortLabelInDefaultName.No)
+        {
+            if (!CanGenerateDefaultComponentName(dataBundle))
+            {
+                return null;
+            }
+
+            // A name is built whenever any one of vendor name, part number, revision, TID or a
+            // Port_Label field exists; when all five strings concatenate to empty, the caller's
+            // DefaultNameOnEmpty choice decides the result instead.
+            if ((dataBundle.VIF.Vendor_Name
+                        + dataBundle.VIF.Model_Part_Number
+                        + dataBundle.VIF.Product_Revision
+                        + dataBundle.VIF.TID
+                        + dataBundle.PortLabel
+                        ) == "")
+            {
+                switch (emptyName)
+                {
+                    case DefaultNameOnEmpty.Empty:
+                        return "";
+                    case DefaultNameOnEmpty.Display:
+                        return "<New VIF Component>";
+                    case DefaultNameOnEmpty.FileName:
+                        return "Unnamed_Component";
+                }
+            }
+
+            // Parts are joined with "__" even when a part is empty, so vendor "Acme" with nothing
+            // else gives "Acme______"; the result then passes through SanitizeFileName.
+            string ret  = dataBundle.VIF.Vendor_Name    + "__" +
+                          dataBundle.VIF.Model_Part_Number
+                                                        + "__" +
+                          dataBundle.VIF.Product_Revision
+                                                        + "__" +
+                          dataBundle.VIF.TID;
+
+            // The port label is appended only when includePortLabel is No, and only if the label
+            // is non-empty.
+            if(includePortLabel == IncludePortLabelInDefaultName.No)
+            {
+                if(!string.IsNullOrEmpty(dataBundle.PortLabel))
+                {
+                    ret += "__" + dataBundle.PortLabel;
+                }
+            }
+
+            return SanitizeFileName(ret);
+        }
+
+        public static void SwitchToComponent(int index)
+        {
+            // An empty list sets the index to -1 and attaches nothing.
+            if (ComponentList.Count == 0)
+            {
+                ComponentIndex = -1;
+                return;
+            }
+
+            // Detaches the old component before the index is checked, so an out-of-range index
+            // leaves no component attached.
+            if (ComponentIndex >= 0 && ComponentIndex < ComponentList.Count)
+            {
+                ComponentList[ComponentIndex].DetatchUI();
+            }
+            if (index < 0 || index >= ComponentList.Count)
+            {
+                return;
+            }
+            ComponentIndex = index;
+
+            foreach(var kvp in ComponentList[ComponentIndex].Validatables)
+            {
+                // Fields that are not component-level are pointed at the selected component.
+                if(!kvp.Value.ComponentLevel)
+                {
+                    kvp.Value.Container = ComponentList[ComponentIndex];
+                }
+            }
+
+            // Attach the component-level UI components to the selected component
+            ComponentList[ComponentIndex].AttachUI(ComponentDataBundleSchema);
+            VIFTabControl.AttachComponent(ComponentList[ComponentIndex]);
+
+            StayHereOrGoToFirstVisibleItem(ComponentIndex);
+        }
+
+        public static void StayHereOrGoToFirstVisibleItem(int index)
+        {
+            VIFTabControl.StayHereOrGoToFirstVisibleItem(index);
+        }
+
+        public static void GotoFirstVisibleItem(int index)
+        {
+            VIFTabControl.GotoFirstVisibleItem(index);
+        }
+
+        private static class CableProductTypeState
+        {
+            /// <summary>
+            /// Both lists share keys 1 to 7; the active list replaces key 8 and adds keys 9 and 10.
+            /// </summary>
+            public static SortedList<long, string> PassiveCableLatencyList = new SortedList<long, string>()
+            {
+                { 1L, "<10ns" },
+                { 2L, "10ns - 20ns" },
+                { 3L, "20ns - 30ns" },
+                { 4L, "30ns - 40ns" },
+                { 5L, "40ns - 50ns" },
+                { 6L, "50ns - 60ns" },
+                { 7L, "60ns - 70ns" },
+                { 8L, "> 70ns" }
+            };
+
+            public static SortedList<long, string> ActiveCableLatencyList = new SortedList<long, string>()
+            {
+                { 1L, "<10ns" },
+                { 2L, "10ns - 20ns" },
+                { 3L, "20ns - 30ns" },
+                { 4L, "30ns - 40ns" },
+                { 5L, "40ns - 50ns" },
+                { 6L, "50ns - 60ns" },
+                { 7L, "60ns - 70ns" },
+                { 8L, "1000ns" },
+                { 9L, "2000ns" },
+                { 10L, "3000ns" }
+            };
+
+            public static long PreviousValue = -1L;
+            public static long CurrentValue = -1L;
+            public static bool Loading = false;
+        }
+
+        private static void CableProductTypeUpdate(ValidatableItem field)
+        {
+            // PreviousValue and CurrentValue are static and shared by all components.
+            CableProductTypeState.PreviousValue = CableProductTypeState.CurrentValue;
+
+            var container   = field.Container;
+            // An eMarker is limited to product type option 6; a cable gets option 3 or 4; other
+            // cases leave the options unchanged.
+            if(((VIFFieldNumeric) container.Field(VIFId.PD_Port_Type)).NumericValue == 5)
+            {
+                ((VIFFieldCombo) container.Field(VIFId.Product_Type)).SetOptions(new List<long> { 6 });
+            }
+            else if(field.Container.VIF.VIF_Product_Type == 1L)
+            {   // We're configuring a cable -- choose passive (3) or active (4).
+                ((VIFFieldCombo) container.Field(VIFId.Product_Type)).SetOptions(new List<long> { 3L, 4L });
+            }
+            // If we're configuring a port, the value will be set to "n/a"...
+
+            CableProductTypeState.CurrentValue = ((VIFFieldNumeric) container.Field(VIFId.Product_Type)).NumericValue;
+        }
+
+        private static void CableProductTypeOnLoad(ValidatableItem field)
+        {
+            // Loading is cleared by CableLatencyUpdate, so that update must run after this.
+            CableProductTypeState.Loading = true;
+
+            var dataBundle          = field.Container;
+            var productTypeField    = (VIFFieldNumeric) dataBundle.Field(VIFId.Product_Type);
+            var latencyField        = (VIFFieldCombo) dataBundle.Field(VIFId.Cable_Latency);
+            var productType         = productTypeField.NumericValue;
+
+            // Restores the latency list that matches the loaded product type, keeping the value
+            // read from the file.
+            if(productType == 3L)   // passive
+            {
+                latencyField.ReplaceOptions(
+                     CableProductTypeState.PassiveCableLatencyList,
+                     latencyField.RawValueFromVif);
+            }
+            else if(productType == 4L)  // active
+            {
+                latencyField.ReplaceOptions(
+                    CableProductTypeState.ActiveCableLatencyList,
+                    latencyField.RawValueFromVif);
+            }
+
+            CableProductTypeState.CurrentValue = productType;
+        }
+
+        private static void CableLatencyUpdate(ValidatableItem field)
+        {
+            DataBundle container        = field.Container;
+            var cableLatencyField		= (VIFFieldCombo)       container.Field(VIFId.Cable_Latency);
+            var cableProductTypeField   = (VIFFieldNumeric)     container.Field(VIFId.Product_Type);
+
+            // Keeps the current latency only when the product type is unchanged or loading is in
+            // progress; otherwise -1 clears the selection, so a value from the other latency list
+            // is not kept.
+            long currentValue           = CableProductTypeState.CurrentValue == cableProductTypeField.NumericValue ||
+                                          CableProductTypeState.Loading
+                                             ? cableLatencyField.NumericValue
+                                             : -1L;
+
+            // Hack: to keep the cableLatencyField from diagnosing itself as invalid
+            // when its options may diagnose valid in the future, be sure to let it keep its current
+            // HasBeenValidated flag.
+
+            bool hasBeenValidated       = container.Field(VIFId.Cable_Latency).HasBeenValidated;
+
+            // At this point, the cable latency field has only "n/a" in its options dictionary.
+
+            if(cableProductTypeField.NumericValue == 3L)
+            {   // Passive Cable
+                
+                cableLatencyField.ReplaceOptions(
+                    CableProductTypeState.PassiveCableLatencyList,
+                        currentValue);
+            }
+            else if(cableProductTypeField.NumericValue == 4L)
+            {   // Active Cable
+                cableLatencyField.ReplaceOptions(
+                    CableProductTypeState.ActiveCableLatencyList,
+                        currentValue);
+
+            }
+
+            CableProductTypeState.PreviousValue   = CableProductTypeState.CurrentValue;
+            CableProductTypeState.CurrentValue    = cableProductTypeField.NumericValue;
+
+            // Restores the flag saved before ReplaceOptions so the update does not change the
+            // field's validation state.
+            cableLatencyField.HasBeenValidated    = hasBeenValidated;
+            CableProductTypeState.Loading        = false;
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsPortWithPD
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                             .And(
+                                VIFDefsHelperFunctions.VifProductTypeEqual(0L),
+                                VIFDefsHelperFunctions.IsEqual(VIFId.USB_PD_Support, 1));
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsNonEMarkerPortWithPD
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                             .And(
+                                  IsPortWithPD,
+                                  VIFDefsHelperFunctions.Unequal(VIFId.PD_Port_Type, 5L));
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsTypeC
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                            .IsEqual(VIFId.Connector_Type, 2);
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsUsb4Port
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                            .And(
+                                VIFDefsHelperFunctions.VifProductTypeEqual(0L),
+                                VIFDefsHelperFunctions.IsEqual(VIFId.USB4_Supported, 1));
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsUsb4DFPOnly
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                            .And(
+                                IsUsb4DFP,
+                                VIFDefsHelperFunctions.Not(IsUsb4UFP));
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsUsb4UFPOnly
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                            .And(
+                                IsUsb4UFP,
+                                VIFDefsHelperFunctions.Not(IsUsb4DFP));
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsUsb4DualRole
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                            .And(
+                                IsUsb4UFP,
+                                IsUsb4DFP);
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsUsb4DFP
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                            .IsEqual(VIFId.USB4_DFP_Supported, 1);
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsUsb4UFP
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                            .IsEqual(VIFId.USB4_UFP_Supported, 1);
+            }
+        }
+
+        /// <summary>
+        /// A USB4 port that supports neither DFP nor UFP.
+        /// </summary>
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsUsb4BadPort
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                            .And(
+                                IsUsb4Port,
+                                VIFDefsHelperFunctions.Not(IsUsb4DFP),
+                                VIFDefsHelperFunctions.Not(IsUsb4UFP));
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> Usb4HasDFP
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                             .DataBundleCountGreaterThan(
+                                IsUsb4DFP,
+                                0L,
+                                1L,
+                                BundleId.Component,
+                                true,
+                                "USB4 DFPs");
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> Usb4HasDFPOnly
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                             .DataBundleCountGreaterThan(
+                                IsUsb4DFPOnly,
+                                0L,
+                                1L,
+                                BundleId.Component,
+                                true,
+                                "USB4 UFPs");
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> Usb4HasUFP
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                             .DataBundleCountGreaterThan(
+                                IsUsb4UFP,
+                                0L,
+                                1L,
+                                BundleId.Component,
+                                true,
+                                "USB4 UFPs");
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> Usb4HasUFPOnly
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                            .DataBundleCountGreaterThan(
+                                IsUsb4UFPOnly,
+                                0L,
+                                1L,
+                                BundleId.Component,
+                                true,
+                                "USB4 UFPs");
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> Usb4HasDualRole
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                            .DataBundleCountGreaterThan(
+                                IsUsb4DualRole,
+                                0L,
+                                1L,
+                                BundleId.Component,
+                                true,
+                                "USB4 DRDs");
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> Usb4HasBadPort
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                            .DataBundleCountGreaterThan(
+                                IsUsb4BadPort,
+                                0L,
+                                1L,
+                                BundleId.Component,
+                                true,
+                                "Bad USB4 Ports");
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> Usb4HasSingleUFPOnly
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                            .DataBundleCountEqual(
+                                IsUsb4UFPOnly,
+                                1L,
+                                1L,
+                                BundleId.Component,
+                                true,
+                                "USB4 UFPs");
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsUsb4Product
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                             .DataBundleCountGreaterThan(
+                                IsUsb4Port,
+                                0L,
+                                1L,
+                                BundleId.Component,
+                                true,
+                                "USB4 ports");
+            }
+        }
+
+        /// <summary>
+        /// A host has at least one DFP, no UFP-only port and no port that is neither DFP nor UFP.
+        /// </summary>
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsUsb4Host
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                            .And(
+                                Usb4HasDFP,
+                                VIFDefsHelperFunctions.Not(Usb4HasUFPOnly),
+                                VIFDefsHelperFunctions.Not(Usb4HasBadPort));
+            }
+        }
+
+        /// <summary>
+        /// A hub has exactly one UFP-only port, at least one DFP-only port, no dual-role port and
+        /// no bad port.
+        /// </summary>
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsUsb4Hub
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                            .And(
+                                Usb4HasSingleUFPOnly,
+                                Usb4HasDFPOnly,
+                                VIFDefsHelperFunctions.Not(Usb4HasDualRole),
+                                VIFDefsHelperFunctions.Not(Usb4HasBadPort));
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsUsb4Dock
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                            .And(
+                                IsUsb4Hub,
+                                VIFDefsHelperFunctions.IsEqual(VIFId.USB4_Dock, 1));
+            }
+        }
+
+        /// <summary>
+        /// A peripheral has exactly one UFP-only port, no DFP port and no bad port.
+        /// </summary>
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsUsb4Peripheral
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                            .And(
+                                Usb4HasSingleUFPOnly,
+                                VIFDefsHelperFunctions.Not(Usb4HasDFP),
+                                VIFDefsHelperFunctions.Not(Usb4HasBadPort));
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsUsb4GoodProduct
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                            .Or(
+                                IsUsb4Host,
+                                IsUsb4Hub,
+                                IsUsb4Peripheral);
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsUsb4BadProduct
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                             .And(
+                                IsUsb4Product,
+                                VIFDefsHelperFunctions.Not(IsUsb4GoodProduct));
+            }
+        }
+
+
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> ValidTypeCStateMachine
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                            .IsValid(VIFId.Type_C_State_Machine);
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsPD3
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                            .IsEqual(VIFId.PD_Specification_Revision, 2);
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsCable
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                            .VifProductTypeEqual(1L);
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsCableOrEMarker
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                        .Or(IsCable,
+                            VIFDefsHelperFunctions.IsEqual(VIFId.PD_Port_Type, 5));
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> TypeCDeviceOnly
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                        .And(
+                            VIFDefsHelperFunctions.IsEqual(VIFId.Type_C_Can_Act_As_Device, 1),
+                            VIFDefsHelperFunctions.IsEqual(VIFId.Type_C_Can_Act_As_Host, 0));
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> TypeCHostOnly
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                        .And(
+                            VIFDefsHelperFunctions.IsEqual(VIFId.Type_C_Can_Act_As_Host, 1),
+                            VIFDefsHelperFunctions.IsEqual(VIFId.Type_C_Can_Act_As_Device, 0));
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> CanProvidePower
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                            .Or(VIFDefsHelperFunctions.IsOneOf( VIFId.Connector_Type,
+                                                                new long[] { 0, 3 }),
+                                VIFDefsHelperFunctions.IsOneOf( VIFId.Type_C_State_Machine,
+                                                                new long[] { 0, 2 }));
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> PdDualRole
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                            .IsOneOf(   VIFId.PD_Port_Type,
+                                        new long[] { 1, 2, 4 });
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> CanBeUsbHost
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                            .Or(VIFDefsHelperFunctions.IsOneOf(VIFId.Connector_Type,
+                                                               new long[] { 0,3 }),
+                                VIFDefsHelperFunctions.IsEqual(VIFId.Type_C_Can_Act_As_Host, 1));
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsUsbHost
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                        .And(CanBeUsbHost,
+                             VIFDefsHelperFunctions.IsEqual(VIFId.Host_Supports_USB_Data, 1L));
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsUsbDevice
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                        .And(VIFDefsHelperFunctions.Or(
+                                VIFDefsHelperFunctions.IsOneOf(VIFId.Connector_Type, new long[] { 1L, 3L}),
+                                VIFDefsHelperFunctions.IsEqual(VIFId.Type_C_Can_Act_As_Device, 1L)),
+                                VIFDefsHelperFunctions.Unequal(VIFId.Host_Is_Embedded, 1L));
+            }
+        }
+
+        /// <summary>
+        /// A port is device-only when it is Type-C set to device YES and host NO, or when
+        /// Connector_Type is 1.
+        /// </summary>
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsDeviceOnlyPort
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                        .Or(
+                            TypeCDeviceOnly,            // If a Type-C port may only act as device
+                            VIFDefsHelperFunctions.IsEqual(VIFId.Connector_Type, 1L));   // Or if it's a Micro-B port
+            }
+        }
+
+        /// <summary>
+        /// With an embedded host, no port may be device-only.
+        /// </summary>
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> EmbeddedUsbHostHasNoDevicePorts
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                        .And(
+                            VIFDefsHelperFunctions
+                                .DataBundleCountGreaterThan(
+                                    VIFDefsHelperFunctions.IsEqual(VIFId.Host_Is_Embedded, 1L),
+                                    0L,
+                                    1L,
+                                    BundleId.Component,
+                                    true,
+                                    "where {0} is Set", VIFId.Host_Is_Embedded),
+                            VIFDefsHelperFunctions
+                                .DataBundleCountEqual(
+                                    IsDeviceOnlyPort,
+                                    0L,
+                                    1L,
+                                    BundleId.Component,
+                                    true,
+                                    "which are USB Devices"));
+            }
+        }
+
+        /// <summary>
+        /// Without an embedded host, at most one port may be device-only.
+        /// </summary>
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> UsbDataDeviceHasOneDevicePort
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                        .And(
+                            VIFDefsHelperFunctions
+                                .DataBundleCountEqual(
+                                    VIFDefsHelperFunctions.IsEqual(VIFId.Host_Is_Embedded, 1L),
+                                    0L,
+                                    1L,
+                                    BundleId.Component,
+                                    true,
+                                    "where {0} is Set", VIFId.Host_Is_Embedded),
+                            VIFDefsHelperFunctions
+                                .DataBundleCountLessThan(
+                                    IsDeviceOnlyPort,
+                                    2L,
+                                    1L,
+                                    BundleId.Component,
+                                    true,
+                                    "which are USB Devices"));
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> UsbDataProductHasCorrectNumberOfDevicePorts
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                        .Or("A USB Data Device may have at most one port that may act as a device.\n"
+                            + "If the Device is an embedded host (Host_Is_Embedded is set to YES), then "
+                            + "it may not have any ports that may act as a device.",
+                                EmbeddedUsbHostHasNoDevicePorts,
+                                UsbDataDeviceHasOneDevicePort);
+            }
+        }
+
+        /// <summary>
+        /// PD_Port_Type 3 is a source only and 0 a sink only; 1, 2 and 4 are both.
+        /// </summary>
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsPdSource
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                        .IsOneOf(
+                            VIFId.PD_Port_Type,
+                            new long[] { 1L, 2L, 3L, 4L });
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsPdSink
+        {
+            get
+            {
+                return VIFDefsHelperFunctions
+                        .IsOneOf(
+                            VIFId.PD_Port_Type,
+                            new long[] { 0L, 1L, 2L, 4L });
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> RespondsDiscoverIdSop
+        {
+            get
+            {
+                return VIFDefsHelperFunctions.Or(
+                    VIFDefsHelperFunctions.IsEqual(
+                        VIFId.Responds_To_Discov_SOP_UFP, 1),
+                    VIFDefsHelperFunctions.IsEqual(
+                        VIFId.Responds_To_Discov_SOP_DFP, 1));
+            }
+        }
+
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> IsAma
+        {
+            get
+            {
+                return VIFDefsHelperFunctions.IsEqual(
+                            VIFId.Product_Type_UFP_SOP, 5);
+            }
+        }
+
+        static void UvThresholdValueTypeMaxCalc(ValidatableItem field)
+        {
+            var v               = (VIFFieldEdit) FindFieldById(VIFId.Src_PDO_Voltage, field.Container);
+            var threshold       = (VIFFieldEdit) field;
+
+            // Maximum undervoltage threshold is 95% of the PDO voltage, using integer division:
+            // 5000 mV gives 4750, 5001 gives 4750.
+            threshold.Max       = (v.NumericValue * 95) / 100;
+            // Keeps Max no lower than Min, so an empty or small voltage never leaves an inverted
+            // range.
+            if (threshold.Max < threshold.Min)
+            {
+                threshold.Max   = threshold.Min;
+            }
+        }
+
+        static void OcThresholdMinCalc(ValidatableItem field)
+        {
+            var current         = (VIFFieldEdit) FindFieldById(VIFId.Src_PDO_Max_Current, field.Container);
+            ((VIFFieldEdit) field).Min  = current.NumericValue;
+        }
+
+        static Func<ValidatableItem, long> PortsInRouterCount(
+            Func<ValidatableItem, ValidatableItem, DataBundle, bool> innerPred = null,
+            long multiplier = 1L)
+        {
+            return
+                delegate(ValidatableItem item)
+                {
+                    const BundleId usb4RouterList   = BundleId.USB4RouterList;
+                    var itemBundleInfo              = BundleInfo.Settings(item.BundleType);
+
+                    // Inside the router list, the router's own USB4_Router_ID is used; elsewhere
+                    // USB4_Router_Index selects the router.
+                    bool includeRouterId            = itemBundleInfo.HasLineage(usb4RouterList);
+                    VIFId indexId                   = VIFId.Unassigned;
+                    if(includeRouterId)
+                    {
+                        indexId                     = VIFId.USB4_Router_ID;
+                    }
+                    else
+                    {
+                        indexId                     = VIFId.USB4_Router_Index;
+                    }
+
+                    var routerIndexField            = (VIFFieldNumeric) GetItem(indexId, item.Container);
+
+                    // Counts components whose USB4_Router_Index equals this router, optionally
+                    // narrowed by innerPred.
+                    var innerPredEffective          = VIFDefsHelperFunctions.IsEqual(VIFId.USB4_Router_Index, routerIndexField.NumericValue);
+
+                    var realInnerPred               = innerPred == null ? innerPredEffective : VIFDefsHelperFunctions.And(innerPredEffective, innerPred);
+
+                    const BundleId component        = BundleId.Component;
+                    bool incMgr                     = true;
+                    return 
+                        VIFDefsHelperFunctions.PredicateSum(
+                            VIFDefsHelperFunctions.Incrementer(multiplier),
+                            realInnerPred,
+                            component,
+                            incMgr)(item);
+                };
+        }
+
+        static long CalcActiveParentBundles(
+            ValidatableItem item,
+            Func<ValidatableItem, ValidatableItem, DataBundle, bool> pred = null)
+        {
+            bool active             = item.Container.FullyConstructed;
+            // Subtracts 1 when the container is fully constructed, so the count leaves out its own
+            // bundle.
+            var activeParentBundles = VIFDefsHelperFunctions.ParentCount(pred ?? VIFDefsHelperFunctions.AlwaysTrue, 1L)(item) - (active ? 1L : 0L);
+
+            return activeParentBundles;
+        }
+
+        static Func<ValidatableItem, long> ActiveParentBundles(
+            Func<ValidatableItem, ValidatableItem, DataBundle, bool> pred = null)
+        {
+            return
+                delegate(ValidatableItem item)
+                {
+                    return CalcActiveParentBundles(item, pred == null ? VIFDefsHelperFunctions.AlwaysTrue : pred);
+                };
+        }
+
+
+        /// <summary>
+        /// Returns true, if the field's container has the specified bundle number.
+        /// </summary>
+        static Func<ValidatableItem, ValidatableItem, DataBundle, bool> ContainerIndexIs(int number)
+        {
+            return 
+                delegate(ValidatableItem field, ValidatableItem caller, DataBundle container)
+                {
+                    // Compares the container's bundle number, not its position in the list.
+                    bool match  = field.Container.BundleNumber == number;
+                    if(caller != null)
+                    {
+                        caller.AddDiagnosticMessage(
+                            "Data Bundle Number for container = {0}. (checking for {1})",
+                            match, false, false, field.Container.BundleNumber, number);
+                    }
+
+                    return match;
+                };
+        }
+
+        public static void UpdateFromUutDeviceType(VIF vif)
+        {
+            // Only fills in the product type when it is still unset (-1).
+            if(vif.VIF_Product_Type != -1L)
+            {
+                return;
+            }
+
+            ObsoleteVifFields field;
+            if(!ObsoleteFieldValues.TryGetValue(ObsoleteVIFId.UUT_Device_Type, out field))
+            {
+                return;
+            }
+
+            if(field.NumericValue == -1L)
+            {
+                return;
+            }
+
+            // Obsolete device types above 6 are not mapped; type 5 maps to a cable (1) and 0 to 6
+            // otherwise map to a port (0).
+            if(field.NumericValue > 6L)
+            {
+                return;
+            }
+
+            vif.SetVifProductType(
+                    field.NumericValue == 5L
+                    ? 1     // Cable
+                    : 0);   // Port
+        }
+
+        static void OnLoadConnectorType(ValidatableItem field)
+        {
+            VIFFieldCombo cable     = (VIFFieldCombo) field;
+
+            ObsoleteVifFields dt;
+            if(ObsoleteFieldValues.TryGetValue(ObsoleteVIFId.UUT_Device_Type, out dt))
+            {
+                // Any known obsolete device type other than 5 forces Connector_Type to 2.
+                if(dt.NumericValue != -1L && dt.NumericValue != 5L)
+                {
+                    cable.NumericValue = 2L;
+                }
+            }
+        }
+
+        static void OnLoadUsbPdSupport(ValidatableItem field)
+        {
+            VIFFieldCombo usbPd     = (VIFFieldCombo) field;
+
+            ObsoleteVifFields dt;
+            if(ObsoleteFieldValues.TryGetValue(ObsoleteVIFId.UUT_Device_Type, out dt))
+            {
+                if(dt.NumericValue != -1L)
+                {
+                    // Obsolete device type 6 means no USB PD; every other set type means PD is
+                    // supported.
+                    if(dt.NumericValue == 6L)
+                    {
+                        usbPd.NumericValue  = 0L;
+                    }
+                    else
+                    {
+                        usbPd.NumericValue  = 1L;
+                    }
+                }
+            }
+        }
+
+        static void OnLoadPdPortType(ValidatableItem field)
+        {
+            VIFFieldCombo portType     = (VIFFieldCombo) field;
+
+            ObsoleteVifFields dt;
+            if(ObsoleteFieldValues.TryGetValue(ObsoleteVIFId.UUT_Device_Type, out dt))
+            {
+                // Types 5 and 6 have no PD port type equivalent; the other values are copied
+                // directly.
+                if(dt.NumericValue != -1L
+                    && dt.NumericValue != 6L
+                    && dt.NumericValue != 5L)
+                {
+                    portType.NumericValue   = dt.NumericValue;
+                }
+            }
+        }
+
+        static void OnLoadProductTotalSourcePowerMw(ValidatableItem field)
+        {
+            VIFFieldEdit spField            = (VIFFieldEdit) field;
+
+            ObsoleteVifFields totalPwrSrc;
+            if(ObsoleteFieldValues.TryGetValue(ObsoleteVIFId.Product_Total_Source_Power, out totalPwrSrc))
+            {
+                if(totalPwrSrc.NumericValue != -1L)
+                {
+                    // The obsolete field is scaled by 1000 into the milliwatt field, so 45 becomes
+                    // 45000; a value of -1 means unset and is not copied.
+                    spField.RawValueFromVif = totalPwrSrc.NumericValue * 1000L;
+                }
+            }
+
+            // Runs even when no obsolete value was found, so the field is always recalculated from
+            // its raw input.
+            spField.CalcFromRawInput();
+        }
+
+        static Func<VIFId, DataBundle, ValidatableItem, bool> PdPowerAsValidate =
+        (powerAsId, data, caller) =>
+        {
+            var wattField       = (VIFFieldEdit) GetItem(powerAsId, data);
+
+            var milliWatt       = wattField.NumericValue;
+            bool valid          = false;
+
+            // Out-of-range values fail before the multiple check is made.
+            if(milliWatt < wattField.Min || milliWatt > wattField.Max)
+            {
+                valid       = false;
+            }
+            else if(milliWatt <= 10000)
+            {
+                valid       = milliWatt % 500 == 0;
+            }
+            else
+            {
+                valid       = milliWatt % 1000 == 0;
+            }
+
+            if(caller != null)
+            {
+                caller.AddDiagnosticMessage(
+                    "If the value is less than 10000, then it shall be a multiple of 500."
+                        + " If the value is greater than 10000, then it shall be a multiple of 1000.",
+                    valid, true, false, wattField, wattField.NumericValue);
+            }
+
+            return valid;
+        };
+
+        public static string TextOutput(int indentCount, string name, string value, string comment)
+        {
+            string indents      = "";
+            for (int i = 0; i < indentCount; ++i)
+            {
+                indents += "    ";
+            }
+
+            // Pads the name so the value starts at column AlignValueColumn (53); a 20-character
+            // name gets 33 spaces. A name longer than 53 characters makes the count negative and
+            // the string constructor throws.
+            string spaces   = new string(' ', AlignValueColumn - name.Count());
+
+            string str      = name + ":" + spaces + value;
+
+            string sp       = "";
+            if(!string.IsNullOrEmpty(comment))
+            {
+                // The comment is placed at column AlignCommentComment (100), measured without the
+                // indent; if name plus value already passes column 100 the count is negative and
+                // the constructor throws.
+                sp          = new string(' ', 
+                                AlignCommentComment - str.Count()) + "; ";
+            }
+
+            App.Log(
+                string.Format(
+                    "Writing text field {0}, value={1}, comment={2}.",
+                    name, value, comment),
+                LogLevel.DebugHigh,
+                LogMsgBox.NoShow);
+
+            // The indent, four spaces per level, is prepended after alignment, so nested lines
+            // shift right as a whole and keep their relative columns.
+            return indents + str + sp + comment + "\n";
+        }
+    }
+}
