@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using static XmlVifEditor.ApplicationVersion;
-using XmlVifEditorResource = XmlVifEditor.Properties.Resources;
 
 namespace XmlVifEditor
 {
@@ -50,7 +49,7 @@ namespace XmlVifEditor
         public static string DocSpecVersionString { get { return string.Format(SpecFormat, DocSpecificationVersion); } }
 
         // Vendor, name and verision of the application, specified in
-        // VIF\XmlVifEditor\Properties\Resources.resx.
+        // XmlVifEditorResource.resx.
         public static readonly string AppVendor 
             = XmlVifEditorResource.AppVendor;
         public static readonly string AppName 

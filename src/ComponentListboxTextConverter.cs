@@ -25,11 +25,11 @@ namespace XmlVifEditor
             // The format ID chooses the label; only ports show their own label text.
             switch (thisppsVal)
             {
-                case (long)AncillaryFormatID.Port:
+                case Value.PortProduct:
                     return $"Port: {cb.PortLabel}";
-                case (long)AncillaryFormatID.Cable:
+                case Value.Cable:
                     return "Cable";
-                case (long)AncillaryFormatID.Retimer:
+                case Value.Retimer:
                     return "Re-timer";
                 default:
                     return "<Bad Port Label>";

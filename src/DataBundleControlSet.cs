@@ -113,54 +113,54 @@ namespace XmlVifEditor
         /// <summary>
         /// Constructor for DataBundleControlSet.
         /// </summary>
-        /// <param name="bundleId">DataBundle type being managed by this control set.</param>
-        /// <param name="componentLevel">True if the data bundles are at the component level of the VIF.</param>
-        /// <param name="ownerWindow">Reference to the VIFDefinitionControl that manages this control set</param>
-        /// <param name="labelControlSet">Reference to the label for this control set</param>
-        /// <param name="listBoxDataBundles">Reference to the listbox for managing this control set</param>
-        /// <param name="addButton">Reference to the Add button</param>
-        /// <param name="editButton">Reference to the Edit button</param>
-        /// <param name="insertButton">Reference to the Insert button</param>
-        /// <param name="deleteButton">Reference to the Delete button</param>
-        /// <param name="clearButton">Reference to the Clear button</param>
-        /// <param name="makeDataBundleDialogFunc">Function that returns a VIFDataBundleDialog to add or edit a data bundle</param>
-        /// <param name="displayStringFunc">Function that returns a string for displaying a data bundle</param>
-        /// <param name="parentBundle">Reference to a DataBundle that will hold the collection that hosts the new data bundle.</param>
-        /// <param name="bundleClassName">Class name of the data bundle in use, used for window titles, etc. (singular)</param>
+        /// <param name="scope">DataBundle type being managed by this control set.</param>
+        /// <param name="conditional">True if the data bundles are at the component level of the VIF.</param>
+        /// <param name="theMainWindow">Reference to the VIFDefinitionControl that manages this control set</param>
+        /// <param name="tblblTitle">Reference to the label for this control set</param>
+        /// <param name="lstbxItems">Reference to the listbox for managing this control set</param>
+        /// <param name="btnAdd">Reference to the Add button</param>
+        /// <param name="btnEdit">Reference to the Edit button</param>
+        /// <param name="btnInsert">Reference to the Insert button</param>
+        /// <param name="btnDelete">Reference to the Delete button</param>
+        /// <param name="btnClear">Reference to the Clear button</param>
+        /// <param name="fncMakeDlg">Function that returns a VIFDataBundleDialog to add or edit a data bundle</param>
+        /// <param name="fncMakeString">Function that returns a string for displaying a data bundle</param>
+        /// <param name="_pdController">Reference to a DataBundle that will hold the collection that hosts the new data bundle.</param>
+        /// <param name="dialogSubject">Class name of the data bundle in use, used for window titles, etc. (singular)</param>
         /// <param name="bundleClassNamePlural">Plural of above.</param>
-        public DataBundleControlSet(BundleId bundleId, bool componentLevel, Window ownerWindow, Label labelControlSet, ListBox listBoxDataBundles, Button addButton, Button editButton,
-            Button insertButton, Button deleteButton, Button clearButton, Func<VIFDataBundleDialog, Window> makeDataBundleDialogFunc, Func<DataBundle, string> displayStringFunc, DataBundle parentBundle,
-            string bundleClassName, string bundleClassNamePlural = null)
+        public DataBundleControlSet(BundleId scope, bool conditional, Window theMainWindow, Label tblblTitle, ListBox lstbxItems, Button btnAdd, Button btnEdit,
+            Button btnInsert, Button btnDelete, Button btnClear, Func<VIFDataBundleDialog, Window> fncMakeDlg, Func<DataBundle, string> fncMakeString, DataBundle _pdController,
+            string dialogSubject, string bundleClassNamePlural = null)
         {
-            this.OwnerWindow = ownerWindow;
-            this.LabelControlSet = labelControlSet;
-            this.ListBoxDataBundles = listBoxDataBundles;
-            this.AddButton = addButton;
-            this.EditButton = editButton;
-            this.InsertButton = insertButton;
-            this.DeleteButton = deleteButton;
-            this.ClearButton = clearButton;
-            this.MakeDataBundleDialogFunc = makeDataBundleDialogFunc;
-            this.DisplayStringFunc = displayStringFunc;
-            this.ParentBundle = parentBundle;
-            BundleClassName = bundleClassName;
+            this.OwnerWindow = theMainWindow;
+            this.LabelControlSet = tblblTitle;
+            this.ListBoxDataBundles = lstbxItems;
+            this.AddButton = btnAdd;
+            this.EditButton = btnEdit;
+            this.InsertButton = btnInsert;
+            this.DeleteButton = btnDelete;
+            this.ClearButton = btnClear;
+            this.MakeDataBundleDialogFunc = fncMakeDlg;
+            this.DisplayStringFunc = fncMakeString;
+            this.ParentBundle = _pdController;
+            BundleClassName = dialogSubject;
             BundleClassNamePlural = bundleClassNamePlural ?? (BundleClassName + "s");
 
             // The new collection is built unconditionally but only installed when the parent has
             // none for this bundle id; an existing collection is kept, so reopening a control set
             // over loaded data does not discard its bundles.
             var collections = ParentBundle.GetCollections();
-            var newCollection = new DataBundleCollection(bundleId, componentLevel, BundleInfo.Settings(bundleId).AllowedTypes,
-                BundleInfo.Settings(bundleId).ParentType, parentBundle);
+            var newCollection = new DataBundleCollection(scope, conditional, BundleInfo.Settings(scope).AllowedTypes,
+                BundleInfo.Settings(scope).ParentType, _pdController);
 
-            if (!collections.ContainsKey(bundleId))
+            if (!collections.ContainsKey(scope))
             {
                 ParentBundle.SetDataBundleCollection(newCollection);
             }
 
             // Always read the collection back from the parent rather than using newCollection, so
             // this control set shares the live instance the parent holds.
-            Collection = ParentBundle.Collection(bundleId);
+            Collection = ParentBundle.Collection(scope);
 
             // Label
             this.LabelControlSet.Content = this.BundleClassNamePlural;

@@ -455,7 +455,7 @@ namespace XmlVifEditor
             string productString = string.Empty;
             switch (productType)
             {
-                case ((long)VIFProductType.Port):
+                case (Value.PortProduct):
                     productString = "Port";
                     string portLabel = GetStringValue(VIFId.Port_Label);
                     if (!string.IsNullOrEmpty(portLabel))
@@ -463,10 +463,10 @@ namespace XmlVifEditor
                         productString += " " + portLabel;
                     }
                     break;
-                case ((long)VIFProductType.Cable):
+                case (Value.Cable):
                     productString = "Cable";
                     break;
-                case ((long)VIFProductType.Retimer):
+                case (Value.Retimer):
                     productString = "ReTimer";
                     break;
             }
@@ -828,7 +828,7 @@ namespace XmlVifEditor
 
         private XmlElement MakeXmlElement(XmlElement parent)
         {
-            return parent.OwnerDocument.CreateElement(Id.ToString(), VIFXmlIo.VifNamespace);
+            return parent.OwnerDocument.CreateElement(Id.ToString(), VIFXmlIo.VifUri);
         }
 
         /// <summary>
@@ -846,7 +846,7 @@ namespace XmlVifEditor
             parent.AppendChild(elt);
             foreach (KeyValuePair<int, DataBundle> kvp in Bundles)
             {
-                XmlElement subElt = elt.OwnerDocument.CreateElement(VIFXmlIo.DataBundleNames[Id.BundleId], VIFXmlIo.VifNamespace);
+                XmlElement subElt = elt.OwnerDocument.CreateElement(VIFXmlIo.DataBundleNames[Id.BundleId], VIFXmlIo.VifUri);
                 XmlElement appendedElt = (XmlElement)elt.AppendChild(subElt);
                 foreach (ValidatableId id in VIFXmlIo.DataBundleSchemaOrders[kvp.Value.BundleId])
                 {
@@ -881,7 +881,7 @@ namespace XmlVifEditor
                 foreach (ValidatableId id in VIFXmlIo.DataBundleSchemaOrders[BundleId])
                 {
                     // A missing element yields null, which is passed to the item's ParseXml.
-                    XmlElement itemElt = (XmlElement)bundleElt.SelectSingleNode(string.Format("{0}:{1}", VIFXmlIo.VifNameSpacePrefix, id.ToString()), nsmgr);
+                    XmlElement itemElt = (XmlElement)bundleElt.SelectSingleNode(string.Format("{0}:{1}", VIFXmlIo.TagPrefix, id.ToString()), nsmgr);
                     bundle.Validatables[id].ParseXml(itemElt, nsmgr);
                 }
                 Bundles.Add(index, bundle);

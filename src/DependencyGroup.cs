@@ -1,4 +1,3 @@
-using std = Utility.Utility;
 using System;
 using System.Windows.Controls;
 using System.Collections.Generic;

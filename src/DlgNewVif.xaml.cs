@@ -1,5 +1,4 @@
 using System;
-using Non_Visual_Utilities;
 using System.Windows;
 using System.Windows.Controls;
 using System.Collections.ObjectModel;

@@ -1,4 +1,3 @@
-using Non_Visual_Utilities;
 using System.Windows;
 using System.Windows.Controls;
 

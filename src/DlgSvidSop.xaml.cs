@@ -1,4 +1,3 @@
-using Non_Visual_Utilities;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -54,7 +53,7 @@ namespace XmlVifEditor
         string modeContent = "";
         switch (fixedModesField.NumericValue)
         {
-          case VIFFieldComboYesNo.Yes:
+          case Value.Yes:
             {
               // With fixed modes only the enter flag is shown; "--" stands in when it has no
               // value.
@@ -62,13 +61,13 @@ namespace XmlVifEditor
               break;
             }
 
-          case VIFFieldComboYesNo.No:
+          case Value.No:
             {
               modeContent = VIFDefs.MakeNonFixedModeStringContent(maskField, valueField);
               break;
             }
 
-          case VIFFieldComboYesNo.Unknown:
+          case VIFFieldComboYesNo.NO_SELECTION:
             {
               modeContent = "<unknown mode>";
               break;

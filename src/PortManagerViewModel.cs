@@ -288,7 +288,7 @@ namespace XmlVifEditor
                     }
 
                     if (vif.VIF_Product_Type !=
-                        VIFType.Ports)
+                        Value.PortProduct)
                     {
                         App.Log(string.Format("{0} is not the VIF of a port product.", path), LogLevel.Normal,
                             LogMsgBox.NoShow);

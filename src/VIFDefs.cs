@@ -338,21 +338,21 @@ namespace XmlVifEditor
         }
 
         public static void AddFieldString(
-            Dictionary<VIFId, VIFField> dict,
+            Dictionary<VIFId, VIFField> vifLookup,
             VIFId       id,
-            bool        componentLevel,
-            long[]      allowedProductTypes,
-            BundleId    bundleType,
-            TextBox     field,
-            Label       label,
+            bool        conditional,
+            long[]      active,
+            BundleId    fieldScope,
+            TextBox     control,
+            Label       labelControl,
             DataBundle  container = null,
             bool        hideIfNotRequired = false)
         {
-            CheckIfAdded(dict, id);
+            CheckIfAdded(vifLookup, id);
             // With no container given, the field belongs to the root schema.
-            dict[id]                = new VIFFieldString(id, componentLevel, allowedProductTypes, bundleType, container ?? ComponentDataBundleSchema, hideIfNotRequired);
-            AppendToVifProductLevel(dict[id]);
-            ComponentControls[id]   = new ControlInterfaceEdit(field, label);
+            vifLookup[id]                = new VIFFieldString(id, conditional, active, fieldScope, container ?? ComponentDataBundleSchema, hideIfNotRequired);
+            AppendToVifProductLevel(vifLookup[id]);
+            ComponentControls[id]   = new ControlInterfaceEdit(control, labelControl);
         }
 
         public static void AddFieldString(
@@ -371,21 +371,21 @@ namespace XmlVifEditor
         }
 
         public static void AddFieldHexDigits(
-            Dictionary<VIFId, VIFField> dict,
+            Dictionary<VIFId, VIFField> vifLookup,
             VIFId       id,
-            bool        componentLevel,
-            long[]      allowedProductTypes,
-            BundleId    bundleType,
-            TextBox     field,
-            Label       label,
-            int         count,
+            bool        conditional,
+            long[]      active,
+            BundleId    fieldScope,
+            TextBox     control,
+            Label       labelControl,
+            int         minimumDigits,
             DataBundle  container = null,
             bool        hideIfNotRequired = false)
         {
-            CheckIfAdded(dict, id);
-            dict[id]                = new VIFFieldHexDigits(id, componentLevel, allowedProductTypes, bundleType, count, container ?? ComponentDataBundleSchema, hideIfNotRequired);
-            AppendToVifProductLevel(dict[id]);
-            ComponentControls[id]   = new ControlInterfaceEdit(field, label);
+            CheckIfAdded(vifLookup, id);
+            vifLookup[id]                = new VIFFieldHexDigits(id, conditional, active, fieldScope, minimumDigits, container ?? ComponentDataBundleSchema, hideIfNotRequired);
+            AppendToVifProductLevel(vifLookup[id]);
+            ComponentControls[id]   = new ControlInterfaceEdit(control, labelControl);
         }
 
         public static void AddFieldHexDigits(
@@ -404,24 +404,24 @@ namespace XmlVifEditor
         }
 
         public static void AddFieldNumericEdit(
-            Dictionary<VIFId, VIFField> dict,
+            Dictionary<VIFId, VIFField> vifLookup,
             VIFId       id,
-            bool        componentLevel,
-            long[]      allowedProductTypes,
-            BundleId    bundleType,
-            TextBox     field,
-            Label       label,
-            long        min,
-            long        max,
-            long        factor = 1L,
+            bool        conditional,
+            long[]      active,
+            BundleId    fieldScope,
+            TextBox     control,
+            Label       labelControl,
+            long        minimum,
+            long        maximum,
+            long        stepSize = 1L,
             string      units = "",
             DataBundle  container = null,
             bool        hideIfNotRequired = false)
         {
-            CheckIfAdded(dict, id);
-            dict[id]                = new VIFFieldEdit(id, componentLevel, allowedProductTypes, bundleType, min, max, factor, units, container ?? ComponentDataBundleSchema, hideIfNotRequired);
-            AppendToVifProductLevel(dict[id]);
-            ComponentControls[id]   = new ControlInterfaceEdit(field, label);
+            CheckIfAdded(vifLookup, id);
+            vifLookup[id]                = new VIFFieldEdit(id, conditional, active, fieldScope, minimum, maximum, stepSize, units, container ?? ComponentDataBundleSchema, hideIfNotRequired);
+            AppendToVifProductLevel(vifLookup[id]);
+            ComponentControls[id]   = new ControlInterfaceEdit(control, labelControl);
         }
 
         public static void AddFieldNumericEdit(
@@ -458,38 +458,38 @@ namespace XmlVifEditor
         }
 
         public static void AddFieldPulldown(
-            Dictionary<VIFId, VIFField> dict,
+            Dictionary<VIFId, VIFField> vifLookup,
             VIFId       id,
-            bool        componentLevel,
-            long[]      allowedProductTypes,
-            BundleId    bundleType,
-            ComboBox    field,
-            Label       label,
-            SortedList<long, string> entries,
+            bool        conditional,
+            long[]      active,
+            BundleId    fieldScope,
+            ComboBox    control,
+            Label       labelControl,
+            SortedList<long, string> items,
             DataBundle  container = null,
             bool        hideIfNotRequired = false)
         {
-            CheckIfAdded(dict, id);
-            dict[id]                = new VIFFieldCombo(id, componentLevel, allowedProductTypes, bundleType, entries, container ?? ComponentDataBundleSchema, hideIfNotRequired);
-            AppendToVifProductLevel(dict[id]);
-            ComponentControls[id]   = new ControlInterfaceCombo(field, label);
+            CheckIfAdded(vifLookup, id);
+            vifLookup[id]                = new VIFFieldCombo(id, conditional, active, fieldScope, items, container ?? ComponentDataBundleSchema, hideIfNotRequired);
+            AppendToVifProductLevel(vifLookup[id]);
+            ComponentControls[id]   = new ControlInterfaceCombo(control, labelControl);
         }
 
         public static void AddFieldYesNo(
-            Dictionary<VIFId, VIFField> dict,
+            Dictionary<VIFId, VIFField> vifLookup,
             VIFId       id,
-            bool        componentLevel,
-            long[]      allowedProductTypes,
-            BundleId    bundleType,
-            ComboBox    field,
-            Label       label,
+            bool        conditional,
+            long[]      active,
+            BundleId    fieldScope,
+            ComboBox    control,
+            Label       labelControl,
             DataBundle  container = null,
             bool        hideIfNotRequired = false)
         {
-            CheckIfAdded(dict, id);
-            dict[id]                = new VIFFieldComboYesNo(id, componentLevel, allowedProductTypes, bundleType, container ?? ComponentDataBundleSchema, hideIfNotRequired);
-            AppendToVifProductLevel(dict[id]);
-            ComponentControls[id]   = new ControlInterfaceCombo(field, label);
+            CheckIfAdded(vifLookup, id);
+            vifLookup[id]                = new VIFFieldComboYesNo(id, conditional, active, fieldScope, container ?? ComponentDataBundleSchema, hideIfNotRequired);
+            AppendToVifProductLevel(vifLookup[id]);
+            ComponentControls[id]   = new ControlInterfaceCombo(control, labelControl);
         }
 
         public static void AddFieldYesNo(

@@ -87,7 +87,7 @@ namespace XmlVifEditor
                 Validatables[vId] = dataBundle.Validatables[vId];
                 // Keys with an undefined field id, such as control-set collections, replace only
                 // the validatable entry.
-                if (vId.FieldId != VIFId.Undefined)
+                if (vId.FieldId != VIFId.Unassigned)
                 {
                     if (Fields.ContainsKey(vId.FieldId))
                     {

@@ -773,7 +773,7 @@ namespace XmlVifEditor
 					if (usb.NumericValue != -1) return;
 
 					if (usb.IsRequired())
-						usb.NumericValue = (int)VIFFieldComboYesNo.YesNoOptions.Yes;
+						usb.NumericValue = (int)Value.Yes;
 				}
 			}
 		}

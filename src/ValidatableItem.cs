@@ -292,7 +292,7 @@ namespace XmlVifEditor
         /// <summary>
         /// Builds the Diagnostic here, but it is dropped unless CheckingValidationStatus is set.
         /// </summary>
-        public void AddDiagnosticMessage(string formatStr, bool succeeded, bool outputOnSuccess, bool outputOnNotRequired, params object[] arguments)
+        public void AddDiagnosticMessage(string formatStr, bool succeeded, bool outputOnSuccess = false, bool outputOnNotRequired = false, params object[] arguments)
         {
             AddDiagnosticMessage(new Diagnostic(formatStr, this, succeeded, outputOnSuccess, outputOnNotRequired, arguments));
         }

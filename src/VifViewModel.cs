@@ -318,7 +318,7 @@ namespace XmlVifEditor
         {
             foreach (var component in Components) VIFDefs.ValidateDataBundle(component);
 
-            VIFDefs.GotoFirstVisibleItem();
+            VIFDefs.GotoFirstVisibleItem(VIFDefs.ComponentIndex);
 
             VIF_Product_Type_Candidate = -1L;
         }
@@ -694,7 +694,7 @@ namespace XmlVifEditor
                 // The first component is copied in full, and later ones only partially. Each later
                 // component is then given the product-level items of the first, so shared product
                 // data comes from one source.
-                m_VIF.Components.Add((ComponentBundle)bundle.MakeCopy(m_VIF.Components.Count == 0 ? CopyLevel.Full : CopyLevel.Partial, false));
+                m_VIF.Components.Add((ComponentBundle)bundle.MakeCopy(m_VIF.Components.Count == 0 ? CopyLevel.AllCopy : CopyLevel.ComponentCopy, false));
 
                 if (m_VIF.Components.Count > 1)
                     m_VIF.Components.Last().UpdateProductItems(m_VIF.Components.First());
