@@ -295,8 +295,8 @@ namespace XmlVifEditor
             }
             catch (Exception ex)
             {
-                // An exception ends the whole run without marking success false, so the results
-                // may still be shown in the Good colour.
+                // An exception ends the whole run and marks it failed.
+                success = false;
                 this.EditResults.Text += $"\n****************\nCross-check test threw an exception:\n    {ex.Message}\n****************";
             }
             finally
