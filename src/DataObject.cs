@@ -84,7 +84,13 @@ namespace XmlVifEditor
         public bool ComponentLevel { get; }
         public bool FullyConstructed { get; protected set; } = true;
 
-        public VIF VIF { get { return App.VIF; } }
+        /// <summary>
+        /// The VIF a component was made for or added to. A nested bundle answers through its
+        /// parent; a bundle joined to no VIF answers the editor's.
+        /// </summary>
+        public VIF OwnerVif { get; set; }
+
+        public VIF VIF { get { return Parent != null ? Parent.VIF : OwnerVif ?? App.VIF; } }
 
         public override string ToString()
         {

@@ -41,6 +41,15 @@ namespace XmlVifEditor
                 m_Components = new ObservableCollection<ComponentBundle>();
             }
 
+            // A component added here (a loaded, imported or copied one) reads this VIF.
+            m_Components.CollectionChanged += (sender, e) =>
+            {
+                foreach (ComponentBundle component in e.NewItems ?? new ComponentBundle[0])
+                {
+                    component.OwnerVif = this;
+                }
+            };
+
             SpecVersion = new VersionNumber(App.AppSpecificationVersion);
             AppVersion = new ApplicationVersion(App.ApplicationVersion);
         }

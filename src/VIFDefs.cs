@@ -790,7 +790,9 @@ namespace XmlVifEditor
 
         public static ComponentBundle MakeNewComponent(VIF vif)
         {
-            return (ComponentBundle) ComponentDataBundleSchema.MakeCopy(CopyLevel.ComponentCopy, false);
+            var component       = (ComponentBundle) ComponentDataBundleSchema.MakeCopy(CopyLevel.ComponentCopy, false);
+            component.OwnerVif  = vif;
+            return component;
         }
 
         public static ValidatableItem FindInHeirarchy(
