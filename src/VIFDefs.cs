@@ -2587,9 +2587,9 @@ namespace XmlVifEditor
                                                         + "__" +
                           dataBundle.VIF.TID;
 
-            // The port label is appended only when includePortLabel is No, and only if the label
+            // The port label is appended only when includePortLabel is Yes, and only if the label
             // is non-empty.
-            if(includePortLabel == IncludePortLabelInDefaultName.No)
+            if(includePortLabel == IncludePortLabelInDefaultName.Yes)
             {
                 if(!string.IsNullOrEmpty(dataBundle.PortLabel))
                 {
