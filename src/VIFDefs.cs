@@ -790,7 +790,9 @@ namespace XmlVifEditor
 
         public static ComponentBundle MakeNewComponent(VIF vif)
         {
-            return (ComponentBundle) ComponentDataBundleSchema.MakeCopy(CopyLevel.ComponentCopy, false);
+            var component       = (ComponentBundle) ComponentDataBundleSchema.MakeCopy(CopyLevel.ComponentCopy, false);
+            component.OwnerVif  = vif;
+            return component;
         }
 
         public static ValidatableItem FindInHeirarchy(
@@ -2585,9 +2587,9 @@ namespace XmlVifEditor
                                                         + "__" +
                           dataBundle.VIF.TID;
 
-            // The port label is appended only when includePortLabel is No, and only if the label
+            // The port label is appended only when includePortLabel is Yes, and only if the label
             // is non-empty.
-            if(includePortLabel == IncludePortLabelInDefaultName.No)
+            if(includePortLabel == IncludePortLabelInDefaultName.Yes)
             {
                 if(!string.IsNullOrEmpty(dataBundle.PortLabel))
                 {
