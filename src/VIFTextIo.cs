@@ -734,6 +734,24 @@ namespace XmlVifEditor
 				// in this single component.
 				vif.Components.Add(newComp);
 
+				// The product level items are shared by every component made from the schema, so they
+				// are pointed at this component, as VIFXmlIo.GenerateVif does, to be checked against
+				// this VIF rather than the one read before it.
+				foreach (var val in newComp.Validatables)
+				{
+					if (!val.Value.ComponentLevel)
+					{
+						val.Value.Container = newComp;
+						if (val.Value is DataBundleCollection vBundle)
+						{
+							foreach (var datBundle in vBundle.Bundles)
+							{
+								datBundle.Value.Parent = newComp;
+							}
+						}
+					}
+				}
+
 				// Should not have any valid UUTType settings, but fix Device defaults now, just in case
 				VIFDefs.UpdateFromUutDeviceType(vif);
 
