@@ -144,7 +144,7 @@ namespace XmlVifEditor
 
             // Removal can move the selected index, so the saved old index is what gets clamped
             // next.
-            this.PortList.RemoveAt(PortListBoxSelectedIndex); //remove the selected item
+            this.PortList.RemoveAt(oldIndex); //remove the selected item
             // Clamps to the last remaining port; with an empty list this yields -1 until a new
             // port is added.
             this.PortListBoxSelectedIndex = MakeSafeIndex(oldIndex); //correct out-of-range values
@@ -269,7 +269,7 @@ namespace XmlVifEditor
                     string fileContent = File.ReadAllText(path);
                     if (string.IsNullOrEmpty(fileContent))
                     {
-                        App.Log("Couldn't read contents of Vendor Info File: name = {0}", path, LogLevel.Normal,
+                        App.Log(string.Format("Couldn't read contents of Vendor Info File: name = {0}", path), LogLevel.Normal,
                             LogMsgBox.NoShow);
                         continue;
                     }
