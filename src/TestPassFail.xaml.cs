@@ -129,9 +129,6 @@ namespace XmlVifEditor
             new PassFailItem("Field Group order (Original) - good", XmlVifEditorResource.Test__Field_Group_Order__Good_Original__1_xml, true, true),
         };
 
-        /// <summary>
-        /// Exit has no Click handler in the XAML, so this method is not wired to the button.
-        /// </summary>
         private void BtnExit_Click(object sender, RoutedEventArgs e)
         {
             Close();
