@@ -638,6 +638,12 @@ namespace XmlVifEditor
             IsRequiredFunc = collectionBuilder.IsRequired;
             UpdateFunc = collectionBuilder.Update;
             IsValidFunc = collectionBuilder.IsValid;
+            OnLoadFunc = collectionBuilder.OnLoad;
+        }
+
+        public void OnLoad()
+        {
+            OnLoadFunc?.Invoke(this);
         }
 
         /// <summary>

@@ -51,6 +51,447 @@ namespace XmlVifEditor
 
         public static VIFTabControl VIFTabControl { private get; set; }
 
+        static VIFDefs()
+        {
+            ComponentList                   = new ObservableCollection<ComponentBundle>();
+            ComponentControls               = new Dictionary<VIFId, ControlInterface>();
+            CollectionControls              = new Dictionary<BundleId, ControlInterface>();
+            TempUnorderedBaseFields         = new Dictionary<VIFId, VIFField>();
+            VifFieldBuilders                = new Dictionary<VIFId, VIFFieldBuilder>();
+            CollectionBuilders              = new Dictionary<BundleId, CollectionBuilder>();
+            Builders                        = new Dictionary<ValidatableId, IDescendentBuilder>();
+            FieldTypes                      = new Dictionary<VIFId, List<BundleId>>();
+            DependencyGroupBuilders         = new List<DependencyGroupBuilder>();
+            BadFileNameChars                = System.IO.Path.GetInvalidFileNameChars();
+
+            // Keys are the lower-case names ReadVif looks up; a string field keeps its '$'. Numeric
+            // and YES/NO values go to VIFFieldNumeric fields, string values to VIFFieldString fields.
+            ObsoleteVifIdToString           = new Dictionary<string, ObsoleteFieldAndType>
+            {
+                { "$product_name",                  new ObsoleteFieldAndType(ObsoleteVIFId.Product_Name,                ObsoleteFieldType.String) },
+                { "$version_info",                  new ObsoleteFieldAndType(ObsoleteVIFId.Version_Info,                ObsoleteFieldType.String) },
+                { "externally_powered",             new ObsoleteFieldAndType(ObsoleteVIFId.Externally_Powered,          ObsoleteFieldType.YesNo) },
+                { "type_c_host_speed",              new ObsoleteFieldAndType(ObsoleteVIFId.Type_C_Host_Speed,           ObsoleteFieldType.Numeric) },
+                { "type_c_device_speed",            new ObsoleteFieldAndType(ObsoleteVIFId.Type_C_Device_Speed,         ObsoleteFieldType.Numeric) },
+                { "type_c_battery_powered",         new ObsoleteFieldAndType(ObsoleteVIFId.Type_C_Battery_Powered,      ObsoleteFieldType.YesNo) },
+                { "type_c_bc_1_2_support",          new ObsoleteFieldAndType(ObsoleteVIFId.Type_C_BC_1_2_Support,       ObsoleteFieldType.Numeric) },
+                { "product_type_sop",               new ObsoleteFieldAndType(ObsoleteVIFId.Product_Type_SOP,            ObsoleteFieldType.Numeric) },
+                { "uut_device_type",                new ObsoleteFieldAndType(ObsoleteVIFId.UUT_Device_Type,             ObsoleteFieldType.Numeric) },
+                { "type_c_is_alt_mode_device",      new ObsoleteFieldAndType(ObsoleteVIFId.Type_C_Is_Alt_Mode_Device,   ObsoleteFieldType.YesNo) },
+                { "product_total_source_power",     new ObsoleteFieldAndType(ObsoleteVIFId.Product_Total_Source_Power,  ObsoleteFieldType.Numeric) },
+                { "cable_sop_pp_controller",        new ObsoleteFieldAndType(ObsoleteVIFId.Cable_SOP_PP_controller,     ObsoleteFieldType.YesNo) },
+                { "fr_swap_reqd_type_c_current",    new ObsoleteFieldAndType(ObsoleteVIFId.FR_Swap_Reqd_Type_C_Current, ObsoleteFieldType.Numeric) },
+                { "fr_swap_supported_as_source",    new ObsoleteFieldAndType(ObsoleteVIFId.FR_Swap_Supported_As_Source, ObsoleteFieldType.YesNo) }
+            };
+
+            // Bundle types from the component down to the bundle holding each nested field, one
+            // index per type, as the populators nest them.
+            void AddFieldTypes(List<BundleId> types, params VIFId[] ids)
+            {
+                foreach(var id in ids)
+                {
+                    FieldTypes[id]  = types;
+                }
+            }
+
+            AddFieldTypes(new List<BundleId> { BundleId.USB4RouterList },
+                VIFId.USB4_Router_ID, VIFId.USB4_Silicon_VID, VIFId.USB4_Num_Lane_Adapters, VIFId.USB4_Num_USB3_DN_Adapters,
+                VIFId.USB4_Num_DP_IN_Adapters, VIFId.USB4_Num_DP_OUT_Adapters, VIFId.USB4_Num_PCIe_DN_Adapters,
+                VIFId.USB4_TBT3_Not_Supported, VIFId.USB4_PCIe_Wake_Supported, VIFId.USB4_USB3_Wake_Supported,
+                VIFId.USB4_Num_Unused_Adapters, VIFId.USB4_TBT3_VID, VIFId.USB4_PCIe_Switch_Vendor_ID,
+                VIFId.USB4_PCIe_Switch_Device_ID, VIFId.USB4_Num_PCIe_Endpoints);
+            AddFieldTypes(new List<BundleId> { BundleId.USB4RouterList, BundleId.PCIeEndpointList },
+                VIFId.USB4_PCIe_Endpoint_Vendor_ID, VIFId.USB4_PCIe_Endpoint_Device_ID, VIFId.USB4_PCIe_Endpoint_Class_Code);
+            AddFieldTypes(new List<BundleId> { BundleId.SrcPdoList },
+                VIFId.Src_PDO_Supply_Type, VIFId.Src_PDO_Peak_Current, VIFId.Src_PDO_Voltage, VIFId.Src_PDO_Max_Current,
+                VIFId.Src_PDO_Min_Voltage, VIFId.Src_PDO_Max_Voltage, VIFId.Src_PDO_Max_Power, VIFId.Src_PD_OCP_OC_Debounce,
+                VIFId.Src_PD_OCP_OC_Threshold, VIFId.Src_PD_OCP_UV_Debounce, VIFId.Src_PD_OCP_UV_Threshold_Type,
+                VIFId.Src_PD_OCP_UV_Threshold);
+            AddFieldTypes(new List<BundleId> { BundleId.SnkPdoList },
+                VIFId.Snk_PDO_Supply_Type, VIFId.Snk_PDO_Voltage, VIFId.Snk_PDO_Op_Power, VIFId.Snk_PDO_Min_Voltage,
+                VIFId.Snk_PDO_Max_Voltage, VIFId.Snk_PDO_Op_Current);
+            AddFieldTypes(new List<BundleId> { BundleId.SOPSVIDList },
+                VIFId.SVID_SOP, VIFId.SVID_Modes_Fixed_SOP, VIFId.SVID_Num_Modes_Min_SOP, VIFId.SVID_Num_Modes_Max_SOP);
+            AddFieldTypes(new List<BundleId> { BundleId.SOPSVIDList, BundleId.SOPSVIDModeList },
+                VIFId.SVID_Mode_Enter_SOP, VIFId.SVID_Mode_Recog_Mask_SOP, VIFId.SVID_Mode_Recog_Value_SOP);
+            AddFieldTypes(new List<BundleId> { BundleId.CableSVIDList },
+                VIFId.SVID, VIFId.SVID_Modes_Fixed, VIFId.SVID_Num_Modes_Min, VIFId.SVID_Num_Modes_Max);
+            AddFieldTypes(new List<BundleId> { BundleId.CableSVIDList, BundleId.CableSVIDModeList },
+                VIFId.SVID_Mode_Enter, VIFId.SVID_Mode_Recog_Mask, VIFId.SVID_Mode_Recog_Value);
+
+            // Required-when rules of the tabs, and the fields each one reads (the parents).
+            var pdPort          = IsNonEMarkerPortWithPD;
+            var pdIds           = new List<VIFId> { VIFId.USB_PD_Support, VIFId.PD_Port_Type };
+            var pd3             = VIFDefsHelperFunctions.And(pdPort, IsPD3);
+            var pd3Ids          = new List<VIFId>(pdIds) { VIFId.PD_Specification_Revision };
+            var typeC           = VIFDefsHelperFunctions.And(IsTypeC, ValidTypeCStateMachine);
+            var typeCIds        = new List<VIFId> { VIFId.Connector_Type, VIFId.Type_C_State_Machine };
+            var usb4Ids         = new List<VIFId> { VIFId.USB4_Supported };
+            var usb4ProdIds     = new List<VIFId> { VIFId.USB4_Supported, VIFId.USB4_DFP_Supported, VIFId.USB4_UFP_Supported };
+            var powerIds        = new List<VIFId> { VIFId.Connector_Type, VIFId.Type_C_State_Machine };
+            var hostIds         = new List<VIFId> { VIFId.Connector_Type, VIFId.Type_C_Can_Act_As_Host, VIFId.Host_Supports_USB_Data };
+            var device          = VIFDefsHelperFunctions.And(IsUsbDevice, VIFDefsHelperFunctions.IsEqual(VIFId.Device_Supports_USB_Data, 1));
+            var deviceIds       = new List<VIFId> { VIFId.Connector_Type, VIFId.Type_C_Can_Act_As_Device, VIFId.Host_Is_Embedded, VIFId.Device_Supports_USB_Data };
+            var devicePortIds   = new List<VIFId> { VIFId.Connector_Type, VIFId.Type_C_Can_Act_As_Device, VIFId.Type_C_Can_Act_As_Host };
+            var devicePorts     = VIFDefsHelperFunctions.And(VIFDefsHelperFunctions.DefaultIsValid(), UsbDataProductHasCorrectNumberOfDevicePorts);
+            var pdSource        = VIFDefsHelperFunctions.And(pdPort, IsPdSource);
+            var pdSink          = VIFDefsHelperFunctions.And(pdPort, IsPdSink);
+            var dualRole        = VIFDefsHelperFunctions.And(pdPort, PdDualRole);
+            var discoverId      = VIFDefsHelperFunctions.And(pdPort, RespondsDiscoverIdSop);
+            var discoverIdIds   = new List<VIFId>(pdIds) { VIFId.Responds_To_Discov_SOP_UFP, VIFId.Responds_To_Discov_SOP_DFP };
+            var sopModes        = VIFDefsHelperFunctions.And(discoverId, VIFDefsHelperFunctions.IsEqual(VIFId.Modal_Operation_Supported_SOP, 1));
+            var sopModesIds     = new List<VIFId>(discoverIdIds) { VIFId.Modal_Operation_Supported_SOP };
+            var ama             = VIFDefsHelperFunctions.And(discoverId, IsAma);
+            var amaIds          = new List<VIFId>(discoverIdIds) { VIFId.Product_Type_UFP_SOP };
+            var cableModes      = VIFDefsHelperFunctions.And(IsCable, VIFDefsHelperFunctions.IsEqual(VIFId.Modal_Operation_Supported, 1));
+            var cableModesIds   = new List<VIFId> { VIFId.Modal_Operation_Supported };
+            var srcPdoIds       = new List<VIFId> { VIFId.Src_PDO_Supply_Type };
+            var snkPdoIds       = new List<VIFId> { VIFId.Snk_PDO_Supply_Type };
+            var ocpIds          = new List<VIFId> { VIFId.PD_OC_Protection, VIFId.PD_OCP_Method };
+            var ocp             = VIFDefsHelperFunctions.And(VIFDefsHelperFunctions.IsEqual(VIFId.PD_OC_Protection, 1), VIFDefsHelperFunctions.IsOneOf(VIFId.PD_OCP_Method, 0L, 2L));
+            var uvp             = VIFDefsHelperFunctions.And(VIFDefsHelperFunctions.IsEqual(VIFId.PD_OC_Protection, 1), VIFDefsHelperFunctions.IsOneOf(VIFId.PD_OCP_Method, 1L, 2L));
+            var allBundles      = VIFDefsHelperFunctions.AlwaysTrue;
+            Func<VIFId, Func<ValidatableItem, ValidatableItem, DataBundle, bool>> pdPowerAs =
+                id => (field, caller, container) => PdPowerAsValidate(id, container, caller);
+            Func<VIFId, long, Func<ValidatableItem, ValidatableItem, DataBundle, bool>> isEqual = VIFDefsHelperFunctions.IsEqual;
+
+            var d               = VifFieldBuilders;
+
+            // VIF Product
+            AddVifFieldBuilder(d, VIFId.Certification_Type,                     null,                       null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.Product_VID,                            null,                       null,   null,   null);
+
+            // VIF Component
+            AddVifFieldBuilder(d, VIFId.Port_Label,                             null,                       null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.Connector_Type,                         null,                       null,   null,   null, null, OnLoadConnectorType);
+            AddVifFieldBuilder(d, VIFId.Captive_Cable,                          IsTypeC,                    null,   null,   new List<VIFId> { VIFId.Connector_Type, VIFId.PD_Port_Type, VIFId.VCONN_Swap_To_On_Supported });
+            AddVifFieldBuilder(d, VIFId.USB4_Supported,                         VIFDefsHelperFunctions.Or(IsCable, IsTypeC), null, null, new List<VIFId> { VIFId.Connector_Type });
+            AddVifFieldBuilder(d, VIFId.USB4_Router_Index,                      IsUsb4Port,                 null,   null,   usb4Ids);
+            AddVifFieldBuilder(d, VIFId.USB_PD_Support,                         VIFDefsHelperFunctions.Or(IsCable, IsTypeC), null, null, new List<VIFId> { VIFId.Connector_Type }, null, OnLoadUsbPdSupport);
+            AddVifFieldBuilder(d, VIFId.PD_Port_Type,                           IsPortWithPD,               null,   null,   new List<VIFId> { VIFId.USB_PD_Support }, null, OnLoadPdPortType);
+            AddVifFieldBuilder(d, VIFId.Type_C_State_Machine,                   IsTypeC,                    null,   null,   new List<VIFId> { VIFId.Connector_Type });
+            AddVifFieldBuilder(d, VIFId.Port_Battery_Powered,                   null,                       null,   null,   null, null, VIFDefsHelperFunctions.Set(ObsoleteVIFId.Type_C_Battery_Powered));
+            AddVifFieldBuilder(d, VIFId.BC_1_2_Support,                         null,                       null,   null,   null, null, VIFDefsHelperFunctions.Set(ObsoleteVIFId.Type_C_BC_1_2_Support));
+
+            // General PD: the SOP* group also applies to cables.
+            var sopStar         = VIFDefsHelperFunctions.Or(IsCable, IsPortWithPD);
+            var sopStarIds      = new List<VIFId> { VIFId.USB_PD_Support };
+            AddVifFieldBuilder(d, VIFId.PD_Specification_Revision,              sopStar,                    null,   null,   sopStarIds);
+            AddVifFieldBuilder(d, VIFId.SOP_Capable,                            sopStar,                    null,   null,   sopStarIds);
+            AddVifFieldBuilder(d, VIFId.SOP_P_Capable,                          sopStar,                    null,   null,   sopStarIds);
+            AddVifFieldBuilder(d, VIFId.SOP_PP_Capable,                         sopStar,                    null,   null,   sopStarIds);
+            AddVifFieldBuilder(d, VIFId.SOP_P_Debug_Capable,                    sopStar,                    null,   null,   sopStarIds);
+            AddVifFieldBuilder(d, VIFId.SOP_PP_Debug_Capable,                   sopStar,                    null,   null,   sopStarIds);
+            AddVifFieldBuilder(d, VIFId.Security_Msgs_Supported_SOP,            pd3,                        null,   null,   pd3Ids);
+            AddVifFieldBuilder(d, VIFId.Manufacturer_Info_Supported_Port,       pd3,                        null,   null,   pd3Ids);
+            AddVifFieldBuilder(d, VIFId.Manufacturer_Info_VID_Port,             VIFDefsHelperFunctions.And(pd3, isEqual(VIFId.Manufacturer_Info_Supported_Port, 1)), null, null, new List<VIFId>(pd3Ids) { VIFId.Manufacturer_Info_Supported_Port });
+            AddVifFieldBuilder(d, VIFId.Manufacturer_Info_PID_Port,             VIFDefsHelperFunctions.And(pd3, isEqual(VIFId.Manufacturer_Info_Supported_Port, 1)), null, null, new List<VIFId>(pd3Ids) { VIFId.Manufacturer_Info_Supported_Port });
+            AddVifFieldBuilder(d, VIFId.Num_Fixed_Batteries,                    pdPort,                     null,   null,   new List<VIFId>(pdIds) { VIFId.Port_Battery_Powered });
+            AddVifFieldBuilder(d, VIFId.Num_Swappable_Battery_Slots,            pdPort,                     null,   null,   new List<VIFId>(pdIds) { VIFId.Port_Battery_Powered });
+            AddVifFieldBuilder(d, VIFId.USB_Comms_Capable,                      pdPort,                     null,   null,   pdIds);
+            AddVifFieldBuilder(d, VIFId.DR_Swap_To_DFP_Supported,               pdPort,                     null,   null,   pdIds);
+            AddVifFieldBuilder(d, VIFId.DR_Swap_To_UFP_Supported,               pdPort,                     null,   null,   pdIds);
+            AddVifFieldBuilder(d, VIFId.Unconstrained_Power,                    pdPort,                     null,   null,   pdIds);
+            AddVifFieldBuilder(d, VIFId.VCONN_Swap_To_On_Supported,             pdPort,                     null,   null,   pdIds);
+            AddVifFieldBuilder(d, VIFId.VCONN_Swap_To_Off_Supported,            pdPort,                     null,   null,   pdIds);
+            AddVifFieldBuilder(d, VIFId.Responds_To_Discov_SOP_UFP,             pdPort,                     null,   null,   pdIds);
+            AddVifFieldBuilder(d, VIFId.Responds_To_Discov_SOP_DFP,             pdPort,                     RespondsDiscoverIdSopUpdate(), null, new List<VIFId>(pdIds) { VIFId.USB4_DFP_Supported });
+            AddVifFieldBuilder(d, VIFId.Attempts_Discov_SOP,                    pdPort,                     null,   null,   pdIds);
+            AddVifFieldBuilder(d, VIFId.Chunking_Implemented_SOP,               pd3,                        null,   null,   pd3Ids);
+            AddVifFieldBuilder(d, VIFId.Unchunked_Extended_Messages_Supported,  pd3,                        null,   null,   pd3Ids);
+
+            // USB Type-C
+            var dataPortIds     = new List<VIFId>(typeCIds) { VIFId.PD_Port_Type, VIFId.USB_PD_Support, VIFId.USB_Comms_Capable, VIFId.Type_C_Port_On_Hub };
+            var sourcesVconnIds = new List<VIFId>(typeCIds) { VIFId.PD_Port_Type, VIFId.VCONN_Swap_To_On_Supported };
+            AddVifFieldBuilder(d, VIFId.Type_C_Implements_Try_SRC,              typeC,                      null,   null,   typeCIds);
+            AddVifFieldBuilder(d, VIFId.Type_C_Implements_Try_SNK,              typeC,                      null,   null,   typeCIds);
+            AddVifFieldBuilder(d, VIFId.RP_Value,                               typeC,                      null,   null,   typeCIds);
+            AddVifFieldBuilder(d, VIFId.Type_C_Supports_VCONN_Powered_Accessory, typeC,                     null,   null,   typeCIds);
+            AddVifFieldBuilder(d, VIFId.Type_C_Is_VCONN_Powered_Accessory,      typeC,                      null,   null,   typeCIds);
+            AddVifFieldBuilder(d, VIFId.Type_C_Is_Debug_Target_SRC,             typeC,                      null,   null,   typeCIds);
+            AddVifFieldBuilder(d, VIFId.Type_C_Is_Debug_Target_SNK,             typeC,                      null,   null,   typeCIds);
+            AddVifFieldBuilder(d, VIFId.Type_C_Can_Act_As_Host,                 typeC,                      null,   null,   dataPortIds);
+            AddVifFieldBuilder(d, VIFId.Type_C_Can_Act_As_Device,               typeC,                      null,   null,   dataPortIds);
+            AddVifFieldBuilder(d, VIFId.Type_C_Is_Alt_Mode_Controller,          typeC,                      null,   null,   typeCIds);
+            AddVifFieldBuilder(d, VIFId.Type_C_Is_Alt_Mode_Adapter,             typeC,                      null,   null,   typeCIds, null, VIFDefsHelperFunctions.Set(ObsoleteVIFId.Type_C_Is_Alt_Mode_Device));
+            AddVifFieldBuilder(d, VIFId.Type_C_Power_Source,                    typeC,                      null,   null,   typeCIds);
+            AddVifFieldBuilder(d, VIFId.Type_C_Port_On_Hub,                     typeC,                      null,   null,   typeCIds);
+            AddVifFieldBuilder(d, VIFId.Type_C_Supports_Audio_Accessory,        typeC,                      null,   null,   typeCIds);
+            AddVifFieldBuilder(d, VIFId.Type_C_Sources_VCONN,                   typeC,                      null,   null,   sourcesVconnIds);
+
+            // USB4
+            var dpTunneling     = VIFDefsHelperFunctions.And(IsUsb4Port, isEqual(VIFId.USB4_DP_Tunneling_Supported, 1));
+            var dpTunnelingIds  = new List<VIFId>(usb4Ids) { VIFId.USB4_DP_Tunneling_Supported };
+            AddVifFieldBuilder(d, VIFId.USB4_Lane_0_Adapter,                    IsUsb4Port,                 null,   null,   usb4Ids);
+            AddVifFieldBuilder(d, VIFId.USB4_Max_Speed,                         IsUsb4Port,                 null,   null,   usb4Ids);
+            AddVifFieldBuilder(d, VIFId.USB4_DFP_Supported,                     IsUsb4Port,                 null,   null,   usb4Ids);
+            AddVifFieldBuilder(d, VIFId.USB4_UFP_Supported,                     IsUsb4Port,                 null,   null,   usb4Ids);
+            AddVifFieldBuilder(d, VIFId.USB4_USB3_Tunneling_Supported,          IsUsb4Port,                 null,   null,   usb4Ids);
+            AddVifFieldBuilder(d, VIFId.USB4_DP_Tunneling_Supported,            IsUsb4Port,                 null,   null,   usb4Ids);
+            AddVifFieldBuilder(d, VIFId.USB4_PCIe_Tunneling_Supported,          IsUsb4Port,                 null,   null,   usb4Ids);
+            AddVifFieldBuilder(d, VIFId.USB4_TBT3_Compatibility_Supported,      IsUsb4Port,                 null,   null,   usb4Ids);
+            AddVifFieldBuilder(d, VIFId.USB4_CL1_State_Supported,               IsUsb4Port,                 null,   null,   usb4Ids);
+            AddVifFieldBuilder(d, VIFId.USB4_CL2_State_Supported,               IsUsb4Port,                 null,   null,   usb4Ids);
+            AddVifFieldBuilder(d, VIFId.USB4_Num_Retimers,                      IsUsb4Port,                 null,   null,   usb4Ids);
+            AddVifFieldBuilder(d, VIFId.USB4_DP_Bit_Rate,                       dpTunneling,                null,   null,   dpTunnelingIds);
+            AddVifFieldBuilder(d, VIFId.USB4_Num_DP_Lanes,                      dpTunneling,                null,   null,   dpTunnelingIds);
+
+            // USB4 Product: counts over all ports of the product.
+            var dockIds         = new List<VIFId>(usb4ProdIds) { VIFId.USB4_Dock };
+            var usb4UfpIds      = new List<VIFId> { VIFId.USB4_UFP_Supported };
+            AddVifFieldBuilder(d, VIFId.USB4_Dock,                              IsUsb4Hub,                  null,   null,   usb4ProdIds);
+            AddVifFieldBuilder(d, VIFId.USB4_Num_Internal_Host_Controllers,     IsUsb4Dock,                 null,   null,   dockIds);
+            AddVifFieldBuilder(d, VIFId.USB4_Num_PCIe_DN_Bridges,               IsUsb4Dock,                 null,   null,   dockIds);
+            AddVifFieldBuilder(d, VIFId.USB4_Audio_Supported,                   Usb4HasUFP,                 null,   null,   usb4UfpIds);
+            AddVifFieldBuilder(d, VIFId.USB4_HID_Supported,                     Usb4HasUFP,                 null,   null,   usb4UfpIds);
+            AddVifFieldBuilder(d, VIFId.USB4_Printer_Supported,                 Usb4HasUFP,                 null,   null,   usb4UfpIds);
+            AddVifFieldBuilder(d, VIFId.USB4_Mass_Storage_Supported,            Usb4HasUFP,                 null,   null,   usb4UfpIds);
+            AddVifFieldBuilder(d, VIFId.USB4_Video_Supported,                   Usb4HasUFP,                 null,   null,   usb4UfpIds);
+            AddVifFieldBuilder(d, VIFId.USB4_Comms_Networking_Supported,        Usb4HasUFP,                 null,   null,   usb4UfpIds);
+            AddVifFieldBuilder(d, VIFId.USB4_Media_Transfer_Protocol_Supported, Usb4HasUFP,                 null,   null,   usb4UfpIds);
+            AddVifFieldBuilder(d, VIFId.USB4_Smart_Card_Supported,              Usb4HasUFP,                 null,   null,   usb4UfpIds);
+            AddVifFieldBuilder(d, VIFId.USB4_Still_Image_Capture_Supported,     Usb4HasUFP,                 null,   null,   usb4UfpIds);
+            AddVifFieldBuilder(d, VIFId.USB4_Monitor_Device_Supported,          Usb4HasUFP,                 null,   null,   usb4UfpIds);
+
+            // Product Power
+            var gang            = VIFDefsHelperFunctions.And(CanProvidePower, isEqual(VIFId.Port_Source_Power_Type, 1));
+            var gangIds         = new List<VIFId>(powerIds) { VIFId.Port_Source_Power_Type };
+            AddVifFieldBuilder(d, VIFId.Product_Total_Source_Power_mW,          CanProvidePower,            null,   null,   powerIds, null, OnLoadProductTotalSourcePowerMw);
+            AddVifFieldBuilder(d, VIFId.Port_Source_Power_Type,                 CanProvidePower,            null,   null,   powerIds);
+            AddVifFieldBuilder(d, VIFId.Port_Source_Power_Gang,                 gang,                       null,   null,   gangIds);
+            AddVifFieldBuilder(d, VIFId.Port_Source_Power_Gang_Max_Power,       gang,                       null,   null,   gangIds);
+
+            // USB Host
+            AddVifFieldBuilder(d, VIFId.Host_Supports_USB_Data,                 CanBeUsbHost,               null,   null,   new List<VIFId> { VIFId.Connector_Type, VIFId.Type_C_Can_Act_As_Host });
+            AddVifFieldBuilder(d, VIFId.Host_Speed,                             IsUsbHost,                  null,   null,   hostIds, null, VIFDefsHelperFunctions.Set(ObsoleteVIFId.Type_C_Host_Speed));
+            AddVifFieldBuilder(d, VIFId.Host_Contains_Captive_Retimer,          IsUsbHost,                  null,   null,   hostIds);
+            AddVifFieldBuilder(d, VIFId.Host_Truncates_DP_For_tDHPResponse,     IsUsbHost,                  null,   null,   hostIds);
+            AddVifFieldBuilder(d, VIFId.Host_Gen1x1_tLinkTurnaround,            IsUsbHost,                  null,   null,   hostIds);
+            AddVifFieldBuilder(d, VIFId.Host_Gen2x1_tLinkTurnaround,            IsUsbHost,                  null,   null,   hostIds);
+            AddVifFieldBuilder(d, VIFId.Host_Is_Embedded,                       IsUsbHost,                  null,   devicePorts, new List<VIFId>(hostIds) { VIFId.Type_C_Can_Act_As_Device });
+            AddVifFieldBuilder(d, VIFId.Host_Suspend_Supported,                 IsUsbHost,                  null,   null,   hostIds);
+            AddVifFieldBuilder(d, VIFId.Is_DFP_On_Hub,                          IsUsbHost,                  null,   null,   hostIds);
+            AddVifFieldBuilder(d, VIFId.Hub_Port_Number,                        VIFDefsHelperFunctions.And(IsUsbHost, isEqual(VIFId.Is_DFP_On_Hub, 1)), null, null, new List<VIFId>(hostIds) { VIFId.Is_DFP_On_Hub });
+
+            // USB Device
+            AddVifFieldBuilder(d, VIFId.Device_Supports_USB_Data,               IsUsbDevice,                null,   devicePorts, new List<VIFId>(devicePortIds) { VIFId.Host_Is_Embedded });
+            AddVifFieldBuilder(d, VIFId.Device_Speed,                           device,                     null,   null,   deviceIds, null, VIFDefsHelperFunctions.Set(ObsoleteVIFId.Type_C_Device_Speed));
+            AddVifFieldBuilder(d, VIFId.Device_Contains_Captive_Retimer,        device,                     null,   null,   deviceIds);
+            AddVifFieldBuilder(d, VIFId.Device_Truncates_DP_For_tDHPResponse,   device,                     null,   null,   deviceIds);
+            AddVifFieldBuilder(d, VIFId.Device_Gen1x1_tLinkTurnaround,          device,                     null,   null,   deviceIds);
+            AddVifFieldBuilder(d, VIFId.Device_Gen2x1_tLinkTurnaround,          device,                     null,   null,   deviceIds);
+
+            // Battery Charging 1.2: only a charging port has a charging port type.
+            AddVifFieldBuilder(d, VIFId.BC_1_2_Charging_Port_Type,              VIFDefsHelperFunctions.IsOneOf(VIFId.BC_1_2_Support, 2L, 3L), null, null, new List<VIFId> { VIFId.BC_1_2_Support });
+
+            // PD Source
+            AddVifFieldBuilder(d, VIFId.PD_Power_As_Source,                     pdSource,                   null,   pdPowerAs(VIFId.PD_Power_As_Source), pdIds);
+            AddVifFieldBuilder(d, VIFId.USB_Suspend_May_Be_Cleared,             pdSource,                   null,   null,   pdIds);
+            AddVifFieldBuilder(d, VIFId.Sends_Pings,                            pdSource,                   null,   null,   pdIds);
+            AddVifFieldBuilder(d, VIFId.FR_Swap_Type_C_Current_Capability_As_Initial_Sink, VIFDefsHelperFunctions.And(pdSource, IsPD3), null, null, pd3Ids);
+            AddVifFieldBuilder(d, VIFId.Master_Port,                            pdSource,                   null,   null,   pdIds);
+            AddVifFieldBuilder(d, VIFId.PD_OC_Protection,                       pdSource,                   null,   null,   pdIds);
+            AddVifFieldBuilder(d, VIFId.PD_OCP_Method,                          VIFDefsHelperFunctions.And(pdSource, isEqual(VIFId.PD_OC_Protection, 1)), null, null, new List<VIFId>(pdIds) { VIFId.PD_OC_Protection });
+            AddVifFieldBuilder(d, VIFId.Num_Src_PDOs,                           pdSource,                   null,   null,   pdIds);
+
+            // PD Sink
+            AddVifFieldBuilder(d, VIFId.PD_Power_As_Sink,                       pdSink,                     null,   pdPowerAs(VIFId.PD_Power_As_Sink), pdIds);
+            AddVifFieldBuilder(d, VIFId.No_USB_Suspend_May_Be_Set,              pdSink,                     null,   null,   pdIds);
+            AddVifFieldBuilder(d, VIFId.GiveBack_May_Be_Set,                    pdSink,                     null,   null,   pdIds);
+            AddVifFieldBuilder(d, VIFId.Higher_Capability_Set,                  pdSink,                     null,   null,   pdIds);
+            AddVifFieldBuilder(d, VIFId.FR_Swap_Reqd_Type_C_Current_As_Initial_Source, VIFDefsHelperFunctions.And(pdSink, IsPD3), null, null, pd3Ids, null, VIFDefsHelperFunctions.Set(ObsoleteVIFId.FR_Swap_Reqd_Type_C_Current));
+            AddVifFieldBuilder(d, VIFId.Num_Snk_PDOs,                           pdSink,                     null,   null,   pdIds);
+
+            // Dual Role
+            AddVifFieldBuilder(d, VIFId.Accepts_PR_Swap_As_Src,                 dualRole,                   null,   null,   pdIds);
+            AddVifFieldBuilder(d, VIFId.Accepts_PR_Swap_As_Snk,                 dualRole,                   null,   null,   pdIds);
+            AddVifFieldBuilder(d, VIFId.Requests_PR_Swap_As_Src,                dualRole,                   null,   null,   pdIds);
+            AddVifFieldBuilder(d, VIFId.Requests_PR_Swap_As_Snk,                dualRole,                   null,   null,   pdIds);
+            AddVifFieldBuilder(d, VIFId.FR_Swap_Supported_As_Initial_Sink,      VIFDefsHelperFunctions.And(dualRole, IsPD3), null, null, pd3Ids);
+
+            // SOP Discover ID
+            AddVifFieldBuilder(d, VIFId.XID_SOP,                                discoverId,                 null,   null,   discoverIdIds);
+            AddVifFieldBuilder(d, VIFId.Data_Capable_As_USB_Host_SOP,           discoverId,                 null,   null,   discoverIdIds);
+            AddVifFieldBuilder(d, VIFId.Data_Capable_As_USB_Device_SOP,         discoverId,                 null,   null,   discoverIdIds);
+            AddVifFieldBuilder(d, VIFId.Product_Type_UFP_SOP,                   VIFDefsHelperFunctions.And(discoverId, isEqual(VIFId.Responds_To_Discov_SOP_UFP, 1)), null, null, discoverIdIds);
+            AddVifFieldBuilder(d, VIFId.Product_Type_DFP_SOP,                   VIFDefsHelperFunctions.And(discoverId, isEqual(VIFId.Responds_To_Discov_SOP_DFP, 1)), null, null, discoverIdIds);
+            AddVifFieldBuilder(d, VIFId.DFP_VDO_Port_Number,                    VIFDefsHelperFunctions.And(discoverId, isEqual(VIFId.Responds_To_Discov_SOP_DFP, 1)), null, null, discoverIdIds);
+            AddVifFieldBuilder(d, VIFId.Modal_Operation_Supported_SOP,          discoverId,                 null,   null,   discoverIdIds);
+            AddVifFieldBuilder(d, VIFId.USB_VID_SOP,                            discoverId,                 null,   null,   discoverIdIds);
+            AddVifFieldBuilder(d, VIFId.PID_SOP,                                discoverId,                 null,   null,   discoverIdIds);
+            AddVifFieldBuilder(d, VIFId.bcdDevice_SOP,                          discoverId,                 null,   null,   discoverIdIds);
+
+            // SOP Modes
+            AddVifFieldBuilder(d, VIFId.SVID_Fixed_SOP,                         sopModes,                   null,   null,   sopModesIds);
+            AddVifFieldBuilder(d, VIFId.Num_SVIDs_Min_SOP,                      sopModes,                   null,   null,   new List<VIFId>(sopModesIds) { VIFId.SVID_Fixed_SOP });
+            AddVifFieldBuilder(d, VIFId.Num_SVIDs_Max_SOP,                      sopModes,                   null,   null,   new List<VIFId>(sopModesIds) { VIFId.SVID_Fixed_SOP });
+
+            // AMA
+            AddVifFieldBuilder(d, VIFId.AMA_HW_Vers,                            ama,                        null,   null,   amaIds);
+            AddVifFieldBuilder(d, VIFId.AMA_FW_Vers,                            ama,                        null,   null,   amaIds);
+            AddVifFieldBuilder(d, VIFId.AMA_VCONN_Reqd,                         ama,                        null,   null,   amaIds);
+            AddVifFieldBuilder(d, VIFId.AMA_VCONN_Power,                        VIFDefsHelperFunctions.And(ama, isEqual(VIFId.AMA_VCONN_Reqd, 1)), null, null, new List<VIFId>(amaIds) { VIFId.AMA_VCONN_Reqd });
+            AddVifFieldBuilder(d, VIFId.AMA_VBUS_Reqd,                          ama,                        null,   null,   amaIds);
+            AddVifFieldBuilder(d, VIFId.AMA_Superspeed_Support,                 ama,                        null,   null,   amaIds);
+
+            // Cable/eMarker: the fields a port also has are required for an eMarker port.
+            var eMarkerIds      = new List<VIFId> { VIFId.PD_Port_Type };
+            var cablePd3Ids     = new List<VIFId> { VIFId.PD_Specification_Revision };
+            var cableInfoIds    = new List<VIFId> { VIFId.PD_Specification_Revision, VIFId.Manufacturer_Info_Supported };
+            var productTypeIds  = new List<VIFId> { VIFId.Product_Type };
+            AddVifFieldBuilder(d, VIFId.XID,                                    IsCableOrEMarker,           null,   null,   eMarkerIds);
+            AddVifFieldBuilder(d, VIFId.Data_Capable_As_USB_Host,               IsCableOrEMarker,           null,   null,   eMarkerIds);
+            AddVifFieldBuilder(d, VIFId.Data_Capable_As_USB_Device,             IsCableOrEMarker,           null,   null,   eMarkerIds);
+            AddVifFieldBuilder(d, VIFId.Product_Type,                           IsCableOrEMarker,           CableProductTypeUpdate, null, eMarkerIds, null, CableProductTypeOnLoad);
+            AddVifFieldBuilder(d, VIFId.Modal_Operation_Supported,              IsCable,                    null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.USB_VID,                                IsCableOrEMarker,           null,   null,   eMarkerIds);
+            AddVifFieldBuilder(d, VIFId.PID,                                    IsCableOrEMarker,           null,   null,   eMarkerIds);
+            AddVifFieldBuilder(d, VIFId.bcdDevice,                              IsCableOrEMarker,           null,   null,   eMarkerIds);
+            AddVifFieldBuilder(d, VIFId.Cable_HW_Vers,                          IsCable,                    null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.Cable_FW_Vers,                          IsCable,                    null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.Type_C_To_Type_A_B_C,                   IsCable,                    null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.Type_C_To_Type_C_Capt_Vdm_V2,           IsCable,                    null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.Type_C_To_Plug_Receptacle,              IsCable,                    null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.Cable_Latency,                          IsCable,                    CableLatencyUpdate, null, productTypeIds);
+            AddVifFieldBuilder(d, VIFId.Cable_Termination_Type,                 IsCable,                    null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.VBUS_Through_Cable,                     IsCable,                    null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.Cable_VBUS_Current,                     VIFDefsHelperFunctions.And(IsCable, isEqual(VIFId.VBUS_Through_Cable, 1)), null, null, new List<VIFId> { VIFId.VBUS_Through_Cable });
+            AddVifFieldBuilder(d, VIFId.Cable_SOP_PP_Controller,                IsCable,                    null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.Cable_Superspeed_Support,               IsCable,                    null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.Max_VBUS_Voltage_Vdm_V2,                IsCable,                    null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.Manufacturer_Info_Supported,            IsPD3,                      null,   null,   cablePd3Ids);
+            AddVifFieldBuilder(d, VIFId.Manufacturer_Info_VID,                  VIFDefsHelperFunctions.And(IsPD3, isEqual(VIFId.Manufacturer_Info_Supported, 1)), null, null, cableInfoIds);
+            AddVifFieldBuilder(d, VIFId.Manufacturer_Info_PID,                  VIFDefsHelperFunctions.And(IsPD3, isEqual(VIFId.Manufacturer_Info_Supported, 1)), null, null, cableInfoIds);
+            AddVifFieldBuilder(d, VIFId.Chunking_Implemented,                   IsPD3,                      null,   null,   cablePd3Ids);
+            AddVifFieldBuilder(d, VIFId.Security_Msgs_Supported,                IsPD3,                      null,   null,   cablePd3Ids);
+
+            // Cable Modes
+            AddVifFieldBuilder(d, VIFId.SVID_Fixed,                             cableModes,                 null,   null,   cableModesIds);
+            AddVifFieldBuilder(d, VIFId.Cable_Num_SVIDs_Min,                    cableModes,                 null,   null,   new List<VIFId>(cableModesIds) { VIFId.SVID_Fixed });
+            AddVifFieldBuilder(d, VIFId.Cable_Num_SVIDs_Max,                    cableModes,                 null,   null,   new List<VIFId>(cableModesIds) { VIFId.SVID_Fixed });
+
+            // Retimer: a re-timer product, or the re-timers of an active cable.
+            AddVifFieldBuilder(d, VIFId.Retimer_Type,                           VIFDefsHelperFunctions.Or(VIFDefsHelperFunctions.VifProductTypeEqual(2L), isEqual(VIFId.Product_Type, 4)), null, null, productTypeIds);
+            AddVifFieldBuilder(d, VIFId.Repeater_Two_Type,                      isEqual(VIFId.Product_Type, 4), null, null, productTypeIds);
+
+            // USB4 Router and PCIe Endpoint bundles
+            var dpAdapterIds    = new List<VIFId>(usb4ProdIds) { VIFId.USB4_Router_ID, VIFId.USB4_Router_Index, VIFId.USB4_DP_Tunneling_Supported };
+            AddVifFieldBuilder(d, VIFId.USB4_Router_ID,                         null,                       null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.USB4_Silicon_VID,                       null,                       null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.USB4_Num_Lane_Adapters,                 null,                       null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.USB4_Num_USB3_DN_Adapters,              null,                       null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.USB4_Num_DP_IN_Adapters,                null,                       null,   null,   dpAdapterIds);
+            AddVifFieldBuilder(d, VIFId.USB4_Num_DP_OUT_Adapters,               null,                       null,   null,   dpAdapterIds);
+            AddVifFieldBuilder(d, VIFId.USB4_Num_PCIe_DN_Adapters,              null,                       null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.USB4_TBT3_Not_Supported,                null,                       null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.USB4_PCIe_Wake_Supported,               null,                       null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.USB4_USB3_Wake_Supported,               null,                       null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.USB4_Num_Unused_Adapters,               null,                       null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.USB4_TBT3_VID,                          isEqual(VIFId.USB4_TBT3_Not_Supported, 0), null, null, new List<VIFId> { VIFId.USB4_TBT3_Not_Supported });
+            AddVifFieldBuilder(d, VIFId.USB4_PCIe_Switch_Vendor_ID,             null,                       null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.USB4_PCIe_Switch_Device_ID,             null,                       null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.USB4_Num_PCIe_Endpoints,                null,                       null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.USB4_PCIe_Endpoint_Vendor_ID,           null,                       null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.USB4_PCIe_Endpoint_Device_ID,           null,                       null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.USB4_PCIe_Endpoint_Class_Code,          null,                       null,   null,   null);
+
+            // Source PDO bundles: the supply type picks the fields (see InitSourcePdoControlSet).
+            AddVifFieldBuilder(d, VIFId.Src_PDO_Supply_Type,                    null,                       null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.Src_PDO_Peak_Current,                   isEqual(VIFId.Src_PDO_Supply_Type, 0), null, null, srcPdoIds);
+            AddVifFieldBuilder(d, VIFId.Src_PDO_Voltage,                        isEqual(VIFId.Src_PDO_Supply_Type, 0), null, null, srcPdoIds);
+            AddVifFieldBuilder(d, VIFId.Src_PDO_Max_Current,                    VIFDefsHelperFunctions.IsOneOf(VIFId.Src_PDO_Supply_Type, 0L, 2L, 3L), null, null, srcPdoIds);
+            AddVifFieldBuilder(d, VIFId.Src_PDO_Min_Voltage,                    VIFDefsHelperFunctions.IsOneOf(VIFId.Src_PDO_Supply_Type, 1L, 2L, 3L), null, null, srcPdoIds);
+            AddVifFieldBuilder(d, VIFId.Src_PDO_Max_Voltage,                    VIFDefsHelperFunctions.IsOneOf(VIFId.Src_PDO_Supply_Type, 1L, 2L, 3L), null, null, srcPdoIds);
+            AddVifFieldBuilder(d, VIFId.Src_PDO_Max_Power,                      isEqual(VIFId.Src_PDO_Supply_Type, 1), null, null, srcPdoIds);
+            AddVifFieldBuilder(d, VIFId.Src_PD_OCP_OC_Debounce,                 ocp,                        null,   null,   ocpIds);
+            AddVifFieldBuilder(d, VIFId.Src_PD_OCP_OC_Threshold,                ocp,                        OcThresholdMinCalc, null, new List<VIFId>(ocpIds) { VIFId.Src_PDO_Max_Current });
+            AddVifFieldBuilder(d, VIFId.Src_PD_OCP_UV_Debounce,                 uvp,                        null,   null,   ocpIds);
+            AddVifFieldBuilder(d, VIFId.Src_PD_OCP_UV_Threshold_Type,           uvp,                        null,   null,   ocpIds);
+            AddVifFieldBuilder(d, VIFId.Src_PD_OCP_UV_Threshold,                uvp,                        UvThresholdValueTypeMaxCalc, null, new List<VIFId>(ocpIds) { VIFId.Src_PDO_Voltage, VIFId.Src_PD_OCP_UV_Threshold_Type });
+
+            // Sink PDO bundles (see InitSinkPdoControlSet).
+            AddVifFieldBuilder(d, VIFId.Snk_PDO_Supply_Type,                    null,                       null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.Snk_PDO_Voltage,                        isEqual(VIFId.Snk_PDO_Supply_Type, 0), null, null, snkPdoIds);
+            AddVifFieldBuilder(d, VIFId.Snk_PDO_Op_Power,                       isEqual(VIFId.Snk_PDO_Supply_Type, 1), null, null, snkPdoIds);
+            AddVifFieldBuilder(d, VIFId.Snk_PDO_Min_Voltage,                    VIFDefsHelperFunctions.IsOneOf(VIFId.Snk_PDO_Supply_Type, 1L, 2L, 3L), null, null, snkPdoIds);
+            AddVifFieldBuilder(d, VIFId.Snk_PDO_Max_Voltage,                    VIFDefsHelperFunctions.IsOneOf(VIFId.Snk_PDO_Supply_Type, 1L, 2L, 3L), null, null, snkPdoIds);
+            AddVifFieldBuilder(d, VIFId.Snk_PDO_Op_Current,                     VIFDefsHelperFunctions.IsOneOf(VIFId.Snk_PDO_Supply_Type, 0L, 2L, 3L), null, null, snkPdoIds);
+
+            // SVID and mode bundles: fixed modes have an enter flag, the others a mask and value.
+            var sopFixedIds     = new List<VIFId> { VIFId.SVID_Modes_Fixed_SOP };
+            var cableFixedIds   = new List<VIFId> { VIFId.SVID_Modes_Fixed };
+            AddVifFieldBuilder(d, VIFId.SVID_SOP,                               null,                       null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.SVID_Modes_Fixed_SOP,                   null,                       null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.SVID_Num_Modes_Min_SOP,                 null,                       null,   null,   sopFixedIds);
+            AddVifFieldBuilder(d, VIFId.SVID_Num_Modes_Max_SOP,                 null,                       null,   null,   sopFixedIds);
+            AddVifFieldBuilder(d, VIFId.SVID_Mode_Enter_SOP,                    isEqual(VIFId.SVID_Modes_Fixed_SOP, 1), null, null, sopFixedIds);
+            AddVifFieldBuilder(d, VIFId.SVID_Mode_Recog_Mask_SOP,               isEqual(VIFId.SVID_Modes_Fixed_SOP, 0), null, null, sopFixedIds);
+            AddVifFieldBuilder(d, VIFId.SVID_Mode_Recog_Value_SOP,              isEqual(VIFId.SVID_Modes_Fixed_SOP, 0), null, null, sopFixedIds);
+            AddVifFieldBuilder(d, VIFId.SVID,                                   null,                       null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.SVID_Modes_Fixed,                       null,                       null,   null,   null);
+            AddVifFieldBuilder(d, VIFId.SVID_Num_Modes_Min,                     null,                       null,   null,   cableFixedIds);
+            AddVifFieldBuilder(d, VIFId.SVID_Num_Modes_Max,                     null,                       null,   null,   cableFixedIds);
+            AddVifFieldBuilder(d, VIFId.SVID_Mode_Enter,                        isEqual(VIFId.SVID_Modes_Fixed, 1), null, null, cableFixedIds);
+            AddVifFieldBuilder(d, VIFId.SVID_Mode_Recog_Mask,                   isEqual(VIFId.SVID_Modes_Fixed, 0), null, null, cableFixedIds);
+            AddVifFieldBuilder(d, VIFId.SVID_Mode_Recog_Value,                  isEqual(VIFId.SVID_Modes_Fixed, 0), null, null, cableFixedIds);
+
+            // Lists
+            var c               = CollectionBuilders;
+            AddCollectionBuilder(c, BundleId.USB4RouterList,    IsUsb4Product,  null,   Usb4RouterCollectionIsValid(),  new List<VIFId>(usb4ProdIds) { VIFId.USB4_Router_ID, VIFId.USB4_Num_DP_IN_Adapters });
+            AddCollectionBuilder(c, BundleId.PCIeEndpointList,  allBundles,     null,   PcieEndpointCollectionIsValid(), new List<VIFId> { VIFId.USB4_Num_PCIe_Endpoints });
+            AddCollectionBuilder(c, BundleId.SrcPdoList,        pdSource,       null,   PdoCollectionIsValid(VIFId.Src_PDO_Supply_Type, VIFId.Src_PDO_Voltage), new List<VIFId>(pdIds) { VIFId.Src_PDO_Supply_Type, VIFId.Src_PDO_Voltage });
+            AddCollectionBuilder(c, BundleId.SnkPdoList,        pdSink,         null,   PdoCollectionIsValid(VIFId.Snk_PDO_Supply_Type, VIFId.Snk_PDO_Voltage), new List<VIFId>(pdIds) { VIFId.Snk_PDO_Supply_Type, VIFId.Snk_PDO_Voltage });
+            AddCollectionBuilder(c, BundleId.SOPSVIDList,       sopModes,       null,   SvidCollectionIsValid(VIFId.SVID_SOP), new List<VIFId>(sopModesIds) { VIFId.SVID_SOP });
+            AddCollectionBuilder(c, BundleId.SOPSVIDModeList,   allBundles,     null,   SvidModeCollectionIsValid(VIFId.SVID_Modes_Fixed_SOP, VIFId.SVID_Mode_Enter_SOP, VIFId.SVID_Mode_Recog_Mask_SOP, VIFId.SVID_Mode_Recog_Value_SOP),
+                new List<VIFId> { VIFId.SVID_Modes_Fixed_SOP, VIFId.SVID_Mode_Enter_SOP, VIFId.SVID_Mode_Recog_Mask_SOP, VIFId.SVID_Mode_Recog_Value_SOP });
+            AddCollectionBuilder(c, BundleId.CableSVIDList,     cableModes,     null,   SvidCollectionIsValid(VIFId.SVID), new List<VIFId>(cableModesIds) { VIFId.SVID });
+            AddCollectionBuilder(c, BundleId.CableSVIDModeList, allBundles,     null,   SvidModeCollectionIsValid(VIFId.SVID_Modes_Fixed, VIFId.SVID_Mode_Enter, VIFId.SVID_Mode_Recog_Mask, VIFId.SVID_Mode_Recog_Value),
+                new List<VIFId> { VIFId.SVID_Modes_Fixed, VIFId.SVID_Mode_Enter, VIFId.SVID_Mode_Recog_Mask, VIFId.SVID_Mode_Recog_Value });
+
+            foreach(var builder in VifFieldBuilders.Values)
+            {
+                Builders[builder.Id]    = builder;
+            }
+
+            foreach(var builder in CollectionBuilders.Values)
+            {
+                Builders[builder.Id]    = builder;
+            }
+
+            // Fields that are checked (and updated) together; each group lives in one bundle.
+            var g               = DependencyGroupBuilders;
+            g.Add(new DependencyGroupBuilder(new List<VIFId> { VIFId.Port_Label, VIFId.DFP_VDO_Port_Number }, null, null, null, DfpNumberValidate));
+            g.Add(new DependencyGroupBuilder(new List<VIFId> { VIFId.Type_C_Can_Act_As_Device, VIFId.Type_C_Can_Act_As_Host, VIFId.USB4_DFP_Supported, VIFId.USB4_UFP_Supported },
+                                             null, null, PdUsbDataPortUpdate, PdUsbDataPortValidate));
+            g.Add(new DependencyGroupBuilder(new List<VIFId> { VIFId.Num_Fixed_Batteries, VIFId.Num_Swappable_Battery_Slots }, null, null, null, BatteriesValidate));
+            g.Add(new DependencyGroupBuilder(new List<VIFId> { VIFId.Type_C_Implements_Try_SRC, VIFId.Type_C_Implements_Try_SNK }, null, null, TrySrcSnkUpdate, TrySrcSnkValidate));
+            g.Add(new DependencyGroupBuilder(new List<VIFId> { VIFId.Captive_Cable, VIFId.Type_C_Sources_VCONN }, null, null, CaptiveOrSourcesVconnUpdate, CaptiveOrSourcesVconnValidate));
+            g.Add(new DependencyGroupBuilder(new List<VIFId> { VIFId.USB4_Num_DP_IN_Adapters, VIFId.USB4_Num_DP_OUT_Adapters }, null, null, DpAdaptersUpdate, DpAdaptersValidate));
+            g.Add(new DependencyGroupBuilder(new List<VIFId> { VIFId.Src_PDO_Min_Voltage, VIFId.Src_PDO_Max_Voltage }, null, null,
+                                             PdoMinMaxVoltageUpdate(VIFId.Src_PDO_Supply_Type, VIFId.Src_PDO_Min_Voltage, VIFId.Src_PDO_Max_Voltage),
+                                             PdoMinMaxVoltageValidate(VIFId.Src_PDO_Min_Voltage, VIFId.Src_PDO_Max_Voltage)));
+            g.Add(new DependencyGroupBuilder(new List<VIFId> { VIFId.Snk_PDO_Min_Voltage, VIFId.Snk_PDO_Max_Voltage }, null, null,
+                                             PdoMinMaxVoltageUpdate(VIFId.Snk_PDO_Supply_Type, VIFId.Snk_PDO_Min_Voltage, VIFId.Snk_PDO_Max_Voltage),
+                                             PdoMinMaxVoltageValidate(VIFId.Snk_PDO_Min_Voltage, VIFId.Snk_PDO_Max_Voltage)));
+            g.Add(new DependencyGroupBuilder(new List<VIFId> { VIFId.Num_Src_PDOs }, new List<BundleId> { BundleId.SrcPdoList }, null, null,
+                                             FieldMatchesCollectionSize(VIFId.Num_Src_PDOs, BundleId.SrcPdoList)));
+            g.Add(new DependencyGroupBuilder(new List<VIFId> { VIFId.Num_Snk_PDOs }, new List<BundleId> { BundleId.SnkPdoList }, null, null,
+                                             FieldMatchesCollectionSize(VIFId.Num_Snk_PDOs, BundleId.SnkPdoList)));
+
+            // The number of SVIDs (or modes) is bounded by its min/max pair and matches its list.
+            void AddSvidModesMinMax(VIFId isFixed, VIFId min, VIFId max, BundleId list)
+            {
+                g.Add(new DependencyGroupBuilder(new List<VIFId> { min, max }, new List<BundleId> { list }, null,
+                                                 SvidModesMinMaxUpdateFunc(isFixed, min, max, list),
+                                                 SvidModesMinMaxValidateFunc(isFixed, min, max, list)));
+            }
+
+            AddSvidModesMinMax(VIFId.SVID_Fixed_SOP,        VIFId.Num_SVIDs_Min_SOP,        VIFId.Num_SVIDs_Max_SOP,        BundleId.SOPSVIDList);
+            AddSvidModesMinMax(VIFId.SVID_Modes_Fixed_SOP,  VIFId.SVID_Num_Modes_Min_SOP,   VIFId.SVID_Num_Modes_Max_SOP,   BundleId.SOPSVIDModeList);
+            AddSvidModesMinMax(VIFId.SVID_Fixed,            VIFId.Cable_Num_SVIDs_Min,      VIFId.Cable_Num_SVIDs_Max,      BundleId.CableSVIDList);
+            AddSvidModesMinMax(VIFId.SVID_Modes_Fixed,      VIFId.SVID_Num_Modes_Min,       VIFId.SVID_Num_Modes_Max,       BundleId.CableSVIDModeList);
+        }
+
         public static string GenerateTextOutput(VIF vif, int i)
         {
             return VIFTabControl.GenerateTextOutput(vif, i);
@@ -247,8 +688,8 @@ namespace XmlVifEditor
             var validatables = doProductLevel ?
                 container.Validatables :
                 container.Items;
-            // Recurses into every bundle of each collection, so on-load actions run for nested
-            // PDOs, SVIDs and routers.
+            // Each collection runs its own on-load, then recurses into every bundle, so on-load
+            // actions run for nested PDOs, SVIDs and routers.
             foreach(var kvp in validatables.Keys)
             {
                 if(kvp.FieldId != VIFId.Unassigned)
@@ -257,6 +698,7 @@ namespace XmlVifEditor
                 }
                 else if(kvp.BundleId != BundleId.Unassigned)
                 {
+                    ((DataBundleCollection) validatables[kvp]).OnLoad();
                     foreach(var data in ((DataBundleCollection) validatables[kvp]).Bundles.Values)
                     {
                         CallOnLoadFunctions(data, doProductLevel);
