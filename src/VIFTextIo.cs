@@ -737,20 +737,7 @@ namespace XmlVifEditor
 				// The product level items are shared by every component made from the schema, so they
 				// are pointed at this component, as VIFXmlIo.GenerateVif does, to be checked against
 				// this VIF rather than the one read before it.
-				foreach (var val in newComp.Validatables)
-				{
-					if (!val.Value.ComponentLevel)
-					{
-						val.Value.Container = newComp;
-						if (val.Value is DataBundleCollection vBundle)
-						{
-							foreach (var datBundle in vBundle.Bundles)
-							{
-								datBundle.Value.Parent = newComp;
-							}
-						}
-					}
-				}
+				VIFXmlIo.AttachProductLevelItems(newComp);
 
 				// Should not have any valid UUTType settings, but fix Device defaults now, just in case
 				VIFDefs.UpdateFromUutDeviceType(vif);

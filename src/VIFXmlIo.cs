@@ -840,6 +840,28 @@ namespace XmlVifEditor
         }
 
         /// <summary>
+        /// Generate the proper product level references for each Product Level validatable and update the bundles (subordinate updates) as applicable.
+        /// </summary>
+        public static void AttachProductLevelItems(ComponentBundle component)
+        {
+            foreach (var val in component.Validatables)
+            {
+                if (!val.Value.ComponentLevel)
+                {
+                    val.Value.Container = component;
+                    var vBundle = val.Value as DataBundleCollection;
+                    if (vBundle != null)
+                    {
+                        foreach(var datBundle in vBundle.Bundles)
+                        {
+                            datBundle.Value.Parent = vBundle.Container;
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// Parses the XmlDocument obtained from GetXmlDocument (GetXmlDocument has already validated the data is formatted as .xml with vif namespace).
         /// Generates the VIFViewModel for the application, and loads all of the data contained in the given .vif file in the proper places/fields therein.
         /// </summary>
@@ -976,22 +998,7 @@ namespace XmlVifEditor
                     vif.Components.Add(item);
                 }
 
-                // Generate the proper product level references for each Product Level validatable and update the bundles (subordinate updates) as applicable.
-                foreach (var val in vif.Components[0].Validatables)
-                {
-                    if (!val.Value.ComponentLevel)
-                    {
-                        val.Value.Container = vif.Components[0];
-                        var vBundle = val.Value as DataBundleCollection;
-                        if (vBundle != null)
-                        {
-                            foreach(var datBundle in vBundle.Bundles)
-                            {
-                                datBundle.Value.Parent = vBundle.Container;
-                            }
-                        }
-                    }
-                }
+                AttachProductLevelItems(vif.Components[0]);
                 
                 return vif;
             }
