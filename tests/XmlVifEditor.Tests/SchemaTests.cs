@@ -14,7 +14,9 @@ namespace XmlVifEditor.Tests
     {
         const string Ns = VIFXmlIo.VifUri;
 
-        static List<ValidationEventArgs> Validate(string contents)
+        internal static List<ValidationEventArgs> Validate(string contents) => Validate(contents, out _);
+
+        internal static List<ValidationEventArgs> Validate(string contents, out XmlDocument doc)
         {
             var events = new List<ValidationEventArgs>();
             var schemas = new XmlSchemaSet();
@@ -28,7 +30,8 @@ namespace XmlVifEditor.Tests
             var nsmgr = new XmlNamespaceManager(settings.NameTable);
             nsmgr.AddNamespace("", Ns);
             var context = new XmlParserContext(settings.NameTable, nsmgr, "", XmlSpace.Default);
-            new XmlDocument().Load(XmlReader.Create(new StringReader(contents), settings, context));
+            doc = new XmlDocument();
+            doc.Load(XmlReader.Create(new StringReader(contents), settings, context));
             return events;
         }
 

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Xml;
 using System.Xml.Schema;
 using Xunit;
@@ -13,25 +12,18 @@ namespace XmlVifEditor.Tests
     {
         static bool Loads(string contents)
         {
-            var schemas = new XmlSchemaSet();
-            schemas.Add(null, XmlReader.Create(new StringReader(XmlVifEditorResource.VendorInfoFileSchema)));
-            var settings = new XmlReaderSettings { Schemas = schemas, ValidationType = ValidationType.Schema, NameTable = new NameTable() };
-            settings.ValidationFlags |= XmlSchemaValidationFlags.ReportValidationWarnings;
-            bool error = false;
-            settings.ValidationEventHandler += (s, e) => error |= e.Severity == XmlSeverityType.Error;
-            var nsmgr = new XmlNamespaceManager(settings.NameTable);
-            nsmgr.AddNamespace("", VIFXmlIo.VifUri);
-            var doc = new XmlDocument();
+            XmlDocument doc;
+            System.Collections.Generic.List<ValidationEventArgs> events;
             try
             {
-                doc.Load(XmlReader.Create(new StringReader(contents), settings, new XmlParserContext(settings.NameTable, nsmgr, "", XmlSpace.Default)));
+                events = SchemaTests.Validate(contents, out doc);
             }
             catch (XmlException)
             {
                 return false;
             }
             string root = doc.DocumentElement.NamespaceURI;
-            return !error && (root == "" || root == VIFXmlIo.VifUri);
+            return !events.Exists(e => e.Severity == XmlSeverityType.Error) && (root == "" || root == VIFXmlIo.VifUri);
         }
 
         [Theory]
