@@ -74,7 +74,9 @@ namespace XmlVifEditor
                 // run on a VIF other than the one being edited.
                 fields[fieldId] = vif.Components[index].Field(fieldId);
             }
-            return fields.Count(kv => kv.Value.IsRequired(false)) > 0;   // 'strict' is false because we want to print tabs that REQUIRE fields
+            // A tab is also required when the list attached to it is.
+            return fields.Count(kv => kv.Value.IsRequired(false)) > 0   // 'strict' is false because we want to print tabs that REQUIRE fields
+                || (ControlSet != null && vif.Components[index].Collection(ControlSet.BundleId).IsRequired(false));
         }
 
         public void AttachFields(DataBundle dataBundle)
