@@ -551,10 +551,21 @@ namespace XmlVifEditor
 
             if (reinitializeComponent)
             {
-                var firstBundle = VIFDefs.MakeNewComponent(m_VIF);
+                var firstBundle = MakeNewEditorComponent();
                 Components.Add(firstBundle);
                 SelectedComponentIndex = 0;
             }
+        }
+
+        /// <summary>
+        /// A new component of the schema with product-level items of its own, emptied: the
+        /// document never holds the schema's items, which every read clears and parses into.
+        /// </summary>
+        private ComponentBundle MakeNewEditorComponent()
+        {
+            var component = (ComponentBundle)VIFDefs.MakeNewComponent(m_VIF).MakeCopy(CopyLevel.AllCopy, false);
+            component.ClearProductLevelFields();
+            return component;
         }
 
         public static ObservableCollection<NumericOption> VIF_Product_Type_List { get; private set; } = null;
@@ -702,7 +713,7 @@ namespace XmlVifEditor
 
             // A file without components still leaves one empty component to edit.
             if (m_VIF.Components.Count == 0)
-                m_VIF.Components.Add(VIFDefs.MakeNewComponent(m_VIF));
+                m_VIF.Components.Add(MakeNewEditorComponent());
 
             ClearBit = false;
             DirtyBit = false;
