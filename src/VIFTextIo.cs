@@ -568,6 +568,9 @@ namespace XmlVifEditor
 				var splitLines = contents.Split('\n');
 
 				ComponentBundle newComp = VIFDefs.MakeNewComponent(vif);
+				// The product-level items are the schema's, shared by every read, so they start
+				// empty, as in VIFXmlIo.GenerateVif.
+				newComp.ClearProductLevelFields();
 
 				foreach (string line in splitLines)
 				{
@@ -756,6 +759,8 @@ namespace XmlVifEditor
 			}
 			finally
 			{
+				// The obsolete values belong to this file alone, so no later read applies them.
+				VIFDefs.ObsoleteFieldValues.Clear();
 				App.StopLogOpenMode();
 			}
 		}
