@@ -875,7 +875,7 @@ namespace XmlVifEditor
         /// <summary>
         /// Child elements are numbered consecutively from the initial bundle number in document
         /// order. Bundles.Add throws if an index already exists, so parsing into a non-empty
-        /// collection can fail. Non-element child nodes make the cast fail.
+        /// collection can fail. Comments and other non-element child nodes are passed over.
         /// </summary>
         public override bool ParseXml(XmlElement elt, XmlNamespaceManager nsmgr)
         {
@@ -883,13 +883,14 @@ namespace XmlVifEditor
                 return false;
             
             BundleInfo bInfo = BundleInfo.Settings(BundleId);
-            for (int count = 0; count < elt.ChildNodes.Count; count++) 
+            List<XmlElement> bundleElts = elt.ChildNodes.OfType<XmlElement>().ToList();
+            for (int count = 0; count < bundleElts.Count; count++) 
             {
                 
                 int index = count + bInfo.InitialBundleNumber;
                 DataBundle bundle = new DataBundle(BundleId, ComponentLevel, index, Container);
                 bundle.AddValidatableItems();
-                XmlElement bundleElt = (XmlElement)elt.ChildNodes[count];
+                XmlElement bundleElt = bundleElts[count];
                 foreach (ValidatableId id in VIFXmlIo.DataBundleSchemaOrders[BundleId])
                 {
                     // A missing element yields null, which is passed to the item's ParseXml.
