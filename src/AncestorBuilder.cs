@@ -44,8 +44,10 @@ namespace XmlVifEditor
                 // valModified is still empty here, so modCount starts at 0. The do-while still
                 // runs at least once.
                 var modCount = valModified.Count;
+                int passIncompleteCount;
                 do
                 {
+                    passIncompleteCount = incompleteCount;
                     // reset the count of incomplete ancestors lists and count of changed counts
                     foreach(var id in builders.Keys)
 					{
@@ -91,9 +93,10 @@ namespace XmlVifEditor
                             foreach (var groupId in group.Ids)
                             {
 								// For every group containing id, the ancestors of the other
-								// members are merged in. CompareTo skips id itself.
+								// members are merged in. CompareTo skips id itself, also among
+								// those ancestors.
 								if (group.Ids.Contains(id) && groupId.CompareTo(id) != 0)
-									AddAncestors(id, Fields[groupId].GetAncestorIdList());
+									AddAncestors(id, Fields[groupId].GetAncestorIdList().FindAll(anc => anc.CompareTo(id) != 0));
 						    }
                         }
                     }
@@ -107,7 +110,7 @@ namespace XmlVifEditor
                             foreach (var fldId in group.Ids)
                             {
                                 // If any member of a group is an ancestor, the whole group is
-                                // added.
+                                // added, less id itself.
                                 if (Fields[id].GetAncestorIdList().Contains(fldId))
                                     hasAncestor = true;
                             }
@@ -129,11 +132,12 @@ namespace XmlVifEditor
                         previousAncestorCounts[id] = Fields[id].Ancestors.Count;
                     }
 
-                    // The loop stops only in a pass where every list is complete and no list grew.
+                    // The loop stops in a pass where no list grew and no list became complete; a list
+                    // that is still incomplete then is left to the validation below.
                     incompleteCount = Fields.Count(kvp => !kvp.Value.Complete);
                     modCount = valModified.Count(kvp => kvp.Value);
 
-                } while (incompleteCount > 0 || modCount > 0);
+                } while (modCount > 0 || incompleteCount < passIncompleteCount);
 
                 IsValid = ValidateMyself( incompleteCount, dependencyGroups );
             }
@@ -406,7 +410,8 @@ namespace XmlVifEditor
 			{
 				var groupNotComplete = new Dictionary<ValidatableId, bool>();
 				foreach (var aid in groupIds)
-					groupNotComplete[aid] = Fields[aid].Complete;
+					if (aid.CompareTo(id) != 0)
+						groupNotComplete[aid] = Fields[aid].Complete;
 
 				Fields[id].AddAncestors(groupNotComplete);
 
@@ -422,7 +427,7 @@ namespace XmlVifEditor
 			Fields[id].SetComplete();
 		}
 
-		private void AddAncestors( ValidatableId id, List<ValidatableId> ancestors)
+		private void AddAncestors( ValidatableId id, List<ValidatableId> ancestors, HashSet<ValidatableId> visited = null)
 		{
 			if (ancestors != null && ancestors.Count > 0)
 			{	// Get incompleteness of ancestor of ancestors
@@ -439,9 +444,12 @@ namespace XmlVifEditor
 				
 				Fields[id].AddAncestors(incomplete);
 
-				// fold the ancestors of all ancestors into the set
+				// fold the ancestors of all ancestors into the set, each ancestor once, so a cycle
+				// among them ends
+				visited = visited ?? new HashSet<ValidatableId>();
 				foreach (var anc in ancestors)
-					AddAncestors(id, Fields[anc].GetAncestorIdList());
+					if (visited.Add(anc))
+						AddAncestors(id, Fields[anc].GetAncestorIdList(), visited);
 			}
 
 			Fields[id].SetComplete();

@@ -75,9 +75,9 @@ namespace XmlVifEditor
                 return false;
             }
 
-            // Version is null after the description-only constructor, so two such objects with the
-            // same description fail here.
-            if (!Version.IsTheSameAs(rhs.Version))
+            // Two equal descriptions are the same version; Version is null after the
+            // description-only constructor.
+            if (Description == null && !Version.IsTheSameAs(rhs.Version))
             {
                 return false;
             }

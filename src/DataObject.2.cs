@@ -153,15 +153,16 @@ namespace XmlVifEditor
             }
 
             // Fields and Collections are rebuilt from the copied validatables, so they refer to
-            // the copies and not the source's instances.
-            newDataObject.Fields = new SortedList<VIFId, VIFField>();
+            // the copies and not the source's instances. Fields keep the source's field order.
+            var fieldDictionary = new Dictionary<VIFId, VIFField>();
             foreach ( var kvp in newDataObject.Validatables )
             {
                 if ( kvp.Value is VIFField )
                 {
-                    newDataObject.Fields[kvp.Key.FieldId] = (VIFField)kvp.Value;
+                    fieldDictionary[kvp.Key.FieldId] = (VIFField)kvp.Value;
                 }
             }
+            newDataObject.Fields = new SortedList<VIFId, VIFField>( fieldDictionary, new VIFFieldOrderComparer( fieldDictionary ) );
 
             newDataObject.Collections = new SortedList<DataObjectType, DataObjectCollection>();
             foreach ( var kvp in newDataObject.Validatables )

@@ -3,6 +3,7 @@ namespace XmlVifEditor
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;
+    using System.Linq;
     using System.Windows;
     using System.Windows.Controls;
     using System.Xml;
@@ -277,9 +278,10 @@ namespace XmlVifEditor
                 return false;
             }
 
-            // Children are numbered from 1 in document order; each child node is cast to
-            // XmlElement, so non-element nodes such as comments fail the cast.
-            for (var i = 1; i <= elt.ChildNodes.Count; ++i)
+            // Child elements are numbered from 1 in document order; comments and other non-element
+            // nodes are passed over.
+            var objElts = elt.ChildNodes.OfType<XmlElement>().ToList();
+            for (var i = 1; i <= objElts.Count; ++i)
             {
                 // create a new data object
                 var dop = new DataObject(Type, i, Container);
@@ -287,7 +289,7 @@ namespace XmlVifEditor
                 // to read into.
                 dop.AddValidatableItems();
 
-                var objElt = (XmlElement)elt.ChildNodes[i - 1];
+                var objElt = objElts[i - 1];
                 foreach (ValidatableId validatableItemId in VIFXmlIo.DataObjectSchemaOrders[Type])
                 {
                     // A missing element gives null, which is passed on to that item's ParseXml.

@@ -4043,10 +4043,9 @@ namespace XmlVifEditor
             if(!string.IsNullOrEmpty(comment))
             {
                 // The comment is placed at column AlignCommentComment (100), measured without the
-                // indent; if name plus value already passes column 100 the count is negative and
-                // the constructor throws.
+                // indent; if name plus value already reach column 100 it follows them directly.
                 sp          = new string(' ', 
-                                AlignCommentComment - str.Count()) + "; ";
+                                Math.Max(0, AlignCommentComment - str.Count())) + "; ";
             }
 
             App.Log(

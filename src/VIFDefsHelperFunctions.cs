@@ -1440,18 +1440,13 @@ namespace XmlVifEditor
                     var retVal = binaryPred(counter(validatable), number);
                     if (caller != null)
                     {
-                        if (counterDesc != null)
-                        {
-                            // counterDesc is a captured variable, so this assignment replaces it
-                            // for every later run of the same predicate. A description that still
-                            // holds braces after the first run is formatted again on the next one,
-                            // and a literal brace left in it makes string.Format throw.
-                            counterDesc = string.Format(counterDesc, arguments);
-                        }
+                        // Formatted into a local on every run, so the captured description stays
+                        // as it was given.
+                        var desc = counterDesc != null ? string.Format(counterDesc, arguments) : null;
                         // The wording is always "equal to" or "NOT equal to", even when binaryPred
                         // is LessThan or GreaterThan, so the diagnostic text does not name the
                         // comparison that was made.
-                        var result = MakeDataBundleCompareString(retVal, counterDesc, number, "equal to", "NOT equal to");
+                        var result = MakeDataBundleCompareString(retVal, desc, number, "equal to", "NOT equal to");
                         caller.AddDiagnosticMessage(result, retVal);
                     }
 
@@ -1559,25 +1554,25 @@ namespace XmlVifEditor
                 DataBundleSumPredicate(GreaterThan, Incrementer(incr), id, bundlePred, number, type, allComponents, counterDesc, arguments);
 
         /// <summary>
-        /// Counts every non-empty bundle in scope, because PredicateSum is given no filtering
+        /// Counts every non-empty bundle in scope, because PredicateSum is given AlwaysTrue as its
         /// predicate here.
         /// </summary>
         public static System.Func<ValidatableItem, ValidatableItem, DataBundle, bool> DataBundleCountEqual(
             long number, long incr = 1L, BundleId type = BundleId.Unassigned,
             bool allComponents = false, string counterDesc = null, params object[] arguments) =>
-                DataBundleSumPredicate(IsEqual, Incrementer(incr), number, type, allComponents, counterDesc,
+                DataBundleSumPredicate(IsEqual, Incrementer(incr), AlwaysTrue, number, type, allComponents, counterDesc,
                     arguments);
 
         public static System.Func<ValidatableItem, ValidatableItem, DataBundle, bool> DataBundleCountLessThan(
             long number, long incr = 1L, BundleId type = BundleId.Unassigned,
             bool allComponents = false, string counterDesc = null, params object[] arguments) =>
-                DataBundleSumPredicate(LessThan, Incrementer(incr), number, type, allComponents, counterDesc,
+                DataBundleSumPredicate(LessThan, Incrementer(incr), AlwaysTrue, number, type, allComponents, counterDesc,
                     arguments);
 
         public static System.Func<ValidatableItem, ValidatableItem, DataBundle, bool> DataBundleCountGreaterThan(
             long number, long incr = 1L, BundleId type = BundleId.Unassigned,
             bool allComponents = false, string counterDesc = null, params object[] arguments) =>
-                DataBundleSumPredicate(GreaterThan, Incrementer(incr), number, type, allComponents, counterDesc,
+                DataBundleSumPredicate(GreaterThan, Incrementer(incr), AlwaysTrue, number, type, allComponents, counterDesc,
                     arguments);
 
         /// <summary>

@@ -70,8 +70,8 @@ namespace XmlVifEditor
 
         /// <summary>
         /// The shallow copy shares its delegates with the original but gets its own ancestor list,
-        /// no controls and cleared update and validation flags, so the copy is checked again in its
-        /// new container.
+        /// no controls, value changes passed on to its new container only, and cleared update and
+        /// validation flags, so the copy is checked again in its new container.
         /// </summary>
         public override ValidatableItem MakeCopy(DataBundle container)
         {
@@ -79,6 +79,7 @@ namespace XmlVifEditor
 
             newField.Controls          = null;
             newField.Container         = container;
+            newField.ValueChangedEvent = container.OnValueChangedEvent;
             newField.Ancestors         = new List<ValidatableId>(Ancestors);
             newField.HasBeenUpdated    = false;
             newField.HasBeenValidated  = false;

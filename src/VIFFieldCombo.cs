@@ -114,7 +114,7 @@ namespace XmlVifEditor
             if (typeof(ComboBox) != control.Control.GetType())
             {
                 throw new VIFEditBadArgumentsException(this.VifId.ToString() + " field: associated control has unexpected type: " + 
-                                                        control.GetType().ToString() +
+                                                        control.Control.GetType().ToString() +
                                                         ". (" + typeof(ComboBox).ToString() + " expected)");
             }
 
@@ -616,9 +616,8 @@ namespace XmlVifEditor
 
         protected override string CommentOutput()
         {
-            // Throws KeyNotFoundException if the current value, including NO_SELECTION, is not in
-            // TotalChoices.
-            return this.TotalChoices[this.NumericValue];
+            // A value that is not among TotalChoices, such as NO_SELECTION, has no comment.
+            return this.TotalChoices.TryGetValue(this.NumericValue, out string comment) ? comment : "";
         }
 
         protected override string MakeXmlValue()

@@ -140,7 +140,7 @@ namespace XmlVifEditor
             if (typeof(TextBox) != control.Control.GetType())
             {
                 throw new VIFEditBadArgumentsException(this.VifId.ToString() + " field: associated control has unexpected type: " +
-                                                       control.GetType().ToString() +
+                                                       control.Control.GetType().ToString() +
                                                        ". (" + typeof(TextBox).ToString() + " expected)");
             }
 
@@ -439,9 +439,10 @@ namespace XmlVifEditor
         {
             string inputVal = null;
             bool ret = false;
-            // The raw value is reset first, so a missing or bad attribute leaves the field unset
-            // rather than keeping an earlier value.
+            // The raw value and the value are reset first, so a missing or bad attribute leaves the
+            // field unset rather than keeping an earlier value.
             this.RawValueFromVif = NO_SELECTION;
+            this.NumericValue = NO_SELECTION;
 
             if (elt != null)
             {

@@ -151,7 +151,6 @@ namespace XmlVifEditor
                         // recurse without end.
                         hexField.Edit.Text = hexField.StringValue;
                         hexField.CaretLoc = hexField.Edit.CaretIndex;
-                        field.OnValueChangedEvent(new EventArgs());
                     }
                     else
                     {

@@ -83,7 +83,7 @@ namespace XmlVifEditor
             return str1;
         }
 
-        public static string Regex { get; } = @"(\d+(?:\.\d+))";
+        public static string Regex { get; } = @"(\d+(?:\.\d+)+)";
 
         public bool IsTheSameAs(VersionNumber rhs)
         {

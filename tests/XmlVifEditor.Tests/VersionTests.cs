@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace XmlVifEditor.Tests
@@ -17,6 +18,8 @@ namespace XmlVifEditor.Tests
             Assert.False(v.IsTheSameAs(new VersionNumber("1.10")));
             Assert.Equal("--", new VersionNumber("").ToString());
             Assert.True(new VersionNumber("0.1").IsGreaterThan(new VersionNumber((string)null)));
+            // The text reader's "Version 3.1.2" keeps every dotted part.
+            Assert.Equal("3.1.2", Regex.Match("Version 3.1.2", @"Version\s+" + VersionNumber.Regex).Groups[1].Value);
         }
 
         [Fact]
@@ -42,6 +45,8 @@ namespace XmlVifEditor.Tests
             var described = new ApplicationVersion("Acme Tool 1.2");
             Assert.Equal("Acme Tool 1.2", triple.ToString());
             Assert.True(described.IsTheSameAs(triple));
+            Assert.True(described.IsTheSameAs(new ApplicationVersion("Acme Tool 1.2")));
+            Assert.True(described.IsTheSameAs(new ApplicationVersion(described)));
             Assert.False(new ApplicationVersion("Acme Tool 1.3").IsTheSameAs(triple));
             Assert.False(triple.IsTheSameAs(new ApplicationVersion("Acme", "Tool", new VersionNumber("1.2.1"))));
             Assert.False(triple.IsTheSameAs(null));
