@@ -453,7 +453,8 @@ namespace XmlVifEditor
             /// </summary>
             public void StopLogOpenMode()
             {
-                if (!m_FileGood)
+                // A writer left open by a write that failed is still closed.
+                if (!m_FileGood && m_StreamWriter == null)
                 {
                     return;
                 }
@@ -540,9 +541,8 @@ namespace XmlVifEditor
             /// <returns>string possibly updated string with proper newline terminator characters.</returns>
             private string UpdateNewlines(string msg)
             {
-                // Also turns "\r\n" into "\r\r\n", because only '\n' is split on and the '\r' is
-                // kept.
-                string[] tokens = msg.Split('\n');
+                // "\r\n" already in the text is taken as one newline.
+                string[] tokens = msg.Replace("\r\n", "\n").Split('\n');
                 string returnVal = tokens[0];
                 if (tokens.Count() > 1)
                 {

@@ -120,7 +120,8 @@ namespace XmlVifEditor
 		}
 		public void StopLogOpenMode()
 		{
-			if (!m_FileGood)
+			// A writer left open by a write that failed is still closed.
+			if (!m_FileGood && m_StreamWriter == null)
 				return;
 
 			lock (lockObject)
@@ -183,9 +184,9 @@ namespace XmlVifEditor
 		/// <returns></returns>
 		string UpdateNewlines(string msg)
 		{
-			// A string without '\n' comes back unchanged. Text that already uses "\r\n" is left
-			// with "\r\r\n".
-			var split = msg.Split('\n');
+			// A string without '\n' comes back unchanged. "\r\n" already in the text is taken as
+			// one newline.
+			var split = msg.Replace("\r\n", "\n").Split('\n');
 			var tmp = split[0];
 			if (split.Count() > 1)
 			{

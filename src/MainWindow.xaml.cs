@@ -817,7 +817,7 @@ namespace XmlVifEditor
             VIFDefs.AddFieldNumericEdit(vifLookup: usbHostFields, id: VIFId.Hub_Port_Number, conditional: true,
                                         active: new long[] {0}, fieldScope: BundleId.Component,
                                         control: EditHubPortNumber, labelControl: LabelHubPortNumber, minimum: 1,
-                                        maximum: 1, stepSize: 1, units: "");
+                                        maximum: 255, stepSize: 1, units: "");
             return usbHostFields;
         }
 

@@ -481,7 +481,7 @@ namespace XmlVifEditor
         // XML input, compare to text output.
         private bool XmlToText(CrossCheckItem item)
         {
-            XmlDocument xmlDoc = VIFXmlIo.GetXmlDocument(item.XmlOut, out string errs, out XmlHandler.LoadStatus loadStatus, m_LogNamePrefix + item.Label);
+            XmlDocument xmlDoc = VIFXmlIo.GetXmlDocument(item.XmlIn, out string errs, out XmlHandler.LoadStatus loadStatus, m_LogNamePrefix + item.Label);
             if (xmlDoc == null)
             {
                 errs = $"\n{errs}";

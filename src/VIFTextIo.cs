@@ -583,7 +583,7 @@ namespace XmlVifEditor
 					// name because its patterns ignore case.
 					if (ParseParameter(line, out string name, out string value, out string comment))
 					{
-						string lowercaseName = name.ToLower();
+						string lowercaseName = name.ToLowerInvariant();
 
 						// Even though we only let the use opt for VIF_Product_Type for v2 and higher,
 						// we will still support seeing it here and processing it on open for > 1.8

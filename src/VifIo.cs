@@ -66,9 +66,8 @@ namespace XmlVifEditor
         {
 
             VIF retVal = null;
-            // The extension is always taken from filePath; the extension argument is not passed
-            // on.
-            switch (GetCleanExtension(filePath, null))
+            // A given extension is used in place of the one in filePath.
+            switch (GetCleanExtension(filePath, extension))
             {
                 case ".txt":
                     retVal = VIFTextIo.ReadVif(filePath, contents, componentOnly);

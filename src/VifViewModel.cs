@@ -1030,9 +1030,8 @@ namespace XmlVifEditor
 
                 success = WriteToFile(saveType, newName, portNumber, false, out savedFileName);
 
-                // This runs even when the write failed, when savedFileName is null and the name
-                // therefore becomes null.
-                if (saveType == SaveType.Save)
+                // Only a write that succeeded names the VIF.
+                if (success && saveType == SaveType.Save)
                     VIFDefs.VifName = System.IO.Path.GetFileNameWithoutExtension(savedFileName);
 
                 if (success && !VIFDefs.DebugOptions.SuppressPrompts)
