@@ -47,14 +47,14 @@ namespace XmlVifEditor
         /// </summary>
         private static string FullExceptionMessages(Exception e)
         {
-            var str = "";
+            var messages = "";
             while (e != null)
             {
-                str += "\n    " + e.Message;
+                messages += "\n    " + e.Message;
                 e = e.InnerException;
             }
 
-            return str;
+            return messages;
         }
 
         /// <summary>
@@ -63,14 +63,14 @@ namespace XmlVifEditor
         /// </summary>
         private void SchemaSetValidationCallback(object sender, ValidationEventArgs e)
         {
-            var str = "Schema Set Initialization Error: " + XmlHandler.FullExceptionMessages(e.Exception) + "\n";
-            App.Log(str, LogLevel.Normal, LogMsgBox.NoShow);
+            var error = "Schema Set Initialization Error: " + XmlHandler.FullExceptionMessages(e.Exception) + "\n";
+            App.Log(error, LogLevel.Normal, LogMsgBox.NoShow);
             if (!string.IsNullOrEmpty(this.m_SchemaSetInitializationErrors))
             {
                 this.m_SchemaSetInitializationErrors += "\n";
             }
 
-            this.m_SchemaSetInitializationErrors += str;
+            this.m_SchemaSetInitializationErrors += error;
             this.m_SchemaSetValidationSuccessful = false;
         }
 
@@ -194,8 +194,8 @@ namespace XmlVifEditor
                     if (!string.IsNullOrEmpty(root.NamespaceURI) && root.NamespaceURI != "http://usb.org/VendorInfoFile.xsd")
                     {
                         this.m_LoadStatus = LoadStatus.Error;
-                        var msg1 = this.MakeAndLogEventString(this.m_LoadStatus, $"Unexpected root namespace URI \"{root.NamespaceURI}\".");
-                        this.m_SchemaErrors = this.ConcatenateWithNewline(msg1, this.m_SchemaErrors);
+                        var msg = this.MakeAndLogEventString(this.m_LoadStatus, $"Unexpected root namespace URI \"{root.NamespaceURI}\".");
+                        this.m_SchemaErrors = this.ConcatenateWithNewline(msg, this.m_SchemaErrors);
                         return null;
                     }
                 }
@@ -222,15 +222,15 @@ namespace XmlVifEditor
         {
             // The newline is added only when both parts have text, so there is never a leading or
             // trailing newline.
-            var str = string.IsNullOrEmpty(first) || string.IsNullOrEmpty(second) ? "" : "\n";
-            return (first ?? string.Empty) + str + (second ?? string.Empty);
+            var separator = string.IsNullOrEmpty(first) || string.IsNullOrEmpty(second) ? "" : "\n";
+            return (first ?? string.Empty) + separator + (second ?? string.Empty);
         }
 
         private string MakeAndLogEventString(LoadStatus status, string text)
         {
-            var str = string.Format("{0}: {1}", (object)status, (object)text);
-            App.Log(str, LogLevel.Normal, LogMsgBox.NoShow);
-            return str;
+            var eventString = string.Format("{0}: {1}", status, text);
+            App.Log(eventString, LogLevel.Normal, LogMsgBox.NoShow);
+            return eventString;
         }
 
         private void VifValidationEventHandler(object sender, ValidationEventArgs e)
@@ -251,10 +251,10 @@ namespace XmlVifEditor
                 this.m_LoadStatus = LoadStatus.Error;
             }
 
-            var str = this.MakeAndLogEventString(this.m_LoadStatus, e.Message);
+            var msg = this.MakeAndLogEventString(this.m_LoadStatus, e.Message);
             // Unlike AppendSchemaMessage, validation messages are added at the end, in the order
             // they occur.
-            this.m_SchemaErrors = this.ConcatenateWithNewline(this.m_SchemaErrors, str);
+            this.m_SchemaErrors = this.ConcatenateWithNewline(this.m_SchemaErrors, msg);
         }
     }
 }
