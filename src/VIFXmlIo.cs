@@ -460,14 +460,14 @@ namespace XmlVifEditor
             AddTextElement(vif, "VIF_Specification", App.DocSpecificationVersion);
 
             // Add information for this application.
-            XmlElement s = AddElement(vif, "VIF_App");
+            XmlElement vifApp = AddElement(vif, "VIF_App");
             // A null return from AddElement means no VIF_App container exists, so its children are
             // skipped.
-            if (s != null)
+            if (vifApp != null)
             {
-                AddTextElement(s, "Vendor", App.AppVendor);
-                AddTextElement(s, "Name", App.AppName);
-                AddTextElement(s, "Version", App.AppVersion);
+                AddTextElement(vifApp, "Vendor", App.AppVendor);
+                AddTextElement(vifApp, "Name", App.AppName);
+                AddTextElement(vifApp, "Version", App.AppVersion);
             }
         }
 
@@ -493,24 +493,24 @@ namespace XmlVifEditor
                 XmlDeclaration xmldecl = doc.CreateXmlDeclaration("1.0", "utf-8", null);
                 // The root VIF element is created in VifUri with an empty prefix, which makes
                 // VifUri the document's default namespace.
-                XmlElement vif2 = doc.CreateElement("", "VIF", VifUri);
-                doc.AppendChild(vif2);
+                XmlElement root = doc.CreateElement("", "VIF", VifUri);
+                doc.AppendChild(root);
                 // The declaration is inserted ahead of the root so that it is the first node of
                 // the document.
-                doc.InsertBefore(xmldecl, vif2);
+                doc.InsertBefore(xmldecl, root);
 
                 // Record software version information for output file.
-                WriteVersionInfo(doc, vif2);
+                WriteVersionInfo(doc, root);
 
 
                 //----------------------------------------------
                 // Write viewlevel edit fields.
                 //----------------------------------------------
 
-                AddTextElement(vif2, "Vendor_Name", vif.Vendor_Name);
-                AddTextElement(vif2, "Model_Part_Number", vif.Model_Part_Number);
-                AddTextElement(vif2, "Product_Revision", vif.Product_Revision);
-                AddTextElement(vif2, "TID", vif.TID);
+                AddTextElement(root, "Vendor_Name", vif.Vendor_Name);
+                AddTextElement(root, "Model_Part_Number", vif.Model_Part_Number);
+                AddTextElement(root, "Product_Revision", vif.Product_Revision);
+                AddTextElement(root, "TID", vif.TID);
 
 
                 //----------------------------------------------
@@ -519,7 +519,7 @@ namespace XmlVifEditor
                 if (VIF.IsValidVifProductType(vif.VIF_Product_Type))
                 {
                     // Add Product Type.
-                    AddNumericElement(vif2, "VIF_Product_Type", VifViewModel.VIF_Product_Type_List[(int)vif.VIF_Product_Type]);
+                    AddNumericElement(root, "VIF_Product_Type", VifViewModel.VIF_Product_Type_List[(int)vif.VIF_Product_Type]);
 
                     // Certification Type (may apply to either product or component item).
                     VIFField src;
@@ -527,11 +527,11 @@ namespace XmlVifEditor
                     // before Product. It is written only when it is required and not empty.
                     if (vif.Components.Count > 0 && vif.Components[0].TryGetValue(VIFId.Certification_Type, out src) && src.IsRequired(false) && !src.IsEmpty())
                     {
-                        src.AppendToXml(vif2);
+                        src.AppendToXml(root);
                     }
 
                     // Product (the schema uses product-level singular in declarations so begin with uppercase)
-                    XmlElement Product = AddElement(vif2, "Product");
+                    XmlElement Product = AddElement(root, "Product");
                     foreach (ValidatableId id in SchemaOrderProduct)
                     {
                         // With no components there is nothing to read product values from. The
@@ -565,7 +565,7 @@ namespace XmlVifEditor
                         // case.
                         if (componentNumber == -1 || componentNumber == x)
                         {
-                            XmlElement Component = AddElement(vif2, "Component");
+                            XmlElement Component = AddElement(root, "Component");
                             foreach (ValidatableId id in SchemaOrderComponent)
                             {
                                 App.Log(string.Format("About to write to XML: {0} (Component {1}).", id, x), LogLevel.DebugHigh, LogMsgBox.NoShow);
@@ -966,16 +966,16 @@ namespace XmlVifEditor
                 }
 
                 // Maybe globals exist, load them if they do.
-                XmlNode ppos = root.SelectSingleNode($"{XmlVifEditor.VIFXmlIo.TagPrefix}:Product", nsmgr);
+                XmlNode productPos = root.SelectSingleNode($"{XmlVifEditor.VIFXmlIo.TagPrefix}:Product", nsmgr);
                 // Product values are parsed into component 0 last, so they win over anything the
                 // component parse set for the same ids. When componentOnly is set, the Product
                 // section is ignored.
-                if (ppos != null && !componentOnly)
+                if (productPos != null && !componentOnly)
                 {
                     foreach (ValidatableId id in SchemaOrderProduct)
                     {
                         // global items
-                        XmlElement elm = (XmlElement)ppos.SelectSingleNode($"{XmlVifEditor.VIFXmlIo.TagPrefix}:{id}", nsmgr);
+                        XmlElement elm = (XmlElement)productPos.SelectSingleNode($"{XmlVifEditor.VIFXmlIo.TagPrefix}:{id}", nsmgr);
                         if (elm != null)
                         {
                             componentsList[0].Validatables[id].ParseXml(elm, nsmgr);
