@@ -777,8 +777,7 @@ namespace XmlVifEditor
 
             // Build XML messageText
             string XmlMsgHeader = $"XML {statusMsg}:{"\n"}";
-            string XmlMsgResult = $"{xmlErrorMessage}";
-            string messageText = string.Format("{0}{1}", XmlMsgHeader, XmlMsgResult);
+            string messageText = string.Format("{0}{1}", XmlMsgHeader, xmlErrorMessage);
             App.Log(messageText, level, LogMsgBox.NoShow);
 
             // Show XML error as dialog message if "hide failures" is not enabled
