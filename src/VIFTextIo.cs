@@ -328,26 +328,26 @@ namespace XmlVifEditor
 			{
 				// This strips the leading '^' and trailing '$' anchors. The two-group example
 				// below shows the result.
-				string tmpString = kvp.Key.Substring(1, kvp.Key.Length - 2);
+				string textName = kvp.Key.Substring(1, kvp.Key.Length - 2);
 
 				// Should only ever be one "first" and (maybe) one second group. No more than that.
-				var parts = tmpString.Split(new[] { "(?<first>[0-9]+)", "(?<second>[0-9]+)" }, System.StringSplitOptions.None);
+				var parts = textName.Split(new[] { "(?<first>[0-9]+)", "(?<second>[0-9]+)" }, System.StringSplitOptions.None);
 
 				// With no group before the first literal part, the parts join with '@' where each
 				// number was. For example, "^SVID(?<first>[0-9]+)_mode(?<second>[0-9]+)_enter$"
 				// becomes "SVID@_mode@_enter". A trailing group leaves an empty last part, so
 				// "^Src_PDO_Voltage(?<first>[0-9]+)$" becomes "Src_PDO_Voltage@".
-				tmpString = "";
+				textName = "";
 
 				// Put in canonical form now that $'s removed
 				foreach (string part in parts)
 				{
 					// No '@' is added before the first part. A pattern that began with a number
 					// group would therefore lose that placeholder.
-					if (tmpString != "") tmpString += "@";
-					tmpString += part;
+					if (textName != "") textName += "@";
+					textName += part;
 				}
-				TextFieldIdsToNames[kvp.Value] = tmpString;
+				TextFieldIdsToNames[kvp.Value] = textName;
 			}
 
 			// Each regex is built once here and reused for every line read.
@@ -528,9 +528,9 @@ namespace XmlVifEditor
 			id = VIFId.Unassigned;
 			foreach (var kvp in TextFieldRegexes)
 			{
-				var matchCollection = kvp.Key.Match(name).Groups;
-				var firstString = matchCollection["first"].Value;
-				var secondString = matchCollection["second"].Value;
+				var groups = kvp.Key.Match(name).Groups;
+				var firstString = groups["first"].Value;
+				var secondString = groups["second"].Value;
 
 				if (firstString != string.Empty)
 				{
@@ -603,14 +603,14 @@ namespace XmlVifEditor
 								case VIFTextOnlyId.VIF_Specification:
 									{
 										App.Log("Found VIF Specification version: \"" + value + "\".", LogLevel.DebugHigh);
-										var matchCollection = OldSpecVersionRegex.Match(value).Groups;
-										if (matchCollection.Count <= 1)
-											matchCollection = NewSpecVersionRegex.Match(value).Groups;
+										var groups = OldSpecVersionRegex.Match(value).Groups;
+										if (groups.Count <= 1)
+											groups = NewSpecVersionRegex.Match(value).Groups;
 
 										// If neither version form is found, the result is an empty
 										// version rather than an error.
-										if (matchCollection.Count > 1)
-											App.DocSpecificationVersion = new VersionNumber(matchCollection[1].Value);
+										if (groups.Count > 1)
+											App.DocSpecificationVersion = new VersionNumber(groups[1].Value);
 										else
 											App.DocSpecificationVersion = new VersionNumber("");
 
