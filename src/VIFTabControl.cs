@@ -83,7 +83,7 @@ namespace XmlVifEditor
                 return string.Empty;
 
             return VIFDefs.TextOutput(0,
-                                      VIFTextIo.VIFTextVersionsToString[id],
+                                      VIFTextIo.VIFTextOnlyIdsToNames[id],
                                       "\"" + value + "\"",
                                       "");
         }
@@ -96,9 +96,9 @@ namespace XmlVifEditor
             App.UpdateDocVersionNumbers();
 
             outstr += string.Format("{0}: \"{1}\"\n{2}: \"{3}\"\n\n",
-                                    VIFTextIo.VIFTextVersionsToString[VIFTextOnlyId.VIF_Producer],
+                                    VIFTextIo.VIFTextOnlyIdsToNames[VIFTextOnlyId.VIF_Producer],
                                     App.DocVersionDescription,
-                                    VIFTextIo.VIFTextVersionsToString[VIFTextOnlyId.VIF_Specification],
+                                    VIFTextIo.VIFTextOnlyIdsToNames[VIFTextOnlyId.VIF_Specification],
                                     App.DocSpecVersionString);
 
             outstr += TextOnlyFieldOutput(VIFTextOnlyId.Vendor_Name, vif.Vendor_Name);
@@ -110,7 +110,7 @@ namespace XmlVifEditor
             // written.
             if ((long)vif.VIF_Product_Type != -1)
                 outstr += VIFDefs.TextOutput(0,
-                                             VIFTextIo.VIFTextVersionsToString[VIFTextOnlyId.VIF_Product_Type],
+                                             VIFTextIo.VIFTextOnlyIdsToNames[VIFTextOnlyId.VIF_Product_Type],
                                              vif.VIF_Product_Type.ToString(),
                                              VifViewModel.VIF_Product_Type_List[(int)vif.VIF_Product_Type].LabelText);
 

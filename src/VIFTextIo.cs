@@ -24,7 +24,7 @@ namespace XmlVifEditor
 		/// This is filled in by the static constructor from VIFTextOnlyFieldsToId, so it always
 		/// holds exactly the same ids.
 		/// </summary>
-		public static readonly System.Collections.Generic.Dictionary<VIFTextOnlyId, string> VIFTextVersionsToString =
+		public static readonly System.Collections.Generic.Dictionary<VIFTextOnlyId, string> VIFTextOnlyIdsToNames =
 			new System.Collections.Generic.Dictionary<VIFTextOnlyId, string>();
 
 		/// <summary>
@@ -313,9 +313,9 @@ namespace XmlVifEditor
 				// VIF_Product_Type is written without a '$'. This matches its key in
 				// VIFTextOnlyFieldsToId, where every other text-only field keeps its '$'.
 				if (kvp.Value == VIFTextOnlyId.VIF_Product_Type)
-					VIFTextVersionsToString[kvp.Value] = kvp.Value.ToString();
+					VIFTextOnlyIdsToNames[kvp.Value] = kvp.Value.ToString();
 				else
-					VIFTextVersionsToString[kvp.Value] = "$" + kvp.Value.ToString();
+					VIFTextOnlyIdsToNames[kvp.Value] = "$" + kvp.Value.ToString();
 			}
 
 			// Names written out use the enum member's own casing, for example "Product_VID".
