@@ -87,9 +87,9 @@ namespace XmlVifEditor
             App.DocAppVersion = new ApplicationVersion(desc);
         }
 
-        public static void SetDocCreatedVersion(string v, string n, VersionNumber vn)
+        public static void SetDocCreatedVersion(string vendor, string name, VersionNumber version)
         {
-            App.DocAppVersion = new ApplicationVersion(v, n, vn);
+            App.DocAppVersion = new ApplicationVersion(vendor, name, version);
         }
 
         /// <summary>
