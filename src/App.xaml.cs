@@ -504,7 +504,7 @@ namespace XmlVifEditor
 
                 string ExceptionString(Exception ei, bool ost, LogStackTrace lsti)
                 {
-                    string sb = $"{ei.GetType()}: {ei.Message ?? "<No Exception Message>"}";
+                    string exceptionText = $"{ei.GetType()}: {ei.Message ?? "<No Exception Message>"}";
 
                     // Include Stack Trace
                     // We'll log 
@@ -515,10 +515,10 @@ namespace XmlVifEditor
                     if ( (lsti == LogStackTrace.Yes) ||
                          (lsti == LogStackTrace.Default && ost == true))
                     {
-                        sb += "\n--- STACK TRACE START ---\n" + ei.StackTrace + "\n--- STACK TRACE END ---\n";
+                        exceptionText += "\n--- STACK TRACE START ---\n" + ei.StackTrace + "\n--- STACK TRACE END ---\n";
                     }
 
-                    return sb;
+                    return exceptionText;
                 }
 
                 string returnString = ExceptionString(e, outputStackTrace, logStackTrace);
