@@ -322,10 +322,10 @@ namespace XmlVifEditor
                 bool logDirOK = false;
                 bool logDirCreated = false;
                 string dirName = string.Empty;
-                VIFEditorException envVarException;
+                VIFEditorException stackTraceVarException;
                 // Read before the log file exists, so any read errors are held and written once
                 // the file is known to be good.
-                OutputStackTrace = ReadYesNoEnvironmentVariable("VIF_EDITOR_STACK_TRACE", out envVarException);
+                OutputStackTrace = ReadYesNoEnvironmentVariable("VIF_EDITOR_STACK_TRACE", out stackTraceVarException);
                 VIFEditorException logToVSOutputVarException;
                 LogToVisualStudioOutput = ReadYesNoEnvironmentVariable("VIF_EDITOR_LOG_TO_VS_OUTPUT", out logToVSOutputVarException);
 
@@ -403,9 +403,9 @@ namespace XmlVifEditor
                     var outputVis = LogToVisualStudioOutput;
                     LogToVisualStudioOutput = true;
 
-                    if ( envVarException != null)
+                    if ( stackTraceVarException != null)
                     {
-                        Log(envVarException, null, null, LogLevel.Normal, LogMsgBox.NoShow, HandleException.NoThrow, LogStackTrace.Yes);
+                        Log(stackTraceVarException, null, null, LogLevel.Normal, LogMsgBox.NoShow, HandleException.NoThrow, LogStackTrace.Yes);
                     }
 
                     Log(null, string.Format("Include stack trace in log: {0}.", OutputStackTrace), null, LogLevel.Normal, LogMsgBox.NoShow, HandleException.NoThrow, LogStackTrace.Yes);
