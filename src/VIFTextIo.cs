@@ -780,7 +780,7 @@ namespace XmlVifEditor
 					var usb = comp.Field(VIFId.Host_Supports_USB_Data) as VIFFieldComboYesNo;
 
 					if (usb == null) return;
-					if (usb.NumericValue != -1) return;
+					if (usb.NumericValue != VIFFieldComboYesNo.NO_SELECTION) return;
 
 					if (usb.IsRequired())
 						usb.NumericValue = (int)Value.Yes;
