@@ -193,7 +193,7 @@ namespace XmlVifEditor
             }
 
             // Only product type 0 (port product) may hold more than one component.
-            if (VIF_Product_Type != 0 && Components.Count != 1)
+            if (VIF_Product_Type != Value.PortProduct && Components.Count != 1)
             {
                 return false;
             }
@@ -232,7 +232,7 @@ namespace XmlVifEditor
         /// </summary>
         public void FixInput()
         {
-            if (VIF_Product_Type != 0 && Components != null)
+            if (VIF_Product_Type != Value.PortProduct && Components != null)
             {
                 while (Components.Count > 1)
                 {

@@ -331,9 +331,9 @@ namespace XmlVifEditor
                 switch (type)
                 {
                     // These are the product type values listed in VIF.VifProductTypeOptions.
-                    case 0L:
-                    case 1L:
-                    case 2L:
+                    case Value.PortProduct:
+                    case Value.Cable:
+                    case Value.Retimer:
                         continue;
                     default:
                         throw new VIFEditBadArgumentsException(string.Format("Field {0} has invalid VIF_Product_Type: {1}.", Id, type));
