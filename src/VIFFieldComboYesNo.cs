@@ -15,7 +15,7 @@ namespace XmlVifEditor
 
         public VIFFieldComboYesNo(VIFId id, bool componentLevel, long[] allowedProductTypes, BundleId bundleType, DataBundle container = null, bool hideIfNotRequired = false)
             : base(id, componentLevel, allowedProductTypes, bundleType,
-                   new SortedList<long, string>(new Dictionary<long, string> { { 1, "YES"}, { 0, "NO" } }, new YesNoOrderComparer()),
+                   new SortedList<long, string>(new Dictionary<long, string> { { Value.Yes, "YES"}, { Value.No, "NO" } }, new YesNoOrderComparer()),
                     false, container, hideIfNotRequired)
         {
         }
@@ -78,10 +78,10 @@ namespace XmlVifEditor
             string textValue = "";
             switch (NumericValue)
             {
-                case 0:
+                case Value.No:
                     textValue = "NO";
                     break;
-                case 1:
+                case Value.Yes:
                     textValue = "YES";
                     break;
                 default:
@@ -100,11 +100,11 @@ namespace XmlVifEditor
         protected override string MakeXmlValue()
         {
             string xmlValue = null;
-            if (NumericValue == 1)
+            if (NumericValue == Value.Yes)
             {
                 xmlValue = "true";
             }
-            else if (NumericValue == 0)
+            else if (NumericValue == Value.No)
             {
                 xmlValue = "false";
             }
@@ -134,15 +134,15 @@ namespace XmlVifEditor
             switch (xmlValue)
             {
                 case "true":
-                    NumericValue = 1;
+                    NumericValue = Value.Yes;
                     break;
                 case "false":
-                    NumericValue = 0;
+                    NumericValue = Value.No;
                     break;
                 default:
                     // An unrecognised value is stored as -1 before failure is reported. Matching
                     // is case-sensitive, so "True" lands here.
-                    NumericValue = -1;
+                    NumericValue = NO_SELECTION;
                     return false;   // This result means failure
             }
 

@@ -48,12 +48,12 @@ namespace XmlVifEditor
         /// <returns>A string describing this object.</returns>
         public override string ToString()
         {
-            return String.Format("{0}, Value = {1}", this.Id, ((NumericValue == -1) ? "<not set>" : NumericValue.ToString()));
+            return String.Format("{0}, Value = {1}", this.Id, ((NumericValue == NO_SELECTION) ? "<not set>" : NumericValue.ToString()));
         }
 
         public override bool IsEmpty()
         {
-            return NumericValue == -1;
+            return NumericValue == NO_SELECTION;
         }
 
 
