@@ -231,7 +231,7 @@ namespace XmlVifEditor
 
         private XmlElement MakeXmlElement( XmlElement parent )
         {
-            return parent.OwnerDocument.CreateElement(Id.ToString(), "http://usb.org/VendorInfoFile.xsd");
+            return parent.OwnerDocument.CreateElement(Id.ToString(), VIFXmlIo.VifUri);
         }
 
         /// <summary>
@@ -254,7 +254,7 @@ namespace XmlVifEditor
 
             foreach (var objectKvp in DataObjects)
             {
-                var objElt = colElt.OwnerDocument.CreateElement(VIFXmlIo.DataObjectNames[Id.DataObjectType], "http://usb.org/VendorInfoFile.xsd");
+                var objElt = colElt.OwnerDocument.CreateElement(VIFXmlIo.DataObjectNames[Id.DataObjectType], VIFXmlIo.VifUri);
                 var objElt2 = (XmlElement)colElt.AppendChild(objElt);
                 // Items are written in schema order and only when required; every id in the schema
                 // order must exist in each child's Validatables.
@@ -294,7 +294,7 @@ namespace XmlVifEditor
                 {
                     // A missing element gives null, which is passed on to that item's ParseXml.
                     var validatableItemElt = (XmlElement)objElt.SelectSingleNode(
-                        string.Format("{0}:{1}", "vif", validatableItemId), nsmgr);
+                        string.Format("{0}:{1}", VIFXmlIo.TagPrefix, validatableItemId), nsmgr);
 
                     dop.Validatables[validatableItemId].ParseXml(validatableItemElt, nsmgr);
                 }

@@ -356,7 +356,7 @@ namespace XmlVifEditor
         private XmlElement MakeXmlElement(XmlElement parent)
         {
             // Elements are made in the vendor info file XML namespace, named from the field id.
-            return parent.OwnerDocument.CreateElement(MakeXmlTag(), "http://usb.org/VendorInfoFile.xsd");
+            return parent.OwnerDocument.CreateElement(MakeXmlTag(), VIFXmlIo.VifUri);
         }
 
         protected virtual XmlAttribute MakeValueAttribute(XmlElement parent)
