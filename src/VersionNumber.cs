@@ -9,26 +9,26 @@ namespace XmlVifEditor
     /// </summary>
     public class VersionNumber
     {
-        public VersionNumber(string str)
+        public VersionNumber(string text)
         {
             Numbers = new List<int>();
             FormatSpecifiers = new List<string>();
             // Null or empty text gives an empty version, shown as "--".
-            if (string.IsNullOrEmpty(str))
+            if (string.IsNullOrEmpty(text))
             {
                 return;
             }
 
-            var strArray = str.Split('.');
-            for (int index = 0; index < strArray.Count(); ++index)
+            var parts = text.Split('.');
+            for (int index = 0; index < parts.Count(); ++index)
             {
                 // Each part must be an integer; "1.a" or "1..2" makes int.Parse throw.
-                Numbers.Add(int.Parse(strArray[index]));
+                Numbers.Add(int.Parse(parts[index]));
             }
 
             // This gives one more specifier slot than there are numbers, so the list is never
             // shorter than the numbers.
-            while (FormatSpecifiers.Count <= strArray.Count())
+            while (FormatSpecifiers.Count <= parts.Count())
             {
                 FormatSpecifiers.Add(null);
             }
@@ -59,28 +59,28 @@ namespace XmlVifEditor
                 return "--";
             }
 
-            var str1 = "";
+            var text = "";
             for (int index = 0; index < Numbers.Count; ++index)
             {
-                var num = Numbers[index];
-                if (!string.IsNullOrEmpty(str1))
+                var number = Numbers[index];
+                if (!string.IsNullOrEmpty(text))
                 {
-                    str1 += ".";
+                    text += ".";
                 }
 
                 // A specifier is a .NET numeric format, for example "D2" shows 5 as "05".
                 if (string.IsNullOrEmpty(FormatSpecifiers[index]))
                 {
-                    str1 += num.ToString();
+                    text += number.ToString();
                 }
                 else
                 {
-                    var str2 = "{0:" + FormatSpecifiers[index] + "}";
-                    str1 += string.Format(str2, num);
+                    var format = "{0:" + FormatSpecifiers[index] + "}";
+                    text += string.Format(format, number);
                 }
             }
 
-            return str1;
+            return text;
         }
 
         public static string Regex { get; } = @"(\d+(?:\.\d+)+)";
