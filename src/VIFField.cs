@@ -89,11 +89,11 @@ namespace XmlVifEditor
 
         private string MakeFieldName()
         {
-            var testname = VIFTextIo.TextFieldIdsToNames[Id.FieldId];
+            var textName = VIFTextIo.TextFieldIdsToNames[Id.FieldId];
 
             // A name with '@' marks is filled with the bundle numbers from the outermost container
             // inward. For example "A@B@" with bundle numbers 2 then 0 gives "A2B0".
-            var list = testname.Split('@');
+            var list = textName.Split('@');
 
             // String fields other than hex-digit fields get a "$" prefix.
             var stringPrefix = (this is VIFFieldString && !(this is VIFFieldHexDigits)) ? "$" : "";
@@ -289,11 +289,10 @@ namespace XmlVifEditor
             if (Controls == null)
                 return;
 
-            // In spite of its name, disableMe is true when the control should be enabled: the
-            // field is required and not fully fixed.
-            var disableMe = (!IsFullyConstrained) & isRequired;
+            // The control is enabled when the field is required and not fully fixed.
+            var enableControl = (!IsFullyConstrained) & isRequired;
 
-            Enable(disableMe);
+            Enable(enableControl);
 
             var color = AppColors.NotRequired;
 
@@ -319,7 +318,7 @@ namespace XmlVifEditor
 
             // Enabled controls show the default text colour; in all other cases the text shows the
             // status colour.
-            if (disableMe)
+            if (enableControl)
                 Controls.Control.Foreground = AppColors.TextDefault;
             else
                 Controls.Control.Foreground = color;
