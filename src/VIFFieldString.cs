@@ -45,7 +45,7 @@ namespace XmlVifEditor
             if (Controls == null)
                 return null;
 
-            var valid = DefaultIsValid().Invoke((VIFField)this, (VIFField)this);
+            var valid = DefaultIsValid().Invoke(this, this);
 
             var diag = new List<Diagnostic>();
 
