@@ -119,11 +119,11 @@ namespace XmlVifEditor
                 NumericValue = this.RawValueFromVif * this.Factor;
             }
 
-            string str = (this.NumericValue == NO_SELECTION) ? "" : this.NumericValue.ToString();
+            string valueText = (this.NumericValue == NO_SELECTION) ? "" : this.NumericValue.ToString();
             if (this.Controls != null)
             {
-                this.Edit.Text = str;
-                this.EditInterface.PreviousValue = str;
+                this.Edit.Text = valueText;
+                this.EditInterface.PreviousValue = valueText;
                 // The caret goes to the end of the text and is also remembered as the restore
                 // point for a revert.
                 this.Edit.CaretIndex = this.CaretLoc = this.Edit.Text.Count();
@@ -216,18 +216,18 @@ namespace XmlVifEditor
         {
             string strToParse = text ?? "";
             bool success = true;
-            long tempVal = NO_SELECTION;
+            long parsedValue = NO_SELECTION;
             if (!String.IsNullOrEmpty(strToParse))
             {
                 // With NumberStyles.None, a sign, spaces and separators are all rejected, so
                 // negative input cannot be typed. Empty text counts as success and means
                 // NO_SELECTION.
-                success = Int64.TryParse(strToParse, System.Globalization.NumberStyles.None, null, out tempVal);
+                success = Int64.TryParse(strToParse, System.Globalization.NumberStyles.None, null, out parsedValue);
             }
             if (success)
             {
                 // Writes the backing field directly, bypassing FieldValue and UpdateNumericValue.
-                this.m_NumericValue = tempVal;
+                this.m_NumericValue = parsedValue;
             }
 
             return success;
