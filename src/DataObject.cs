@@ -53,12 +53,12 @@ namespace XmlVifEditor
         /// Every bundle subscribes the view model to its own value changes. Parent is only used for
         /// array index computations and is null for top-level bundles.
         /// </summary>
-        public DataBundle(BundleId bundleId, bool componentLevel, int objectNumber, DataBundle parent, bool fullyConstructed = true)
+        public DataBundle(BundleId bundleId, bool componentLevel, int bundleNumber, DataBundle parent, bool fullyConstructed = true)
         {
             ValueChangedEvent += new EventHandler(VifViewModel.OnValueChangedEvent);
             BundleId = bundleId;
             ComponentLevel = componentLevel;
-            BundleNumber = objectNumber;
+            BundleNumber = bundleNumber;
             Parent = parent;
             FullyConstructed = fullyConstructed;
             ControlSets = new List<DataBundleControlSet>();
@@ -104,10 +104,10 @@ namespace XmlVifEditor
             {
                 foreach (KeyValuePair<ValidatableId, ValidatableItem> kvp in Validatables)
                 {
-                    DataBundleCollection dataBundle = kvp.Value as DataBundleCollection;
-                    if (dataBundle != null)
+                    DataBundleCollection collection = kvp.Value as DataBundleCollection;
+                    if (collection != null)
                     {
-                        schemaCollectionList[dataBundle.Id.BundleId] = dataBundle;
+                        schemaCollectionList[collection.Id.BundleId] = collection;
                     }
                 }
             }
@@ -822,18 +822,18 @@ namespace XmlVifEditor
         /// </summary>
         public override ValidatableItem MakeCopy(DataBundle container)
         {
-            DataBundleCollection newVifField = (DataBundleCollection)MemberwiseClone();
-            newVifField.Container = container;
-            newVifField.Ancestors = new List<ValidatableId>(Ancestors);
-            newVifField.Bundles = new SortedList<int, DataBundle>();
+            DataBundleCollection newCollection = (DataBundleCollection)MemberwiseClone();
+            newCollection.Container = container;
+            newCollection.Ancestors = new List<ValidatableId>(Ancestors);
+            newCollection.Bundles = new SortedList<int, DataBundle>();
             foreach (KeyValuePair<int, DataBundle> kvp in Bundles)
             {
-                newVifField.Bundles[kvp.Key] = Bundles[kvp.Key].MakeCopy(ComponentLevel ? CopyLevel.ComponentCopy : CopyLevel.AllCopy);
-                newVifField.Bundles[kvp.Key].Parent = newVifField.Container;
+                newCollection.Bundles[kvp.Key] = Bundles[kvp.Key].MakeCopy(ComponentLevel ? CopyLevel.ComponentCopy : CopyLevel.AllCopy);
+                newCollection.Bundles[kvp.Key].Parent = newCollection.Container;
             }
-            newVifField.HasBeenUpdated = false;
-            newVifField.HasBeenValidated = false;
-            return newVifField;
+            newCollection.HasBeenUpdated = false;
+            newCollection.HasBeenValidated = false;
+            return newCollection;
         }
 
         #region XML Operations
