@@ -65,18 +65,18 @@ namespace XmlVifEditor
             if ( !IsRequired() )
                 return "";
 
-            var s = "";
+            var textOut = "";
             foreach ( var dataObjectKvp in DataObjects )
             {
-                s += "\n";
+                textOut += "\n";
                 foreach ( var validatableItemKvp in dataObjectKvp.Value.OutputSortedValidatables )
                 {
-                    s += validatableItemKvp.Value.TextOutput( indentCount + 1 );
+                    textOut += validatableItemKvp.Value.TextOutput( indentCount + 1 );
                 }
             }
-            s += "\n";
+            textOut += "\n";
 
-            return s;
+            return textOut;
         }
 
         public override void Clear()
@@ -143,20 +143,20 @@ namespace XmlVifEditor
         /// </summary>
         public bool DefaultIsValid(IValidatable item, IValidatable caller)
         {
-            var b = true;
-            var c = 0;
+            var isValid = true;
+            var invalidCount = 0;
             foreach ( var dataObj in DataObjects )
             {
                 if ( !dataObj.Value.IsValid( caller!=null ) )
                 {
-                    b = false;
-                    c++;
+                    isValid = false;
+                    invalidCount++;
                 }
             }
 
-            caller?.AddDiagnosticMessage( "{0} {1}{2} invalid.", b, false, false, new object[] { c, item.IdString(), c == 1 ? " is" : "s are" } );
+            caller?.AddDiagnosticMessage( "{0} {1}{2} invalid.", isValid, false, false, new object[] { invalidCount, item.IdString(), invalidCount == 1 ? " is" : "s are" } );
 
-            return b;
+            return isValid;
         }
 
         /// <summary>
@@ -255,7 +255,7 @@ namespace XmlVifEditor
             foreach (var objectKvp in DataObjects)
             {
                 var objElt = colElt.OwnerDocument.CreateElement(VIFXmlIo.DataObjectNames[Id.DataObjectType], VIFXmlIo.VifUri);
-                var objElt2 = (XmlElement)colElt.AppendChild(objElt);
+                var appendedElt = (XmlElement)colElt.AppendChild(objElt);
                 // Items are written in schema order and only when required; every id in the schema
                 // order must exist in each child's Validatables.
                 foreach (ValidatableId validatableItemId in VIFXmlIo.DataObjectSchemaOrders[objectKvp.Value.DataObjectType])
@@ -264,7 +264,7 @@ namespace XmlVifEditor
                     if (validatableItem.IsRequired() == false)
                         continue;
 
-                    validatableItem.AppendToXml(objElt2);
+                    validatableItem.AppendToXml(appendedElt);
                 }
             }
 
@@ -284,10 +284,10 @@ namespace XmlVifEditor
             for (var i = 1; i <= objElts.Count; ++i)
             {
                 // create a new data object
-                var dop = new DataObject(Type, i, Container);
+                var dataObject = new DataObject(Type, i, Container);
                 // Each new child is populated before parsing, so every schema-order id has an item
                 // to read into.
-                dop.AddValidatableItems();
+                dataObject.AddValidatableItems();
 
                 var objElt = objElts[i - 1];
                 foreach (ValidatableId validatableItemId in VIFXmlIo.DataObjectSchemaOrders[Type])
@@ -296,12 +296,12 @@ namespace XmlVifEditor
                     var validatableItemElt = (XmlElement)objElt.SelectSingleNode(
                         string.Format("{0}:{1}", VIFXmlIo.TagPrefix, validatableItemId), nsmgr);
 
-                    dop.Validatables[validatableItemId].ParseXml(validatableItemElt, nsmgr);
+                    dataObject.Validatables[validatableItemId].ParseXml(validatableItemElt, nsmgr);
                 }
 
                 // Add throws on a duplicate key, so parsing into a collection that already holds
                 // objects with these numbers fails.
-                DataObjects.Add(i, dop);
+                DataObjects.Add(i, dataObject);
             }
 
             return true;
