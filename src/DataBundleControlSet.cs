@@ -183,8 +183,7 @@ namespace XmlVifEditor
             ListBoxDataBundles.SelectionMode = SelectionMode.Single;
             ListBoxDataBundles.MouseDoubleClick += ListBox_MouseDoubleClick;
             ListBoxDataBundles.KeyDown += ListBox_KeyDown;
-            var styleSelector = new ListBoxItemStyleSelector();
-            ListBoxDataBundles.ItemContainerStyleSelector = styleSelector;
+            ListBoxDataBundles.ItemContainerStyleSelector = new ListBoxItemStyleSelector();
         }
 
         /// <summary>
@@ -343,14 +342,14 @@ namespace XmlVifEditor
             int newIndex = SafeMax(DataBundles) + 1;
             DataBundle newBundle = new DataBundle(this.BundleId, ParentBundle.ComponentLevel, newIndex, ParentBundle, false);
             newBundle.AddValidatableItems();
-            var tWindow = new VIFDataBundleDialog(OwnerWindow, newBundle, MakeDataBundleDialogFunc, BundleClassName);
-            var editedOK = tWindow.ShowDialog();
+            var dialog = new VIFDataBundleDialog(OwnerWindow, newBundle, MakeDataBundleDialogFunc, BundleClassName);
+            var editedOK = dialog.ShowDialog();
             // ShowDialog returns a nullable bool; only an explicit true commits, so cancel or
             // close leaves the collection untouched.
             if (editedOK == true)
             {
                 // Add the new object
-                var newDataBundle = tWindow.DataBundle.MakeCopy(CopyLevel.AllCopy, false);
+                var newDataBundle = dialog.DataBundle.MakeCopy(CopyLevel.AllCopy, false);
                 DataBundles.Add(newIndex, newDataBundle);
                 var item = MakeNewListBoxItem(newDataBundle);
                 ListBoxDataBundles.Items.Add(item);
@@ -390,13 +389,13 @@ namespace XmlVifEditor
             int oldIndex = ListBoxDataBundles.SelectedIndex + InitialBundleNumber;
             // The dialog receives the stored bundle itself; only the copy taken on OK replaces it,
             // so the stored entry is replaced rather than updated in place.
-            var tWindow = new VIFDataBundleDialog(OwnerWindow, DataBundles[oldIndex], MakeDataBundleDialogFunc, BundleClassName);
-            var editedOK = tWindow.ShowDialog();
+            var dialog = new VIFDataBundleDialog(OwnerWindow, DataBundles[oldIndex], MakeDataBundleDialogFunc, BundleClassName);
+            var editedOK = dialog.ShowDialog();
             if (editedOK == true)
             {
                 int selectedIndex = ListBoxDataBundles.SelectedIndex;
                 ListBoxItem listitem = (ListBoxItem)ListBoxDataBundles.SelectedItem;
-                var newDataBundle = tWindow.DataBundle.MakeCopy(CopyLevel.AllCopy, false);
+                var newDataBundle = dialog.DataBundle.MakeCopy(CopyLevel.AllCopy, false);
                 DataBundles[oldIndex] = newDataBundle;
                 bool isValid = DataBundles[oldIndex].IsValid(false);
                 listitem.Content = DisplayStringFunc(DataBundles[oldIndex]);
@@ -442,12 +441,12 @@ namespace XmlVifEditor
             int newIndex = ListBoxDataBundles.SelectedIndex + InitialBundleNumber;
             DataBundle newBundle = new DataBundle(this.BundleId, ParentBundle.ComponentLevel, newIndex, ParentBundle, false);
             newBundle.AddValidatableItems();
-            var tWindow = new VIFDataBundleDialog(OwnerWindow, newBundle, MakeDataBundleDialogFunc, BundleClassName);
-            var editedOK = tWindow.ShowDialog();
+            var dialog = new VIFDataBundleDialog(OwnerWindow, newBundle, MakeDataBundleDialogFunc, BundleClassName);
+            var editedOK = dialog.ShowDialog();
             if (editedOK == true)
             {
                 int selectedIndex = ListBoxDataBundles.SelectedIndex;
-                var newDataBundle = tWindow.DataBundle.MakeCopy(CopyLevel.AllCopy, false);
+                var newDataBundle = dialog.DataBundle.MakeCopy(CopyLevel.AllCopy, false);
                 // Entries at and above newIndex are shifted up before the new bundle is stored, so
                 // the slot at newIndex is written over rather than clashing with an existing key.
                 IncrementIndexes(DataBundles, newIndex);
@@ -502,24 +501,24 @@ namespace XmlVifEditor
 
             // Reads come from a snapshot while writes go to the live list, so moving key i to i +
             // 1 never reads a value this loop has already overwritten.
-            var tList = new SortedList<int, DataBundle>(slist);
+            var snapshot = new SortedList<int, DataBundle>(slist);
 
             // Work from highest index to lowest
-            int maxIndex = SafeMax(tList);
+            int maxIndex = SafeMax(snapshot);
             // Runs from the highest key down to index; gaps are skipped. Example: keys {1, 2, 3}
             // with index 2 become {1, 3, 4}, key 2 still holding the old entry until the caller
             // overwrites it.
             for (int i = maxIndex; i >= index; i--)
             {
-                if (!tList.ContainsKey(i))
+                if (!snapshot.ContainsKey(i))
                 {
                     continue;
                 }
 
                 // Move it up one
-                slist[i + 1] = tList[i];
-                DataBundle tBundle = slist[i + 1];
-                tBundle.BundleNumber = tBundle.BundleNumber + 1;
+                slist[i + 1] = snapshot[i];
+                DataBundle movedBundle = slist[i + 1];
+                movedBundle.BundleNumber = movedBundle.BundleNumber + 1;
             }
         }
 
@@ -547,30 +546,30 @@ namespace XmlVifEditor
             // Each entry above the removed one is moved down from a snapshot; the highest key,
             // left duplicated, is removed afterwards. Example: keys {1, 2, 3, 4} deleting 2 gives
             // {1, 2, 3}, with old 3 and 4 renumbered to 2 and 3.
-            var newList = new SortedList<int, DataBundle>(slist);
+            var snapshot = new SortedList<int, DataBundle>(slist);
 
             // Work from lowest to highest, i.e. decrement indexes from low to high
-            int maxIndex = SafeMax(newList);
+            int maxIndex = SafeMax(snapshot);
             for (int i = index; i < maxIndex; i++)
             {
                 // Should always be true
-                if (!newList.ContainsKey(index))
+                if (!snapshot.ContainsKey(index))
                 {
                     throw new VIFEditBadArgumentsException("Data Bundle " + index + " is missing.");
                 }
 
-                if (!newList.ContainsKey(index + 1))
+                if (!snapshot.ContainsKey(index + 1))
                 {
                     throw new VIFEditBadArgumentsException("Data Bundle " + (index + 1) + " is missing.");
                 }
 
                 // Move it down one
-                slist[i] = newList[i + 1];
-                DataBundle tBundle = slist[i];
-                tBundle.BundleNumber = tBundle.BundleNumber - 1;
+                slist[i] = snapshot[i + 1];
+                DataBundle movedBundle = slist[i];
+                movedBundle.BundleNumber = movedBundle.BundleNumber - 1;
             }
 
-            slist.Remove(SafeMax(newList));
+            slist.Remove(SafeMax(snapshot));
         }
 
         /// <summary>
