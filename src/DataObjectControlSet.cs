@@ -114,9 +114,7 @@ namespace XmlVifEditor
 			ListBoxDataObjects.MouseDoubleClick += ListBox_MouseDoubleClick;
 			ListBoxDataObjects.KeyDown += ListBox_KeyDown;
 
-			var selector = new ListBoxItemStyleSelector();
-
-			ListBoxDataObjects.ItemContainerStyleSelector = selector;
+			ListBoxDataObjects.ItemContainerStyleSelector = new ListBoxItemStyleSelector();
 
 		}
 
@@ -137,7 +135,7 @@ namespace XmlVifEditor
 		public void UpdateControls(bool isreq, bool isvalid)
 		{
 			Enable(isreq);
-			var color = (SolidColorBrush)null;
+			SolidColorBrush color = null;
 			if (!isreq)
 				color = AppColors.NotRequired;
 			else if (isvalid)
