@@ -8,7 +8,7 @@ namespace XmlVifEditor
         {
             // values[1] must be a boxed long; an int or a null falls back to -1, which is treated
             // as an invalid format ID.
-            var thisppsVal = (values[1] is long ? (long)values[1] : -1);
+            var productType = (values[1] is long ? (long)values[1] : -1);
 
             if (!(values[0] is ComponentBundle))
             {
@@ -17,13 +17,13 @@ namespace XmlVifEditor
 
             ComponentBundle cb = values[0] as ComponentBundle;
 
-            if (cb == null || thisppsVal == -1)
+            if (cb == null || productType == -1)
             {
                 return "<Bad Port Label>";
             }
 
             // The format ID chooses the label; only ports show their own label text.
-            switch (thisppsVal)
+            switch (productType)
             {
                 case Value.PortProduct:
                     return $"Port: {cb.PortLabel}";

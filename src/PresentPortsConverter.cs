@@ -12,14 +12,14 @@ namespace XmlVifEditor
     {
         public override object Convert(object value, Type targetType, object parameter, CultureInfo cultureInfo)
         {
-            long num;
+            long productType;
             
             if (value is long)
-                num = (long) value;
+                productType = (long) value;
             else
                 return null;
 
-            return num == 0 ? Visibility.Visible : Visibility.Collapsed;
+            return productType == 0 ? Visibility.Visible : Visibility.Collapsed;
         }
     }
 
