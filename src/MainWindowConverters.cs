@@ -11,7 +11,7 @@ namespace XmlVifEditor {
       public override object Convert(object value, Type targetType, object parameter, CultureInfo cultureInfo) {
          // -1 is the fallback when the bound value is neither Int64 nor Int32, so a null or other
          // type is treated as an invalid product type.
-         Int64 type = (Int64)(-1);
+         Int64 type = -1;
          if (value is Int64) { type = (Int64)value; }
          else if (value is Int32) { type = (Int32)value; }
          String tooltip = "Choose a Product Type to create a new Vendor Info File.";
@@ -33,7 +33,7 @@ namespace XmlVifEditor {
    public class ProductTypeStringConverter : OneWayConverter {
       private const String m_UnselectedProductType = "<Unselected>";
       public override object Convert(object value, Type targetType, object parameter, CultureInfo cultureInfo) {
-         Int64 type = (Int64)(-1);
+         Int64 type = -1;
          if (value is Int64) { type = (Int64)value; }
          else if (value is Int32) { type = (Int32)value; }
          if (!XmlVifEditor.VIF.IsValidVifProductType(type)) {
@@ -47,7 +47,7 @@ namespace XmlVifEditor {
 
    public class ProductTypeColorConverter : OneWayConverter {
       public override object Convert(object value, Type targetType, object parameter, CultureInfo cultureInfo) {
-         Int64 type = (Int64)(-1);
+         Int64 type = -1;
          if (value is Int64) { type = (Int64)value; }
          else if (value is Int32) { type = (Int32)value; }
          if (!XmlVifEditor.VIF.IsValidVifProductType(type)) {
@@ -104,12 +104,12 @@ namespace XmlVifEditor {
 
    public class EmptyTabVisibilityConverter : OneWayConverter {
       public override object Convert(object value, Type targetType, object parameter, CultureInfo cultureInfo) {
-         var assignComboBox = value as NumericOption;
+         var option = value as NumericOption;
          // Returning null rather than a Visibility leaves the choice to the binding's own
          // fallback.
-         if (assignComboBox == null) { return null; }
+         if (option == null) { return null; }
          // The tab is shown only while the option value is -1; any other value collapses it.
-         return (assignComboBox.Value == -1L) ? Visibility.Visible : Visibility.Collapsed;
+         return (option.Value == -1L) ? Visibility.Visible : Visibility.Collapsed;
       }
    } // class
 } // namespace
