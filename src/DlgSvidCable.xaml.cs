@@ -52,13 +52,13 @@ namespace XmlVifEditor
                 // list line.
                 switch (modesFixed.NumericValue)
                 {
-                    case -1:
+                    case VIFFieldComboYesNo.NO_SELECTION:
                         contentStr = "<unknown mode>";
                         break;
-                    case 0:
+                    case Value.No:
                         contentStr = VIFDefs.MakeNonFixedModeStringContent(recMask, recValue);
                         break;
-                    case 1:
+                    case Value.Yes:
                         contentStr = "mode enter: " + modeEnter.GetStringRepresentation("--") + ".";
                         break;
                     default:
