@@ -53,13 +53,13 @@ namespace XmlVifEditor
 
         /// <summary>
         /// Builds the PCIe endpoint list from the list box and its five buttons. Each entry is
-        /// edited in a DlgPcieEndpoint and shown by Name.
+        /// edited in a DlgPcieEndpoint and shown by MakeString.
         /// </summary>
         public DataBundleControlSet InitControlSet(DataBundle data)
         {
             return new DataBundleControlSet(BundleId.PCIeEndpointList, TheOwner.DataBundle.ComponentLevel, this, DocsPcieEndpointsTitle, DocsPcieEndpointsItems,
                 DocsPcieEndpointsAdd, DocsPcieEndpointsEdit, DocsPcieEndpointsInsert, DocsPcieEndpointsDelete, DocsPcieEndpointsClear,
-                dlg => new DlgPcieEndpoint(dlg), dataBundle => Name(dataBundle), data, "PCIe Endpoint", null);
+                dlg => new DlgPcieEndpoint(dlg), dataBundle => MakeString(dataBundle), data, "PCIe Endpoint", null);
         }
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace XmlVifEditor
         /// 1234" when the vendor ID is empty. The title ends in a space and the format adds one
         /// more.
         /// </summary>
-        private static string Name(DataBundle dataBundle)
+        private static string MakeString(DataBundle dataBundle)
         {
             // Both casts throw if the field exists with another type. The vendor field is then
             // dereferenced with no null check.
