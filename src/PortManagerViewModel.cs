@@ -15,9 +15,9 @@ namespace XmlVifEditor
         private int m_PortListBoxSelectedIndex;
         private VifViewModel m_ParentViewModel;
 
-        public PortManagerViewModel(ObservableCollection<ComponentBundle> ps, VifViewModel parentVM)
+        public PortManagerViewModel(ObservableCollection<ComponentBundle> ports, VifViewModel parentVM)
         {
-            this.m_PortList = ps;
+            this.m_PortList = ports;
             this.m_ParentViewModel = parentVM;
             this.AddComponent = new RelayCommand(this.DoAddComponent, null);
             this.DeleteComponent = new RelayCommand(this.DoDeleteComponent, this.SelectedIndexIsValid);
@@ -120,8 +120,7 @@ namespace XmlVifEditor
             // bound to it while values change.
             foreach (var item in this.PortList)
             {
-                DataBundle db = (DataBundle)item;
-                db.DetatchUI();
+                item.DetatchUI();
                 item.UpdateProductItems(source);
             }
 
@@ -262,7 +261,7 @@ namespace XmlVifEditor
                     prodLvlComponent = (PortList?.Count > 0) ? PortList?[0] : null;
                 }
 
-                List<ComponentBundle> countList = new List<ComponentBundle>();
+                List<ComponentBundle> importedPorts = new List<ComponentBundle>();
 
                 foreach (string path in dlg.FileNames)
                 {
@@ -302,16 +301,16 @@ namespace XmlVifEditor
                     }
                     else
                     {
-                        foreach (var kv in vif.Components)
+                        foreach (var component in vif.Components)
                         {
-                            if (kv == null)
+                            if (component == null)
                                 continue;
                             //so deep copy, otherwise all component objects will be same object, and tie UI to id, subscribe to it
-                            ComponentBundle toAdd = kv.MakeCopy(CopyLevel.ComponentCopy, false) as ComponentBundle;
+                            ComponentBundle toAdd = component.MakeCopy(CopyLevel.ComponentCopy, false) as ComponentBundle;
 
                             if (toAdd != null)
                             {
-                                countList.Add(toAdd);
+                                importedPorts.Add(toAdd);
                             }
                         }
                     }
@@ -319,21 +318,21 @@ namespace XmlVifEditor
 
                 // With an empty list, the first imported port supplies the product items for the
                 // others.
-                if (prodLvlComponent == null && countList.Count > 0)
+                if (prodLvlComponent == null && importedPorts.Count > 0)
                 {
                     prodLvlComponent =
-                        countList[0];
+                        importedPorts[0];
                 }
 
                 if (prodLvlComponent != null)
                 {
-                    foreach (ComponentBundle cb in countList)
+                    foreach (ComponentBundle cb in importedPorts)
                     {
                         cb?.UpdateProductItems(prodLvlComponent);
                     }
                 }
 
-                foreach (ComponentBundle cb in countList)
+                foreach (ComponentBundle cb in importedPorts)
                 {
                     if (cb != null)
                     {
@@ -344,21 +343,21 @@ namespace XmlVifEditor
                 // Throws if the list is still empty; the catch below logs it.
                 VIFDefs.ValidateDataBundle(this.PortList.Last<ComponentBundle>());
 
-                int tmpidx = oldIndex;
+                int newIndex = oldIndex;
                 // When ports were added, the selection moves to the first new one; for example 3
                 // ports plus 2 imported selects index 3.
                 if (PortList.Count > oldCount) //append it to the end
                 {
-                    tmpidx = oldCount; //then highlight the first one that was added
+                    newIndex = oldCount; //then highlight the first one that was added
                 }
 
-                if (!IsIndexValid(tmpidx)) //otherwise it will throw exception in set/control method call
+                if (!IsIndexValid(newIndex)) //otherwise it will throw exception in set/control method call
                 {
                     // Falls back to the first port, or -1 when there are none.
-                    tmpidx = PortList.Count > 0 ? 0 : -1; //to keep consistency with rest of program
+                    newIndex = PortList.Count > 0 ? 0 : -1; //to keep consistency with rest of program
                 }
 
-                this.PortListBoxSelectedIndex = tmpidx;
+                this.PortListBoxSelectedIndex = newIndex;
 
                 if (SelectedIndexIsValid(null))
                 {
