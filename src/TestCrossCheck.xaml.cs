@@ -20,7 +20,7 @@ namespace XmlVifEditor
 
         private MainWindow MainWindow;
 
-        private bool IsRunnng { get; set; } = false;
+        private bool IsRunning { get; set; } = false;
         private bool StopTest = false;
 
         private List<CrossCheckItem> TestItems = new List<CrossCheckItem>()
@@ -259,9 +259,9 @@ namespace XmlVifEditor
             bool success = true;
             this.EditResults.Clear();
             this.StopTest = false;
-            // IsRunnng and the disabled Exit button block closing during a run. The finally block
+            // IsRunning and the disabled Exit button block closing during a run. The finally block
             // resets them even if a sub-test throws.
-            this.IsRunnng = true;
+            this.IsRunning = true;
             this.BtnExit.IsEnabled = false;
             try
             {
@@ -303,7 +303,7 @@ namespace XmlVifEditor
             {
                 Mouse.OverrideCursor = null;
                 this.Title = savedTitle;
-                this.IsRunnng = false;
+                this.IsRunning = false;
                 this.StopTest = false;
                 this.BtnExit.IsEnabled = true;
             }
@@ -405,11 +405,11 @@ namespace XmlVifEditor
             // FixInput is applied to XML-loaded VIFs before validation and output. The text paths
             // do not call it.
             vif.FixInput();
-            XmlDocument xmlDoc2 = VIFXmlIo.GetXmlDocument(item.XmlOut, out string errs2, out loadStatus, m_LogNamePrefix + item.Label);
-            if (xmlDoc2 == null)
+            XmlDocument expectedXmlDoc = VIFXmlIo.GetXmlDocument(item.XmlOut, out string expectedErrs, out loadStatus, m_LogNamePrefix + item.Label);
+            if (expectedXmlDoc == null)
             {
-                errs2 = $"\n{errs2}";
-                this.EditResults.Text += errs2;
+                expectedErrs = $"\n{expectedErrs}";
+                this.EditResults.Text += expectedErrs;
                 return false;
             }
 
@@ -420,10 +420,10 @@ namespace XmlVifEditor
             // Both documents are reparsed into XDocument so XNode.DeepEquals can compare them
             // structurally. DeepEquals still counts attribute order, comments and whitespace nodes
             // that survive OuterXml.
-            var xin = XDocument.Parse(xmlDoc2.OuterXml);
+            var expectedXml = XDocument.Parse(expectedXmlDoc.OuterXml);
             XmlDocument xout = VIFXmlIo.GenerateXmlOutput(vif, -1);
-            var xout2 = XDocument.Parse(xout.OuterXml);
-            bool retval = this.CompareXmlOutput(xout2, xin);
+            var outputXml = XDocument.Parse(xout.OuterXml);
+            bool retval = this.CompareXmlOutput(outputXml, expectedXml);
 
             // The generated XML is saved after the comparison whatever the result, so a failed
             // match still leaves a file to inspect.
@@ -454,11 +454,11 @@ namespace XmlVifEditor
                 return false;
             }
 
-            var xin = XDocument.Parse(xmlDoc.OuterXml);
+            var expectedXml = XDocument.Parse(xmlDoc.OuterXml);
             XmlDocument xout = VIFXmlIo.GenerateXmlOutput(vif, -1);
-            var xout2 = XDocument.Parse(xout.OuterXml);
+            var outputXml = XDocument.Parse(xout.OuterXml);
 
-            bool retval = this.CompareXmlOutput(xin, xout2);
+            bool retval = this.CompareXmlOutput(expectedXml, outputXml);
 
             xout.Save(MakeXmlOutFileName(item.Label, "T2X"));
             this.SubCheckResultsTextOutput(retval, "text", "xml");
@@ -502,10 +502,10 @@ namespace XmlVifEditor
             // fails.
             for (int i = 0; i < item.TextStringsOut.Count(); i++)
             {
-                string out1 = item.TextStringsOut[i];
-                string out2 = this.MainWindow.TheVifTabControl.GenerateTextOutput(vif, i);
-                bool success = this.CompareTextOutput(out1, out2);
-                File.WriteAllLines(this.MakeTextOutFileName(item.Label, "X2T", i), this.MakeTextOutputStrings(out2));
+                string expectedText = item.TextStringsOut[i];
+                string textOutput = this.MainWindow.TheVifTabControl.GenerateTextOutput(vif, i);
+                bool success = this.CompareTextOutput(expectedText, textOutput);
+                File.WriteAllLines(this.MakeTextOutFileName(item.Label, "X2T", i), this.MakeTextOutputStrings(textOutput));
 
                 // The "of" count uses TextStringsIn, which equals TextStringsOut's count for
                 // CrossCheckItemMatch items and for the items in TestItems.
@@ -593,7 +593,7 @@ namespace XmlVifEditor
         {
             // Closing is cancelled while a run is in progress, so the window cannot close partway
             // through a test. Exit is disabled at the same time.
-            e.Cancel = this.IsRunnng;
+            e.Cancel = this.IsRunning;
         }
     }
 }

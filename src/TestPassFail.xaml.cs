@@ -24,7 +24,7 @@ namespace XmlVifEditor
         /// True only while DoRun is running. Window_Closing reads it to refuse closing mid-run, and
         /// DoRun clears it in its finally block.
         /// </summary>
-        bool IsRunnng { get; set; }
+        bool IsRunning { get; set; }
 
         public TestPassFail()
         {
@@ -162,14 +162,14 @@ namespace XmlVifEditor
                 }
                 else
                 {
-                    // Each component bundle is validated before viff.IsValid() is asked, so the
+                    // Each component bundle is validated before vif.IsValid() is asked, so the
                     // components have been through ValidateDataBundle when IsValid reads them.
-                    VIF viff = VIFXmlIo.GenerateVif(item.Label, xmlDocument, loadStatus, false);
-                    foreach (ComponentBundle component in viff.Components)
+                    VIF vif = VIFXmlIo.GenerateVif(item.Label, xmlDocument, loadStatus, false);
+                    foreach (ComponentBundle component in vif.Components)
                     {
                         VIFDefs.ValidateDataBundle(component);
                     }
-                    isValid = viff.IsValid();
+                    isValid = vif.IsValid();
                 }
 
                 EditResults.Text += string.Format("\n{0} {1} ({2}).", item.Label, xmlDocument != null ? "LOADED" : "DID NOT LOAD", isExpectedLoadResult ? "as expected" : "*** NOT EXPECTED ***");
@@ -187,14 +187,14 @@ namespace XmlVifEditor
             {
                 // Text samples have no separate load step. If ReadVif throws, the exception
                 // reaches DoRun's catch and the whole run is marked bad.
-                VIF viff = VIFTextIo.ReadVif(item.Label, item.XML, false);
+                VIF vif = VIFTextIo.ReadVif(item.Label, item.XML, false);
 
-                foreach (ComponentBundle component in viff.Components)
+                foreach (ComponentBundle component in vif.Components)
                 {
                     VIFDefs.ValidateDataBundle(component);
                 }
 
-                bool isValid = viff.IsValid();
+                bool isValid = vif.IsValid();
                 testResult = isValid == item.ExpectedResult;
                 EditResults.Text += string.Format("\n{0} {1} ({2}).", item.Label, isValid ? "PASSED" : "FAILED", testResult ? "as expected" : "*** NOT EXPECTED ***");
             }
@@ -206,11 +206,11 @@ namespace XmlVifEditor
         {
             // The title is saved here and restored in finally, even if a check throws partway
             // through.
-            string Save_Title = Title;
+            string savedTitle = Title;
             bool isAllGood = true;
 
-            IsRunnng = true;
-            // Exit is disabled and IsRunnng is set so the window cannot be closed mid-run. Both
+            IsRunning = true;
+            // Exit is disabled and IsRunning is set so the window cannot be closed mid-run. Both
             // are reset in finally.
             BtnExit.IsEnabled = false;
             EditResults.Clear();
@@ -251,8 +251,8 @@ namespace XmlVifEditor
             finally
             {
                 Mouse.OverrideCursor = null;
-                Title = Save_Title;
-                IsRunnng= false;
+                Title = savedTitle;
+                IsRunning= false;
                 BtnExit.IsEnabled = true;
             }
 
@@ -285,7 +285,7 @@ namespace XmlVifEditor
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             // The close is cancelled while a run is in progress.
-            e.Cancel = IsRunnng;
+            e.Cancel = IsRunning;
         }
     }
 }
