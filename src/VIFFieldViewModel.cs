@@ -12,16 +12,16 @@ namespace XmlVifEditor
     public class VIFFieldViewModel : ObservableObject
     {
         #region Constructor
-        public VIFFieldViewModel(string l,
+        public VIFFieldViewModel(string label,
             Func<VIFFieldViewModel, ItemState> pred,
             string toolTipBase)
         {
             // FieldName turns spaces into underscores, such as "Max Power" into "Max_Power", for
             // use as a name.
-            FieldName = AdjustLabelNameForDisplay(l, ' ', "_");
+            FieldName = AdjustLabelNameForDisplay(label, ' ', "_");
             // Each underscore is doubled because WPF labels treat a single underscore as an
             // access-key marker; "A_B" displays as "A_B" only when written "A__B".
-            Label = AdjustLabelNameForDisplay(l, '_', "__");
+            Label = AdjustLabelNameForDisplay(label, '_', "__");
             m_GetItemState = pred;
             // A null toolTipBase gives an empty string, so m_ToolTipBase is never null afterwards.
             m_ToolTipBase = toolTipBase != null ? string.Format("{0} ({1})", toolTipBase, FieldName) : string.Empty;

@@ -10,14 +10,14 @@ namespace XmlVifEditor
     {
         #region Constructor
 
-        public VIFOptionsViewModel(string l,
-            ObservableCollection<NumericOption> OptionList,
+        public VIFOptionsViewModel(string label,
+            ObservableCollection<NumericOption> optionList,
             Func<VIFFieldViewModel, ItemState> pred,
             string toolTipBase)
-            : base(l, pred, toolTipBase)
+            : base(label, pred, toolTipBase)
         {
-            NumericOptions = OptionList;
-            // OptionList must hold at least one item; an empty or null list throws here. The first
+            NumericOptions = optionList;
+            // optionList must hold at least one item; an empty or null list throws here. The first
             // option is the initial selection.
             m_Option = NumericOptions[0];
         }
@@ -39,7 +39,7 @@ namespace XmlVifEditor
             {
                 // Compared by reference, so an equal but distinct NumericOption instance still
                 // counts as a change and raises the events.
-                if ((object)m_Option != (object)value)
+                if (m_Option != value)
                 {
                     m_Option = value;
                     this.RaisePropertyChangedEvent(null);

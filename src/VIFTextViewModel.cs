@@ -7,13 +7,13 @@ namespace XmlVifEditor
     public class VIFTextViewModel : VIFFieldViewModel
     {
         #region Constructor
-        public VIFTextViewModel(string l,
-            string v,
+        public VIFTextViewModel(string label,
+            string value,
             Func<VIFFieldViewModel, ItemState> pred,
             string toolTipBase)
-            : base(l, pred, toolTipBase)
+            : base(label, pred, toolTipBase)
         {
-            m_Value = v;
+            m_Value = value;
         }
         #endregion // Constructor
 
