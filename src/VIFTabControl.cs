@@ -106,9 +106,9 @@ namespace XmlVifEditor
             outstr += TextOnlyFieldOutput(VIFTextOnlyId.Product_Revision, vif.Product_Revision);
             outstr += TextOnlyFieldOutput(VIFTextOnlyId.TID, vif.TID);
 
-            // A product type cast to -1 means none is set, and then no product type line is
+            // A product type of -1 means none is set, and then no product type line is
             // written.
-            if ((long)vif.VIF_Product_Type != -1)
+            if (vif.VIF_Product_Type != -1)
                 outstr += VIFDefs.TextOutput(0,
                                              VIFTextIo.VIFTextVersionsToString[VIFTextOnlyId.VIF_Product_Type],
                                              vif.VIF_Product_Type.ToString(),
