@@ -60,9 +60,9 @@ namespace XmlVifEditor
         private int m_ItemChangedCounter = 0;
         private int m_ComponentPageIndex = 0;
 
-        public VifViewModel(VIF v)
+        public VifViewModel(VIF vif)
         {
-            m_VIF = v;
+            m_VIF = vif;
 
             // The static list is rebuilt from this VIF each time a view model is constructed, so
             // every instance sees the options of the most recently constructed one.
@@ -881,16 +881,16 @@ namespace XmlVifEditor
 
                 var filePath = GenerateFilePath(fileName, XmlExtension);
 
-                if (!VIFXmlIo.Write(filePath, VIFXmlIo.GenerateXmlOutput(m_VIF, portNumber), out var filePath0, out var exceptionContext))
+                if (!VIFXmlIo.Write(filePath, VIFXmlIo.GenerateXmlOutput(m_VIF, portNumber), out var failMsg, out var exceptionContext))
                 {
 
-                    // Without an exception, the writer may report a path as detail. A colon and
-                    // that path are appended only when one is given.
+                    // Without an exception, the writer may report a failure message as detail. A
+                    // colon and that message are appended only when one is given.
                     if (exceptionContext == null)
                     {
-                        filePath0 = filePath0 ?? string.Empty;
-                        var colon = string.IsNullOrEmpty(filePath0) ? "." : ":\n\n";
-                        App.Log(string.Format("Unable to save VIF to file {0}{1}{2}.", filePath, colon, filePath0), LogLevel.Normal, LogMsgBox.Show);
+                        failMsg = failMsg ?? string.Empty;
+                        var colon = string.IsNullOrEmpty(failMsg) ? "." : ":\n\n";
+                        App.Log(string.Format("Unable to save VIF to file {0}{1}{2}.", filePath, colon, failMsg), LogLevel.Normal, LogMsgBox.Show);
                     }
                     else
                         App.Log(exceptionContext, "Save VIF", LogLevel.Normal, LogMsgBox.Show);
