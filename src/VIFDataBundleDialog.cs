@@ -17,12 +17,12 @@ namespace XmlVifEditor
 
         private string BundleTypeName { get; }
 
-        public VIFDataBundleDialog(Window ownerWindow, DataBundle obj, Func<VIFDataBundleDialog, Window> dialogFunc, string bundleTypeName)
+        public VIFDataBundleDialog(Window ownerWindow, DataBundle dataBundle, Func<VIFDataBundleDialog, Window> dialogFunc, string bundleTypeName)
         {
             OwnerWindow = ownerWindow;
             // Working on a full copy means a cancelled dialog leaves the original bundle as it
             // was.
-            this.DataBundle = obj.MakeCopy(CopyLevel.AllCopy, false);
+            this.DataBundle = dataBundle.MakeCopy(CopyLevel.AllCopy, false);
 
             Dialog = dialogFunc(this);
             Dialog.SizeToContent = SizeToContent.WidthAndHeight;
@@ -51,9 +51,9 @@ namespace XmlVifEditor
 
             // The control set must be added and linked to its collection before UpdateControlSets
             // and the validation below run over it.
-            if ((Dialog is IControlSetOwner ownerSetOwner))
+            if ((Dialog is IControlSetOwner controlSetOwner))
             {
-                var controls = ownerSetOwner.InitControlSet(this.DataBundle);
+                var controls = controlSetOwner.InitControlSet(this.DataBundle);
                 this.DataBundle.AddControlSet(controls);
 
                 var dataBundleCollection = this.DataBundle.Collection(controls.BundleId);
