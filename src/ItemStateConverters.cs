@@ -26,7 +26,7 @@ namespace XmlVifEditor
                 // which enables the field for any unlisted state.
                 default:
                     throw new VIFEditBadArgumentsException(string.Format("Unknown field state: {0}.",
-                        (ItemState)value));
+                        value));
             }
         }
     }
