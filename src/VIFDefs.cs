@@ -598,7 +598,7 @@ namespace XmlVifEditor
         }
 
         public static int AlignValueColumn { get; } = 53;
-        public static int AlignCommentComment { get; } = 100;
+        public static int AlignCommentColumn { get; } = 100;
 
         public static Dictionary<ObsoleteVIFId, ObsoleteVifFields>  ObsoleteFieldValues { get; } = new Dictionary<ObsoleteVIFId, ObsoleteVifFields>();
 
@@ -4042,10 +4042,10 @@ namespace XmlVifEditor
             string sp       = "";
             if(!string.IsNullOrEmpty(comment))
             {
-                // The comment is placed at column AlignCommentComment (100), measured without the
+                // The comment is placed at column AlignCommentColumn (100), measured without the
                 // indent; if name plus value already reach column 100 it follows them directly.
                 sp          = new string(' ', 
-                                Math.Max(0, AlignCommentComment - str.Count())) + "; ";
+                                Math.Max(0, AlignCommentColumn - str.Count())) + "; ";
             }
 
             App.Log(
