@@ -24,7 +24,7 @@ namespace XmlVifEditor
         static readonly Dictionary<VIFId, VIFFieldBuilder>  VifFieldBuilders;
         static readonly Dictionary<BundleId, CollectionBuilder>  CollectionBuilders;
         static readonly Dictionary<ValidatableId, IDescendentBuilder> Builders;
-        public static readonly Dictionary<string, ObsoleteFieldAndType> ObsoleteVifIdToString;
+        public static readonly Dictionary<string, ObsoleteFieldAndType> StringToObsoleteVifId;
         public static readonly Dictionary<VIFId, List<BundleId>> FieldTypes;
         public static readonly List<DependencyGroupBuilder> DependencyGroupBuilders;
 
@@ -66,7 +66,7 @@ namespace XmlVifEditor
 
             // Keys are the lower-case names ReadVif looks up; a string field keeps its '$'. Numeric
             // and YES/NO values go to VIFFieldNumeric fields, string values to VIFFieldString fields.
-            ObsoleteVifIdToString           = new Dictionary<string, ObsoleteFieldAndType>
+            StringToObsoleteVifId           = new Dictionary<string, ObsoleteFieldAndType>
             {
                 { "$product_name",                  new ObsoleteFieldAndType(ObsoleteVIFId.Product_Name,                ObsoleteFieldType.String) },
                 { "$version_info",                  new ObsoleteFieldAndType(ObsoleteVIFId.Version_Info,                ObsoleteFieldType.String) },

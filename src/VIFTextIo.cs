@@ -655,7 +655,7 @@ namespace XmlVifEditor
 							App.Log("Found Data Bundle field with text name " + name + ": Data Bundle Number count=" + bundleNumbers.Count.ToString() + ".", LogLevel.DebugHigh);
 							foundFieldId = regexField;
 						}
-						else if (VIFDefs.ObsoleteVifIdToString.TryGetValue(lowercaseName, out ObsoleteFieldAndType obsolete))
+						else if (VIFDefs.StringToObsoleteVifId.TryGetValue(lowercaseName, out ObsoleteFieldAndType obsolete))
 						{
 							App.Log("Found Data Bundle for obsolete field " + name + ".", LogLevel.Verbose);
 							bool success = true;

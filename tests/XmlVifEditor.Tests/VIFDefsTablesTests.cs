@@ -32,7 +32,7 @@ namespace XmlVifEditor.Tests
         {
             foreach (ObsoleteVIFId id in Enum.GetValues(typeof(ObsoleteVIFId)))
             {
-                var entry = VIFDefs.ObsoleteVifIdToString.Single(kvp => kvp.Value.ObsoleteId == id);
+                var entry = VIFDefs.StringToObsoleteVifId.Single(kvp => kvp.Value.ObsoleteId == id);
                 Assert.Equal((entry.Value.Type == ObsoleteFieldType.String ? "$" : "") + id.ToString().ToLower(), entry.Key);
             }
         }
