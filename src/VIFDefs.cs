@@ -646,7 +646,7 @@ namespace XmlVifEditor
             Dictionary<VIFId, VIFFieldBuilder> dict, 
             VIFId                              id,
             Func<ValidatableItem, ValidatableItem, DataBundle, bool> isRequired,
-            Action<ValidatableItem>            Update,
+            Action<ValidatableItem>            update,
             Func<ValidatableItem, ValidatableItem, DataBundle, bool> isValid,
             List<VIFId>                        fieldParents,
             List<BundleId> objectParents = null,
@@ -680,7 +680,7 @@ namespace XmlVifEditor
             }
 
 
-            dict[id]                      = new VIFFieldBuilder(id, isRequired, Update, isValid, parents, onLoad);
+            dict[id]                      = new VIFFieldBuilder(id, isRequired, update, isValid, parents, onLoad);
         }
 
         public static void CallOnLoadFunctions(DataBundle container, bool doProductLevel)
