@@ -2938,20 +2938,20 @@ namespace XmlVifEditor
         {
             // Each bad character is replaced one-for-one by '-', so "a/b:c" becomes "a-b-c"; an
             // empty input gives an empty string.
-            string[] s  = rawName.Split(BadFileNameChars);
-            string  val = "";
+            string[] parts    = rawName.Split(BadFileNameChars);
+            string  sanitized = "";
             bool isFirst = true;
-            foreach (var substring in s)
+            foreach (var substring in parts)
             {
                 if(!isFirst)
                 {
-                    val += "-";
+                    sanitized += "-";
                 }
 
                 isFirst = false;
-                val += substring;
+                sanitized += substring;
             }
-            return val;
+            return sanitized;
         }
 
         static bool CanGenerateDefaultComponentName(DataBundle dataBundle)
