@@ -4037,15 +4037,15 @@ namespace XmlVifEditor
             // the string constructor throws.
             string spaces   = new string(' ', AlignValueColumn - name.Count());
 
-            string str      = name + ":" + spaces + value;
+            string nameAndValue = name + ":" + spaces + value;
 
-            string sp       = "";
+            string commentPrefix = "";
             if(!string.IsNullOrEmpty(comment))
             {
                 // The comment is placed at column AlignCommentColumn (100), measured without the
                 // indent; if name plus value already reach column 100 it follows them directly.
-                sp          = new string(' ', 
-                                Math.Max(0, AlignCommentColumn - str.Count())) + "; ";
+                commentPrefix = new string(' ', 
+                                Math.Max(0, AlignCommentColumn - nameAndValue.Count())) + "; ";
             }
 
             App.Log(
@@ -4057,7 +4057,7 @@ namespace XmlVifEditor
 
             // The indent, four spaces per level, is prepended after alignment, so nested lines
             // shift right as a whole and keep their relative columns.
-            return indents + str + sp + comment + "\n";
+            return indents + nameAndValue + commentPrefix + comment + "\n";
         }
     }
 }
