@@ -1539,22 +1539,22 @@ namespace XmlVifEditor
                 string label        = portLabel.StringValue.Trim();
 
                 // Peel off the leading digits of the label...
-                string s            = label;
+                string leadingDigits = label;
                 // Takes the leading digits of the trimmed label, so "12 Left" gives "12". A label
                 // with no leading digits gives "" and TryParse fails, which keeps matches false.
                 for(int i = 0; i < label.Length; ++ i)
                 {
                     if(!char.IsDigit(label[i]))
                     {
-                        s   = label.Substring(0, i);
+                        leadingDigits = label.Substring(0, i);
                         break;
                     }
                 }
 
-                long val;
-                if(Int64.TryParse(s, out val))
+                long labelNumber;
+                if(Int64.TryParse(leadingDigits, out labelNumber))
                 {
-                    matches = val == portNum;
+                    matches = labelNumber == portNum;
                 }
             }
 
@@ -3777,12 +3777,12 @@ namespace XmlVifEditor
 
         static void UvThresholdValueTypeMaxCalc(ValidatableItem field)
         {
-            var v               = (VIFFieldEdit) FindFieldById(VIFId.Src_PDO_Voltage, field.Container);
+            var voltage         = (VIFFieldEdit) FindFieldById(VIFId.Src_PDO_Voltage, field.Container);
             var threshold       = (VIFFieldEdit) field;
 
             // Maximum undervoltage threshold is 95% of the PDO voltage, using integer division:
             // 5000 mV gives 4750, 5001 gives 4750.
-            threshold.Max       = (v.NumericValue * 95) / 100;
+            threshold.Max       = (voltage.NumericValue * 95) / 100;
             // Keeps Max no lower than Min, so an empty or small voltage never leaves an inverted
             // range.
             if (threshold.Max < threshold.Min)
@@ -3917,7 +3917,7 @@ namespace XmlVifEditor
 
         static void OnLoadConnectorType(ValidatableItem field)
         {
-            VIFFieldCombo cable     = (VIFFieldCombo) field;
+            VIFFieldCombo connectorType = (VIFFieldCombo) field;
 
             ObsoleteVifFields dt;
             if(ObsoleteFieldValues.TryGetValue(ObsoleteVIFId.UUT_Device_Type, out dt))
@@ -3925,7 +3925,7 @@ namespace XmlVifEditor
                 // Any known obsolete device type other than 5 forces Connector_Type to 2.
                 if(dt.NumericValue != -1L && dt.NumericValue != 5L)
                 {
-                    cable.NumericValue = 2L;
+                    connectorType.NumericValue = 2L;
                 }
             }
         }
