@@ -2477,41 +2477,41 @@ namespace XmlVifEditor
                 };
 
             var fixedYN             = (VIFFieldNumeric) group.Container.Field(isFixed);
-            var minYn               = (VIFFieldNumeric) group.GetValidatableItem(min);
-            var maxYn               = (VIFFieldNumeric) group.GetValidatableItem(max);
+            var minField            = (VIFFieldNumeric) group.GetValidatableItem(min);
+            var maxField            = (VIFFieldNumeric) group.GetValidatableItem(max);
             var svidCollectionField = (DataBundleCollection) group.GetValidatableItem(svidCollection);
 
-            bool minValid           = minYn.IsValid();
-            bool maxValid           = maxYn.IsValid();
+            bool minValid           = minField.IsValid();
+            bool maxValid           = maxField.IsValid();
             // A blank max lets min pass, and the reverse for maxRange. When the modes are fixed,
             // min and max must be equal; otherwise min must not exceed max.
-            bool minRange           =  maxYn.NumericValue == -1
+            bool minRange           =  maxField.NumericValue == -1
                                     || (    fixedYN.NumericValue == 1
-                                         && minYn.NumericValue == maxYn.NumericValue)
+                                         && minField.NumericValue == maxField.NumericValue)
                                     || (    fixedYN.NumericValue == 0
-                                         && minYn.NumericValue <= maxYn.NumericValue);
-            bool maxRange           =  minYn.NumericValue == -1
+                                         && minField.NumericValue <= maxField.NumericValue);
+            bool maxRange           =  minField.NumericValue == -1
                                     || (    fixedYN.NumericValue == 1
-                                         && minYn.NumericValue == maxYn.NumericValue)
+                                         && minField.NumericValue == maxField.NumericValue)
                                     || (    fixedYN.NumericValue == 0
-                                         && minYn.NumericValue <= maxYn.NumericValue);
+                                         && minField.NumericValue <= maxField.NumericValue);
 
-            if(minYn.IsRequired(false))
+            if(minField.IsRequired(false))
             {
-                group.ItemIsValid(minYn.Id, minValid && minRange);
+                group.ItemIsValid(minField.Id, minValid && minRange);
             }
 
             // Max must equal the number of bundles in the mode collection unless max is blank.
-            var maxSvidNumber       = maxYn.NumericValue == svidCollectionField.Bundles.Count
-                                        || maxYn.NumericValue == -1;
+            var maxSvidNumber       = maxField.NumericValue == svidCollectionField.Bundles.Count
+                                        || maxField.NumericValue == -1;
 
-            if(maxYn.IsRequired(false))
+            if(maxField.IsRequired(false))
             {
-                group.ItemIsValid(maxYn.Id, maxValid && maxRange && maxSvidNumber);
+                group.ItemIsValid(maxField.Id, maxValid && maxRange && maxSvidNumber);
             }
 
-            var svidCollectionHasRange  = maxYn.NumericValue == svidCollectionField.Bundles.Count
-                                            || maxYn.NumericValue == -1;
+            var svidCollectionHasRange  = maxField.NumericValue == svidCollectionField.Bundles.Count
+                                            || maxField.NumericValue == -1;
             var svidCollectionValid     = svidCollectionField.IsValid() && svidCollectionHasRange;
 
             if(svidCollectionField.IsRequired(false))
@@ -2519,39 +2519,39 @@ namespace XmlVifEditor
                 group.ItemIsValid(svidCollectionField.Id, svidCollectionValid);
             }
 
-            string tryFormatStr  = "{0} shall be equal to the number of {1}s in {2}.";
-            if(minYn.IsRequired(false))
+            string countFormat   = "{0} shall be equal to the number of {1}s in {2}.";
+            if(minField.IsRequired(false))
             {
-                minYn.AddDiagnosticMessage(
+                minField.AddDiagnosticMessage(
                     minAndMaxFormatString(fixedYN, true),
                     minRange,
                     false,
                     false,
-                    minYn, maxYn);
+                    minField, maxField);
             }
-            if(maxYn.IsRequired(false))
+            if(maxField.IsRequired(false))
             {
-                maxYn.AddDiagnosticMessage(
+                maxField.AddDiagnosticMessage(
                     minAndMaxFormatString(fixedYN, false),
                     maxRange,
                     false,
                     false,
-                    maxYn, minYn);
-                maxYn.AddDiagnosticMessage(
-                    tryFormatStr,
+                    maxField, minField);
+                maxField.AddDiagnosticMessage(
+                    countFormat,
                     maxSvidNumber,
                     false,
                     false,
-                    maxYn, svidCollectionField.IdString(), svidCollectionField);
+                    maxField, svidCollectionField.IdString(), svidCollectionField);
             }
             if (svidCollectionField.IsRequired(false))
             {
                 svidCollectionField.AddDiagnosticMessage(
-                    tryFormatStr,
+                    countFormat,
                     svidCollectionHasRange,
                     false,
                     false,
-                    maxYn, svidCollectionField.IdString(), svidCollectionField);
+                    maxField, svidCollectionField.IdString(), svidCollectionField);
             }
 
             return group.ItemIsValid(new ValidatableId(min))
