@@ -2576,49 +2576,49 @@ namespace XmlVifEditor
             return
                 delegate(DependencyGroup group)
                 {
-                    var maxYn               = (VIFFieldNumeric) group.GetValidatableItem(id);
-                    var svidCollectionField = (DataBundleCollection) group.GetValidatableItem(type);
+                    var countField          = (VIFFieldNumeric) group.GetValidatableItem(id);
+                    var collectionField     = (DataBundleCollection) group.GetValidatableItem(type);
 
-                    var maxIdFull           = new ValidatableId(id);
-                    var svidCollectionFull  = new ValidatableId(type);
+                    var countFieldId        = new ValidatableId(id);
+                    var collectionId        = new ValidatableId(type);
 
-                    var maxSvidNumberValid  = maxYn.NumericValue == svidCollectionField.Bundles.Count;
-                    var maxSvidNumberRange  = maxSvidNumberValid || maxYn.NumericValue == -1;
+                    var countMatches        = countField.NumericValue == collectionField.Bundles.Count;
+                    var countFieldOk        = countMatches || countField.NumericValue == -1;
 
-                    var svidCollectionRange = maxSvidNumberValid || maxYn.NumericValue == -1;
+                    var collectionOk        = countMatches || countField.NumericValue == -1;
 
-                    if(maxYn.IsRequired(false))
+                    if(countField.IsRequired(false))
                     {
-                        group.ItemIsValid(maxIdFull, maxYn.IsValid() && maxSvidNumberRange);
+                        group.ItemIsValid(countFieldId, countField.IsValid() && countFieldOk);
                     }
 
-                    if(svidCollectionField.IsRequired(false))
+                    if(collectionField.IsRequired(false))
                     {
-                        group.ItemIsValid(svidCollectionFull, svidCollectionField.IsValid() && svidCollectionRange);
+                        group.ItemIsValid(collectionId, collectionField.IsValid() && collectionOk);
                     }
 
                     // Note that we really don't care how the individual checks turn out
-                    var isValid             = group.ItemIsValid(maxIdFull) && group.ItemIsValid(svidCollectionFull);
+                    var isValid             = group.ItemIsValid(countFieldId) && group.ItemIsValid(collectionId);
 
                     string format  = "{0} shall be equal to the number of {1}s in {2}.";
 
-                    if(maxYn.IsRequired(false))
+                    if(countField.IsRequired(false))
                     {
-                        maxYn.AddDiagnosticMessage(
+                        countField.AddDiagnosticMessage(
                             format,
-                            maxSvidNumberRange,
+                            countFieldOk,
                             false,
                             false,
-                            maxYn, svidCollectionField.IdString(), svidCollectionField);
+                            countField, collectionField.IdString(), collectionField);
                     }
-                    if(svidCollectionField.IsRequired(false))
+                    if(collectionField.IsRequired(false))
                     {
-                        svidCollectionField.AddDiagnosticMessage(
+                        collectionField.AddDiagnosticMessage(
                             format,
-                            svidCollectionRange,
+                            collectionOk,
                             false,
                             false,
-                            maxYn, svidCollectionField.IdString(), svidCollectionField);
+                            countField, collectionField.IdString(), collectionField);
                     }
 
                     return isValid;
