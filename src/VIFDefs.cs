@@ -2441,14 +2441,14 @@ namespace XmlVifEditor
             return   field.NumericValue != -1L && field.NumericValue >= 0L;
         }
 
-        static bool BothHaveValues(ref MinMaxFields b)
+        static bool BothHaveValues(ref MinMaxFields fields)
         {
-            return HasValue(b.min) && HasValue(b.max);
+            return HasValue(fields.min) && HasValue(fields.max);
         }
 
-        static bool OnlyOneHasValue(VIFFieldNumeric field, ref MinMaxFields b)
+        static bool OnlyOneHasValue(VIFFieldNumeric field, ref MinMaxFields fields)
         {
-            return HasValue(field) && !BothHaveValues(ref b);
+            return HasValue(field) && !BothHaveValues(ref fields);
         }
 
         static bool SvidModesMinMaxValidate(DependencyGroup group,
@@ -2882,49 +2882,49 @@ namespace XmlVifEditor
             return
                 delegate(DependencyGroup group)
                 {
-                    MinMaxFields b;
-                    b.min         = (VIFFieldEdit) group.GetValidatableItem(minId);
-                    b.max         = (VIFFieldEdit) group.GetValidatableItem(maxId);
+                    MinMaxFields fields;
+                    fields.min      = (VIFFieldEdit) group.GetValidatableItem(minId);
+                    fields.max      = (VIFFieldEdit) group.GetValidatableItem(maxId);
 
-                    var minValid    = b.min.IsValid();
-                    var maxValid    = b.max.IsValid();
+                    var minValid    = fields.min.IsValid();
+                    var maxValid    = fields.max.IsValid();
 
                     // Integer division by each field's Factor compares the values in step units;
                     // with Factor 50, 5000 and 5049 both give 100, so they count as equal and fail
                     // the "strictly less" test.
-                    var ascOrder    =     b.min.NumericValue / b.min.Factor
-                                        < b.max.NumericValue / b.max.Factor;
+                    var ascOrder    =     fields.min.NumericValue / fields.min.Factor
+                                        < fields.max.NumericValue / fields.max.Factor;
 
                     // The message flags are true when both fields have values in ascending order,
                     // when only one field has a value, or when the field is blank, so the
                     // diagnostic shows as satisfied in those cases.
-                    var minErr      =      BothHaveValues(ref b) && ascOrder
-                                        || OnlyOneHasValue(b.min, ref b)
-                                        || b.min.NumericValue == -1L;
-                    var maxErr      =      BothHaveValues(ref b) && ascOrder
-                                        || OnlyOneHasValue(b.max, ref b)
-                                        || b.max.NumericValue == -1L;                    
+                    var minErr      =      BothHaveValues(ref fields) && ascOrder
+                                        || OnlyOneHasValue(fields.min, ref fields)
+                                        || fields.min.NumericValue == -1L;
+                    var maxErr      =      BothHaveValues(ref fields) && ascOrder
+                                        || OnlyOneHasValue(fields.max, ref fields)
+                                        || fields.max.NumericValue == -1L;                    
 
-                    if(b.min.IsRequired(false))
+                    if(fields.min.IsRequired(false))
                     {
                         // Validity requires ascending order unless the other field is blank (-1).
-                        group.ItemIsValid(b.min.Id, minValid && (ascOrder || b.max.NumericValue == -1L));
+                        group.ItemIsValid(fields.min.Id, minValid && (ascOrder || fields.max.NumericValue == -1L));
                     }
 
-                    if(b.max.IsRequired(false))
+                    if(fields.max.IsRequired(false))
                     {
-                        group.ItemIsValid(b.max.Id, maxValid && (ascOrder || b.min.NumericValue == -1L));
+                        group.ItemIsValid(fields.max.Id, maxValid && (ascOrder || fields.min.NumericValue == -1L));
                     }
 
-                    var result      = group.ItemIsValid(b.min.Id) && group.ItemIsValid(b.max.Id);
-                    if(b.min.IsRequired(false))
+                    var result      = group.ItemIsValid(fields.min.Id) && group.ItemIsValid(fields.max.Id);
+                    if(fields.min.IsRequired(false))
                     {
-                        b.min.AddDiagnosticMessage("{0} shall be strictly less than {1}.", minErr, false, false, b.min, b.max);
+                        fields.min.AddDiagnosticMessage("{0} shall be strictly less than {1}.", minErr, false, false, fields.min, fields.max);
                     }
 
-                    if(b.max.IsRequired(false))
+                    if(fields.max.IsRequired(false))
                     {
-                        b.max.AddDiagnosticMessage("{0} shall be strictly greater than {1}.", maxErr, false, false, b.max, b.min);        
+                        fields.max.AddDiagnosticMessage("{0} shall be strictly greater than {1}.", maxErr, false, false, fields.max, fields.min);        
                     }
 
                     return result;
