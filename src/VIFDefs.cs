@@ -2898,10 +2898,10 @@ namespace XmlVifEditor
                     // The message flags are true when both fields have values in ascending order,
                     // when only one field has a value, or when the field is blank, so the
                     // diagnostic shows as satisfied in those cases.
-                    var minErr      =      BothHaveValues(ref fields) && ascOrder
+                    var minOrderOk  =      BothHaveValues(ref fields) && ascOrder
                                         || OnlyOneHasValue(fields.min, ref fields)
                                         || fields.min.NumericValue == -1L;
-                    var maxErr      =      BothHaveValues(ref fields) && ascOrder
+                    var maxOrderOk  =      BothHaveValues(ref fields) && ascOrder
                                         || OnlyOneHasValue(fields.max, ref fields)
                                         || fields.max.NumericValue == -1L;                    
 
@@ -2919,12 +2919,12 @@ namespace XmlVifEditor
                     var result      = group.ItemIsValid(fields.min.Id) && group.ItemIsValid(fields.max.Id);
                     if(fields.min.IsRequired(false))
                     {
-                        fields.min.AddDiagnosticMessage("{0} shall be strictly less than {1}.", minErr, false, false, fields.min, fields.max);
+                        fields.min.AddDiagnosticMessage("{0} shall be strictly less than {1}.", minOrderOk, false, false, fields.min, fields.max);
                     }
 
                     if(fields.max.IsRequired(false))
                     {
-                        fields.max.AddDiagnosticMessage("{0} shall be strictly greater than {1}.", maxErr, false, false, fields.max, fields.min);        
+                        fields.max.AddDiagnosticMessage("{0} shall be strictly greater than {1}.", maxOrderOk, false, false, fields.max, fields.min);        
                     }
 
                     return result;
