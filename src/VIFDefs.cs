@@ -3804,12 +3804,11 @@ namespace XmlVifEditor
             return
                 delegate(ValidatableItem item)
                 {
-                    const BundleId usb4RouterList   = BundleId.USB4RouterList;
                     var itemBundleInfo              = BundleInfo.Settings(item.BundleType);
 
                     // Inside the router list, the router's own USB4_Router_ID is used; elsewhere
                     // USB4_Router_Index selects the router.
-                    bool includeRouterId            = itemBundleInfo.HasLineage(usb4RouterList);
+                    bool includeRouterId            = itemBundleInfo.HasLineage(BundleId.USB4RouterList);
                     VIFId indexId                   = VIFId.Unassigned;
                     if(includeRouterId)
                     {
@@ -3824,18 +3823,17 @@ namespace XmlVifEditor
 
                     // Counts components whose USB4_Router_Index equals this router, optionally
                     // narrowed by innerPred.
-                    var innerPredEffective          = VIFDefsHelperFunctions.IsEqual(VIFId.USB4_Router_Index, routerIndexField.NumericValue);
+                    var inThisRouter                = VIFDefsHelperFunctions.IsEqual(VIFId.USB4_Router_Index, routerIndexField.NumericValue);
 
-                    var realInnerPred               = innerPred == null ? innerPredEffective : VIFDefsHelperFunctions.And(innerPredEffective, innerPred);
+                    var countPred                   = innerPred == null ? inThisRouter : VIFDefsHelperFunctions.And(inThisRouter, innerPred);
 
-                    const BundleId component        = BundleId.Component;
-                    bool incMgr                     = true;
+                    bool allComponents              = true;
                     return 
                         VIFDefsHelperFunctions.PredicateSum(
                             VIFDefsHelperFunctions.Incrementer(multiplier),
-                            realInnerPred,
-                            component,
-                            incMgr)(item);
+                            countPred,
+                            BundleId.Component,
+                            allComponents)(item);
                 };
         }
 
