@@ -107,17 +107,17 @@ namespace XmlVifEditor
             var isConstrained = false;
             var changed = false;
             var isPullDown = IsPulldown(item, out VIFFieldCombo combo);
-            long tmp = -1L;
+            long savedValue = -1L;
             if (isPullDown)
             {
                 // The pulldown value is saved before any change so it can be put back when no
                 // choice matches and the option list is reset.
-                tmp = combo.NumericValue;
+                savedValue = combo.NumericValue;
             }
 
-            foreach (var tuple in choices)
+            foreach (var choice in choices)
             {
-                if (tuple.Condition(item, null, item.Container))
+                if (choice.Condition(item, null, item.Container))
                 {
                     changed = true;
                     if (isPullDown)
@@ -130,25 +130,25 @@ namespace XmlVifEditor
 
                     try
                     {
-                        if (tuple.ActionType == ConditionalType.Value)
+                        if (choice.ActionType == ConditionalType.Value)
                         {
-                            Set(tuple.Value)(item);
+                            Set(choice.Value)(item);
                         }
-                        else if (tuple.ActionType == ConditionalType.Options)
+                        else if (choice.ActionType == ConditionalType.Options)
                         {
-                            ((VIFFieldNumeric)item).SetOptions(tuple.Options);
+                            ((VIFFieldNumeric)item).SetOptions(choice.Options);
                         }
-                        else if (tuple.ActionType == ConditionalType.Action)
+                        else if (choice.ActionType == ConditionalType.Action)
                         {
-                            if (tuple.Actions != null)
-                                foreach (var action in tuple.Actions)
+                            if (choice.Actions != null)
+                                foreach (var action in choice.Actions)
                                 {
                                     action(item);
                                 }
                         }
                         else
                         {
-                            throw new VIFEditBadArgumentsException($"Unexpected Conditional type: {tuple.ActionType}.");
+                            throw new VIFEditBadArgumentsException($"Unexpected Conditional type: {choice.ActionType}.");
                         }
                     }
                     finally
@@ -161,7 +161,7 @@ namespace XmlVifEditor
                     // The field counts as fully constrained when a fixed value was set or when at
                     // most one option is left. An Action choice has no options, so it always
                     // leaves the field unconstrained.
-                    isConstrained = (tuple.ActionType == ConditionalType.Value) || ((tuple.Options != null) && (tuple.Options.Count <= 1));
+                    isConstrained = (choice.ActionType == ConditionalType.Value) || ((choice.Options != null) && (choice.Options.Count <= 1));
                     break;
                 }
             }
@@ -187,7 +187,7 @@ namespace XmlVifEditor
                 {
                     combo.SetOnChange(false);
                     combo.ResetOptions();
-                    combo.NumericValue = tmp;
+                    combo.NumericValue = savedValue;
                     // Unlike SetIfObject, this path also clears IsFullyConstrained on the combo.
                     combo.IsFullyConstrained = false;
                     combo.SetOnChange(true);
@@ -209,10 +209,10 @@ namespace XmlVifEditor
             var container = item.Container;
             var yes = condition(item, null, item.Container);
             var isPullDown = IsPulldown(item, out VIFFieldCombo combo);
-            long tmp = -1L;
+            long savedValue = -1L;
             if (isPullDown)
             {
-                tmp = combo.NumericValue;
+                savedValue = combo.NumericValue;
             }
 
             if (yes)
@@ -233,7 +233,7 @@ namespace XmlVifEditor
                     // back with notifications off so listeners do not see the intermediate state.
                     combo.SetOnChange(false);
                     combo.ResetOptions();
-                    combo.NumericValue = tmp;
+                    combo.NumericValue = savedValue;
                     combo.SetOnChange(true);
                 }
             }
@@ -252,10 +252,10 @@ namespace XmlVifEditor
         public static System.Action<ValidatableItem> SetIf(System.Func<ValidatableItem, ValidatableItem, DataBundle, bool> condition, VIFId valueId) => (item) =>
         {
             var isPullDown = IsPulldown(item, out VIFFieldCombo combo);
-            long tmp = -1L;
+            long savedValue = -1L;
             if (isPullDown)
             {
-                tmp = combo.NumericValue;
+                savedValue = combo.NumericValue;
             }
             // FieldValue of the source field is copied onto the target when the condition holds,
             // so both fields must share the same value type.
@@ -278,7 +278,7 @@ namespace XmlVifEditor
                 {
                     combo.SetOnChange(false);
                     combo.ResetOptions();
-                    combo.NumericValue = tmp;
+                    combo.NumericValue = savedValue;
                     combo.SetOnChange(true);
                 }
             }
