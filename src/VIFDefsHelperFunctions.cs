@@ -206,7 +206,6 @@ namespace XmlVifEditor
         /// </summary>
         private static System.Action<ValidatableItem> SetIfObject(System.Func<ValidatableItem, ValidatableItem, DataBundle, bool> condition, object value) => (item) =>
         {
-            var container = item.Container;
             var yes = condition(item, null, item.Container);
             var isPullDown = IsPulldown(item, out VIFFieldCombo combo);
             long savedValue = -1L;
