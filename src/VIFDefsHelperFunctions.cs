@@ -917,9 +917,9 @@ namespace XmlVifEditor
             return count;
         }
 
-        public static System.Func<ValidatableItem, ValidatableItem, DataBundle, bool> AlwaysTrue => (b, e, i) => true;
+        public static System.Func<ValidatableItem, ValidatableItem, DataBundle, bool> AlwaysTrue => (item, caller, container) => true;
 
-        public static System.Func<ValidatableItem, ValidatableItem, DataBundle, bool> AlwaysFalse => (b, e, i) => false;
+        public static System.Func<ValidatableItem, ValidatableItem, DataBundle, bool> AlwaysFalse => (item, caller, container) => false;
 
         public static System.Func<ValidatableItem, ValidatableItem, DataBundle, bool>
             AllIdentical(System.Func<ValidatableItem, ValidatableItem, DataBundle, bool> selector = null, BundleId type = BundleId.Unassigned) => (validatable, caller, container) =>
@@ -1052,9 +1052,9 @@ namespace XmlVifEditor
             int count = 0;
             foreach (var dataBundle in dataBundles)
             {
-                VIFField tmpField = dataBundle.Field(id);
+                VIFField field = dataBundle.Field(id);
 
-                if ((tmpField != null) && selector(tmpField, null, dataBundle))
+                if ((field != null) && selector(field, null, dataBundle))
                 {
                     count++;
                 }
@@ -1330,8 +1330,8 @@ namespace XmlVifEditor
                     // With no explicit type, the bundle type of the item itself decides the scope:
                     // component-level items count across all components, other items count across
                     // the sibling bundles of their own parent collection.
-                    var retT = validatable.BundleType;
-                    if (retT == BundleId.Component)
+                    var bundleType = validatable.BundleType;
+                    if (bundleType == BundleId.Component)
                     {
                         foreach (var component in validatable.Container.VIF.Components)
                         {
@@ -1340,7 +1340,7 @@ namespace XmlVifEditor
                     }
                     else
                     {
-                        var col = validatable.Container?.Parent?.Collection(retT);
+                        var col = validatable.Container?.Parent?.Collection(bundleType);
                         if (col != null)
                         {
                             foreach (var bundle in col.Bundles)
