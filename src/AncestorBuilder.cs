@@ -290,8 +290,7 @@ namespace XmlVifEditor
 	    // If any one of these tests fail, return false, but do all three tests (log all errors).
 	    private bool ValidateMyself(int incompleteCount, List<DependencyGroupBuilder> dependencyGroups )
 	    {
-		    bool isComplete;
-		    isComplete = true;
+		    bool isComplete = true;
 
 			// For example, a count of 1 logs "1 field has an incomplete ancestor list."
 			App.Log( $"{incompleteCount} field{(incompleteCount == 1 ? " has an" : "s have")} incomplete ancestor list{(incompleteCount == 1 ? "" : "s")}.",
