@@ -69,17 +69,15 @@ namespace XmlVifEditor
         {
             if (arg is BundleId)
             {
-                var bundId = (BundleId)arg;
-                return bundId;
+                return (BundleId)arg;
             }
 
             if (arg is ValidatableId)
             {
-                var valId = (ValidatableId)arg;
-                return valId.BundleId;
+                return ((ValidatableId)arg).BundleId;
             }
 
-            if (arg is ValidatableItem && (ValidatableItem)arg != null)
+            if (arg is ValidatableItem)
                 return ((ValidatableItem)arg).BundleType;
 
             throw new VIFEditBadArgumentsException(
