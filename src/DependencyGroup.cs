@@ -163,8 +163,7 @@ namespace XmlVifEditor
         /// <returns>Corresponding Validatable item</returns>
         public ValidatableItem GetValidatableItem(VIFId id)
         {
-            var temp = new ValidatableId(id);
-            return Items[temp];
+            return Items[new ValidatableId(id)];
         }
 
         /// <summary>
@@ -174,8 +173,7 @@ namespace XmlVifEditor
         /// <returns>Corresponding Validatable item</returns>
         public ValidatableItem GetValidatableItem(BundleId type)
         {
-            var temp = new ValidatableId(type);
-            return Items[temp];
+            return Items[new ValidatableId(type)];
         }
 
         /// <summary>
