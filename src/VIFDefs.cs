@@ -3226,7 +3226,7 @@ namespace XmlVifEditor
             {
                 return VIFDefsHelperFunctions
                              .And(
-                                VIFDefsHelperFunctions.VifProductTypeEqual(0L),
+                                VIFDefsHelperFunctions.VifProductTypeEqual(Value.PortProduct),
                                 VIFDefsHelperFunctions.IsEqual(VIFId.USB_PD_Support, 1));
             }
         }
@@ -3238,7 +3238,7 @@ namespace XmlVifEditor
                 return VIFDefsHelperFunctions
                              .And(
                                   IsPortWithPD,
-                                  VIFDefsHelperFunctions.Unequal(VIFId.PD_Port_Type, 5L));
+                                  VIFDefsHelperFunctions.Unequal(VIFId.PD_Port_Type, Value.PdEMarker));
             }
         }
 
@@ -3247,7 +3247,7 @@ namespace XmlVifEditor
             get
             {
                 return VIFDefsHelperFunctions
-                            .IsEqual(VIFId.Connector_Type, 2);
+                            .IsEqual(VIFId.Connector_Type, Value.TypeC);
             }
         }
 
@@ -3257,7 +3257,7 @@ namespace XmlVifEditor
             {
                 return VIFDefsHelperFunctions
                             .And(
-                                VIFDefsHelperFunctions.VifProductTypeEqual(0L),
+                                VIFDefsHelperFunctions.VifProductTypeEqual(Value.PortProduct),
                                 VIFDefsHelperFunctions.IsEqual(VIFId.USB4_Supported, 1));
             }
         }
@@ -3545,7 +3545,7 @@ namespace XmlVifEditor
             get
             {
                 return VIFDefsHelperFunctions
-                            .IsEqual(VIFId.PD_Specification_Revision, 2);
+                            .IsEqual(VIFId.PD_Specification_Revision, Value.SpecRev3);
             }
         }
 
@@ -3554,7 +3554,7 @@ namespace XmlVifEditor
             get
             {
                 return VIFDefsHelperFunctions
-                            .VifProductTypeEqual(1L);
+                            .VifProductTypeEqual(Value.Cable);
             }
         }
 
@@ -3564,7 +3564,7 @@ namespace XmlVifEditor
             {
                 return VIFDefsHelperFunctions
                         .Or(IsCable,
-                            VIFDefsHelperFunctions.IsEqual(VIFId.PD_Port_Type, 5));
+                            VIFDefsHelperFunctions.IsEqual(VIFId.PD_Port_Type, Value.PdEMarker));
             }
         }
 
@@ -3596,9 +3596,9 @@ namespace XmlVifEditor
             {
                 return VIFDefsHelperFunctions
                             .Or(VIFDefsHelperFunctions.IsOneOf( VIFId.Connector_Type,
-                                                                new long[] { 0, 3 }),
+                                                                new long[] { Value.TypeA, Value.TypeMicroAB }),
                                 VIFDefsHelperFunctions.IsOneOf( VIFId.Type_C_State_Machine,
-                                                                new long[] { 0, 2 }));
+                                                                new long[] { Value.SmSRC, Value.SmDRP }));
             }
         }
 
@@ -3608,7 +3608,7 @@ namespace XmlVifEditor
             {
                 return VIFDefsHelperFunctions
                             .IsOneOf(   VIFId.PD_Port_Type,
-                                        new long[] { 1, 2, 4 });
+                                        new long[] { Value.PdConsProv, Value.PdProvCons, Value.PdDRP });
             }
         }
 
@@ -3618,7 +3618,7 @@ namespace XmlVifEditor
             {
                 return VIFDefsHelperFunctions
                             .Or(VIFDefsHelperFunctions.IsOneOf(VIFId.Connector_Type,
-                                                               new long[] { 0,3 }),
+                                                               new long[] { Value.TypeA, Value.TypeMicroAB }),
                                 VIFDefsHelperFunctions.IsEqual(VIFId.Type_C_Can_Act_As_Host, 1));
             }
         }
@@ -3639,7 +3639,7 @@ namespace XmlVifEditor
             {
                 return VIFDefsHelperFunctions
                         .And(VIFDefsHelperFunctions.Or(
-                                VIFDefsHelperFunctions.IsOneOf(VIFId.Connector_Type, new long[] { 1L, 3L}),
+                                VIFDefsHelperFunctions.IsOneOf(VIFId.Connector_Type, new long[] { Value.TypeB, Value.TypeMicroAB }),
                                 VIFDefsHelperFunctions.IsEqual(VIFId.Type_C_Can_Act_As_Device, 1L)),
                                 VIFDefsHelperFunctions.Unequal(VIFId.Host_Is_Embedded, 1L));
             }
@@ -3739,7 +3739,7 @@ namespace XmlVifEditor
                 return VIFDefsHelperFunctions
                         .IsOneOf(
                             VIFId.PD_Port_Type,
-                            new long[] { 1L, 2L, 3L, 4L });
+                            new long[] { Value.PdConsProv, Value.PdProvCons, Value.PdProv, Value.PdDRP });
             }
         }
 
@@ -3750,7 +3750,7 @@ namespace XmlVifEditor
                 return VIFDefsHelperFunctions
                         .IsOneOf(
                             VIFId.PD_Port_Type,
-                            new long[] { 0L, 1L, 2L, 4L });
+                            new long[] { Value.PdCons, Value.PdConsProv, Value.PdProvCons, Value.PdDRP });
             }
         }
 
@@ -3771,7 +3771,7 @@ namespace XmlVifEditor
             get
             {
                 return VIFDefsHelperFunctions.IsEqual(
-                            VIFId.Product_Type_UFP_SOP, 5);
+                            VIFId.Product_Type_UFP_SOP, Value.PtAma);
             }
         }
 
