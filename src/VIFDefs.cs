@@ -1601,12 +1601,12 @@ namespace XmlVifEditor
                     new List<ConditionalUpdate<long>>
                     {
                         new ConditionalUpdate<long>(
-                            VIFDefsHelperFunctions.IsEqual(VIFId.PD_Port_Type, 5),
+                            VIFDefsHelperFunctions.IsEqual(VIFId.PD_Port_Type, Value.PdEMarker),
                             1),
                         new ConditionalUpdate<long>(
                             VIFDefsHelperFunctions.And(
                                 VIFDefsHelperFunctions.Unequal(VIFId.USB_PD_Support, 1),
-                                VIFDefsHelperFunctions.IsEqual(VIFId.Type_C_State_Machine, 0)),
+                                VIFDefsHelperFunctions.IsEqual(VIFId.Type_C_State_Machine, Value.SmSRC)),
                             0),
                         new ConditionalUpdate<long>(
                             VIFDefsHelperFunctions.IsEqual(VIFId.USB_Comms_Capable, 0),
@@ -1624,12 +1624,12 @@ namespace XmlVifEditor
                     new List<ConditionalUpdate<long>>
                     {
                         new ConditionalUpdate<long>(
-                            VIFDefsHelperFunctions.IsEqual(VIFId.PD_Port_Type, 5),
+                            VIFDefsHelperFunctions.IsEqual(VIFId.PD_Port_Type, Value.PdEMarker),
                             0),
                         new ConditionalUpdate<long>(
                             VIFDefsHelperFunctions.And(
                                 VIFDefsHelperFunctions.Unequal(VIFId.USB_PD_Support, 1),
-                                VIFDefsHelperFunctions.IsEqual(VIFId.Type_C_State_Machine, 1)),
+                                VIFDefsHelperFunctions.IsEqual(VIFId.Type_C_State_Machine, Value.SmSNK)),
                             0),
                         new ConditionalUpdate<long>(
                             VIFDefsHelperFunctions.IsEqual(VIFId.USB_Comms_Capable, 0),
@@ -1656,7 +1656,7 @@ namespace XmlVifEditor
         static bool PdUsbDataPortValidate(DependencyGroup group)
         {
             // These rules apply only to ports (product type 0); cables always pass.
-            if(group.Container.VIF.VIF_Product_Type != 0)
+            if(group.Container.VIF.VIF_Product_Type != Value.PortProduct)
             {
                 return true;
             }
@@ -2826,7 +2826,7 @@ namespace XmlVifEditor
             var pdType              = (VIFFieldNumeric) GetItem(VIFId.PD_Port_Type, group.Container);
 
             // An eMarker (PD port type 5) must be a captive cable and must not source VCONN.
-            if(pdType.NumericValue == 5L)
+            if(pdType.NumericValue == Value.PdEMarker)
             {
                 captive.SetOptions(new List<long>{ 1L });
                 if(sources.IsRequired(false))
@@ -3133,13 +3133,13 @@ namespace XmlVifEditor
             var container   = field.Container;
             // An eMarker is limited to product type option 6; a cable gets option 3 or 4; other
             // cases leave the options unchanged.
-            if(((VIFFieldNumeric) container.Field(VIFId.PD_Port_Type)).NumericValue == 5)
+            if(((VIFFieldNumeric) container.Field(VIFId.PD_Port_Type)).NumericValue == Value.PdEMarker)
             {
-                ((VIFFieldCombo) container.Field(VIFId.Product_Type)).SetOptions(new List<long> { 6 });
+                ((VIFFieldCombo) container.Field(VIFId.Product_Type)).SetOptions(new List<long> { Value.PtEMarker });
             }
-            else if(field.Container.VIF.VIF_Product_Type == 1L)
+            else if(field.Container.VIF.VIF_Product_Type == Value.Cable)
             {   // We're configuring a cable -- choose passive (3) or active (4).
-                ((VIFFieldCombo) container.Field(VIFId.Product_Type)).SetOptions(new List<long> { 3L, 4L });
+                ((VIFFieldCombo) container.Field(VIFId.Product_Type)).SetOptions(new List<long> { Value.PtPassiveCable, Value.PtActiveCable });
             }
             // If we're configuring a port, the value will be set to "n/a"...
 
@@ -3158,13 +3158,13 @@ namespace XmlVifEditor
 
             // Restores the latency list that matches the loaded product type, keeping the value
             // read from the file.
-            if(productType == 3L)   // passive
+            if(productType == Value.PtPassiveCable)   // passive
             {
                 latencyField.ReplaceOptions(
                      CableProductTypeState.PassiveCableLatencyList,
                      latencyField.RawValueFromVif);
             }
-            else if(productType == 4L)  // active
+            else if(productType == Value.PtActiveCable)  // active
             {
                 latencyField.ReplaceOptions(
                     CableProductTypeState.ActiveCableLatencyList,
@@ -3196,14 +3196,14 @@ namespace XmlVifEditor
 
             // At this point, the cable latency field has only "n/a" in its options dictionary.
 
-            if(cableProductTypeField.NumericValue == 3L)
+            if(cableProductTypeField.NumericValue == Value.PtPassiveCable)
             {   // Passive Cable
                 
                 cableLatencyField.ReplaceOptions(
                     CableProductTypeState.PassiveCableLatencyList,
                         currentValue);
             }
-            else if(cableProductTypeField.NumericValue == 4L)
+            else if(cableProductTypeField.NumericValue == Value.PtActiveCable)
             {   // Active Cable
                 cableLatencyField.ReplaceOptions(
                     CableProductTypeState.ActiveCableLatencyList,
