@@ -397,12 +397,12 @@ namespace XmlVifEditor
 
             // Source PDO bundles: the supply type picks the fields (see InitSourcePdoControlSet).
             AddVifFieldBuilder(d, VIFId.Src_PDO_Supply_Type,                    null,                       null,   null,   null);
-            AddVifFieldBuilder(d, VIFId.Src_PDO_Peak_Current,                   isEqual(VIFId.Src_PDO_Supply_Type, 0), null, null, srcPdoIds);
-            AddVifFieldBuilder(d, VIFId.Src_PDO_Voltage,                        isEqual(VIFId.Src_PDO_Supply_Type, 0), null, null, srcPdoIds);
-            AddVifFieldBuilder(d, VIFId.Src_PDO_Max_Current,                    VIFDefsHelperFunctions.IsOneOf(VIFId.Src_PDO_Supply_Type, 0L, 2L, 3L), null, null, srcPdoIds);
-            AddVifFieldBuilder(d, VIFId.Src_PDO_Min_Voltage,                    VIFDefsHelperFunctions.IsOneOf(VIFId.Src_PDO_Supply_Type, 1L, 2L, 3L), null, null, srcPdoIds);
-            AddVifFieldBuilder(d, VIFId.Src_PDO_Max_Voltage,                    VIFDefsHelperFunctions.IsOneOf(VIFId.Src_PDO_Supply_Type, 1L, 2L, 3L), null, null, srcPdoIds);
-            AddVifFieldBuilder(d, VIFId.Src_PDO_Max_Power,                      isEqual(VIFId.Src_PDO_Supply_Type, 1), null, null, srcPdoIds);
+            AddVifFieldBuilder(d, VIFId.Src_PDO_Peak_Current,                   isEqual(VIFId.Src_PDO_Supply_Type, Value.StFixed), null, null, srcPdoIds);
+            AddVifFieldBuilder(d, VIFId.Src_PDO_Voltage,                        isEqual(VIFId.Src_PDO_Supply_Type, Value.StFixed), null, null, srcPdoIds);
+            AddVifFieldBuilder(d, VIFId.Src_PDO_Max_Current,                    VIFDefsHelperFunctions.IsOneOf(VIFId.Src_PDO_Supply_Type, Value.StFixed, Value.StVariable, Value.StPps), null, null, srcPdoIds);
+            AddVifFieldBuilder(d, VIFId.Src_PDO_Min_Voltage,                    VIFDefsHelperFunctions.IsOneOf(VIFId.Src_PDO_Supply_Type, Value.StBattery, Value.StVariable, Value.StPps), null, null, srcPdoIds);
+            AddVifFieldBuilder(d, VIFId.Src_PDO_Max_Voltage,                    VIFDefsHelperFunctions.IsOneOf(VIFId.Src_PDO_Supply_Type, Value.StBattery, Value.StVariable, Value.StPps), null, null, srcPdoIds);
+            AddVifFieldBuilder(d, VIFId.Src_PDO_Max_Power,                      isEqual(VIFId.Src_PDO_Supply_Type, Value.StBattery), null, null, srcPdoIds);
             AddVifFieldBuilder(d, VIFId.Src_PD_OCP_OC_Debounce,                 ocp,                        null,   null,   ocpIds);
             AddVifFieldBuilder(d, VIFId.Src_PD_OCP_OC_Threshold,                ocp,                        OcThresholdMinCalc, null, new List<VIFId>(ocpIds) { VIFId.Src_PDO_Max_Current });
             AddVifFieldBuilder(d, VIFId.Src_PD_OCP_UV_Debounce,                 uvp,                        null,   null,   ocpIds);
@@ -411,11 +411,11 @@ namespace XmlVifEditor
 
             // Sink PDO bundles (see InitSinkPdoControlSet).
             AddVifFieldBuilder(d, VIFId.Snk_PDO_Supply_Type,                    null,                       null,   null,   null);
-            AddVifFieldBuilder(d, VIFId.Snk_PDO_Voltage,                        isEqual(VIFId.Snk_PDO_Supply_Type, 0), null, null, snkPdoIds);
-            AddVifFieldBuilder(d, VIFId.Snk_PDO_Op_Power,                       isEqual(VIFId.Snk_PDO_Supply_Type, 1), null, null, snkPdoIds);
-            AddVifFieldBuilder(d, VIFId.Snk_PDO_Min_Voltage,                    VIFDefsHelperFunctions.IsOneOf(VIFId.Snk_PDO_Supply_Type, 1L, 2L, 3L), null, null, snkPdoIds);
-            AddVifFieldBuilder(d, VIFId.Snk_PDO_Max_Voltage,                    VIFDefsHelperFunctions.IsOneOf(VIFId.Snk_PDO_Supply_Type, 1L, 2L, 3L), null, null, snkPdoIds);
-            AddVifFieldBuilder(d, VIFId.Snk_PDO_Op_Current,                     VIFDefsHelperFunctions.IsOneOf(VIFId.Snk_PDO_Supply_Type, 0L, 2L, 3L), null, null, snkPdoIds);
+            AddVifFieldBuilder(d, VIFId.Snk_PDO_Voltage,                        isEqual(VIFId.Snk_PDO_Supply_Type, Value.StFixed), null, null, snkPdoIds);
+            AddVifFieldBuilder(d, VIFId.Snk_PDO_Op_Power,                       isEqual(VIFId.Snk_PDO_Supply_Type, Value.StBattery), null, null, snkPdoIds);
+            AddVifFieldBuilder(d, VIFId.Snk_PDO_Min_Voltage,                    VIFDefsHelperFunctions.IsOneOf(VIFId.Snk_PDO_Supply_Type, Value.StBattery, Value.StVariable, Value.StPps), null, null, snkPdoIds);
+            AddVifFieldBuilder(d, VIFId.Snk_PDO_Max_Voltage,                    VIFDefsHelperFunctions.IsOneOf(VIFId.Snk_PDO_Supply_Type, Value.StBattery, Value.StVariable, Value.StPps), null, null, snkPdoIds);
+            AddVifFieldBuilder(d, VIFId.Snk_PDO_Op_Current,                     VIFDefsHelperFunctions.IsOneOf(VIFId.Snk_PDO_Supply_Type, Value.StFixed, Value.StVariable, Value.StPps), null, null, snkPdoIds);
 
             // SVID and mode bundles: fixed modes have an enter flag, the others a mask and value.
             var sopFixedIds     = new List<VIFId> { VIFId.SVID_Modes_Fixed_SOP };
@@ -2256,7 +2256,7 @@ namespace XmlVifEditor
                     var sourceSupplyType    = (VIFFieldNumeric) pdo1.Field(supplyTypeId);
                     var voltage             = (VIFFieldNumeric) pdo1.Field(voltageId);
 
-                    bool typeIfFixed        = sourceSupplyType.NumericValue == 0L;
+                    bool typeIfFixed        = sourceSupplyType.NumericValue == Value.StFixed;
                     // The first PDO must be Fixed at 5000 mV.
                     bool typeIfFive         = voltage.NumericValue          == 5000L;
 
@@ -2424,7 +2424,7 @@ namespace XmlVifEditor
         internal static void SetVoltageFactor(long stype, VIFFieldEdit field)
         {
             // PPS supply type (3) uses a 100 step for voltages; all other supply types use 50.
-            if (stype == 3L)
+            if (stype == Value.StPps)
             {
                 field.Factor    = 100L;
             }
