@@ -3902,15 +3902,15 @@ namespace XmlVifEditor
 
             // Obsolete device types above 6 are not mapped; type 5 maps to a cable (1) and 0 to 6
             // otherwise map to a port (0).
-            if(field.NumericValue > 6L)
+            if(field.NumericValue > ObsoleteValue.UutTypeCOnly)
             {
                 return;
             }
 
             vif.SetVifProductType(
-                    field.NumericValue == 5L
-                    ? 1     // Cable
-                    : 0);   // Port
+                    field.NumericValue == ObsoleteValue.UutCable
+                    ? Value.Cable          // Cable
+                    : Value.PortProduct);  // Port
         }
 
         static void OnLoadConnectorType(ValidatableItem field)
@@ -3921,9 +3921,9 @@ namespace XmlVifEditor
             if(ObsoleteFieldValues.TryGetValue(ObsoleteVIFId.UUT_Device_Type, out dt))
             {
                 // Any known obsolete device type other than 5 forces Connector_Type to 2.
-                if(dt.NumericValue != -1L && dt.NumericValue != 5L)
+                if(dt.NumericValue != -1L && dt.NumericValue != ObsoleteValue.UutCable)
                 {
-                    connectorType.NumericValue = 2L;
+                    connectorType.NumericValue = Value.TypeC;
                 }
             }
         }
@@ -3939,7 +3939,7 @@ namespace XmlVifEditor
                 {
                     // Obsolete device type 6 means no USB PD; every other set type means PD is
                     // supported.
-                    if(dt.NumericValue == 6L)
+                    if(dt.NumericValue == ObsoleteValue.UutTypeCOnly)
                     {
                         usbPd.NumericValue  = 0L;
                     }
@@ -3961,8 +3961,8 @@ namespace XmlVifEditor
                 // Types 5 and 6 have no PD port type equivalent; the other values are copied
                 // directly.
                 if(dt.NumericValue != -1L
-                    && dt.NumericValue != 6L
-                    && dt.NumericValue != 5L)
+                    && dt.NumericValue != ObsoleteValue.UutTypeCOnly
+                    && dt.NumericValue != ObsoleteValue.UutCable)
                 {
                     portType.NumericValue   = dt.NumericValue;
                 }
