@@ -148,8 +148,8 @@ namespace XmlVifEditor
             var srcPdoIds       = new List<VIFId> { VIFId.Src_PDO_Supply_Type };
             var snkPdoIds       = new List<VIFId> { VIFId.Snk_PDO_Supply_Type };
             var ocpIds          = new List<VIFId> { VIFId.PD_OC_Protection, VIFId.PD_OCP_Method };
-            var ocp             = VIFDefsHelperFunctions.And(VIFDefsHelperFunctions.IsEqual(VIFId.PD_OC_Protection, 1), VIFDefsHelperFunctions.IsOneOf(VIFId.PD_OCP_Method, 0L, 2L));
-            var uvp             = VIFDefsHelperFunctions.And(VIFDefsHelperFunctions.IsEqual(VIFId.PD_OC_Protection, 1), VIFDefsHelperFunctions.IsOneOf(VIFId.PD_OCP_Method, 1L, 2L));
+            var ocp             = VIFDefsHelperFunctions.And(VIFDefsHelperFunctions.IsEqual(VIFId.PD_OC_Protection, 1), VIFDefsHelperFunctions.IsOneOf(VIFId.PD_OCP_Method, Value.PdOcpOcr, Value.PdOcpBoth));
+            var uvp             = VIFDefsHelperFunctions.And(VIFDefsHelperFunctions.IsEqual(VIFId.PD_OC_Protection, 1), VIFDefsHelperFunctions.IsOneOf(VIFId.PD_OCP_Method, Value.PdOcpUvr, Value.PdOcpBoth));
             var allBundles      = VIFDefsHelperFunctions.AlwaysTrue;
             Func<VIFId, Func<ValidatableItem, ValidatableItem, DataBundle, bool>> pdPowerAs =
                 id => (field, caller, container) => PdPowerAsValidate(id, container, caller);
@@ -282,7 +282,7 @@ namespace XmlVifEditor
             AddVifFieldBuilder(d, VIFId.Device_Gen2x1_tLinkTurnaround,          device,                     null,   null,   deviceIds);
 
             // Battery Charging 1.2: only a charging port has a charging port type.
-            AddVifFieldBuilder(d, VIFId.BC_1_2_Charging_Port_Type,              VIFDefsHelperFunctions.IsOneOf(VIFId.BC_1_2_Support, 2L, 3L), null, null, new List<VIFId> { VIFId.BC_1_2_Support });
+            AddVifFieldBuilder(d, VIFId.BC_1_2_Charging_Port_Type,              VIFDefsHelperFunctions.IsOneOf(VIFId.BC_1_2_Support, Value.BcChargingPort, Value.BcBoth), null, null, new List<VIFId> { VIFId.BC_1_2_Support });
 
             // PD Source
             AddVifFieldBuilder(d, VIFId.PD_Power_As_Source,                     pdSource,                   null,   pdPowerAs(VIFId.PD_Power_As_Source), pdIds);
@@ -371,8 +371,8 @@ namespace XmlVifEditor
             AddVifFieldBuilder(d, VIFId.Cable_Num_SVIDs_Max,                    cableModes,                 null,   null,   new List<VIFId>(cableModesIds) { VIFId.SVID_Fixed });
 
             // Retimer: a re-timer product, or the re-timers of an active cable.
-            AddVifFieldBuilder(d, VIFId.Retimer_Type,                           VIFDefsHelperFunctions.Or(VIFDefsHelperFunctions.VifProductTypeEqual(2L), isEqual(VIFId.Product_Type, 4)), null, null, productTypeIds);
-            AddVifFieldBuilder(d, VIFId.Repeater_Two_Type,                      isEqual(VIFId.Product_Type, 4), null, null, productTypeIds);
+            AddVifFieldBuilder(d, VIFId.Retimer_Type,                           VIFDefsHelperFunctions.Or(VIFDefsHelperFunctions.VifProductTypeEqual(Value.Retimer), isEqual(VIFId.Product_Type, Value.PtActiveCable)), null, null, productTypeIds);
+            AddVifFieldBuilder(d, VIFId.Repeater_Two_Type,                      isEqual(VIFId.Product_Type, Value.PtActiveCable), null, null, productTypeIds);
 
             // USB4 Router and PCIe Endpoint bundles
             var dpAdapterIds    = new List<VIFId>(usb4ProdIds) { VIFId.USB4_Router_ID, VIFId.USB4_Router_Index, VIFId.USB4_DP_Tunneling_Supported };
@@ -387,7 +387,7 @@ namespace XmlVifEditor
             AddVifFieldBuilder(d, VIFId.USB4_PCIe_Wake_Supported,               null,                       null,   null,   null);
             AddVifFieldBuilder(d, VIFId.USB4_USB3_Wake_Supported,               null,                       null,   null,   null);
             AddVifFieldBuilder(d, VIFId.USB4_Num_Unused_Adapters,               null,                       null,   null,   null);
-            AddVifFieldBuilder(d, VIFId.USB4_TBT3_VID,                          isEqual(VIFId.USB4_TBT3_Not_Supported, 0), null, null, new List<VIFId> { VIFId.USB4_TBT3_Not_Supported });
+            AddVifFieldBuilder(d, VIFId.USB4_TBT3_VID,                          isEqual(VIFId.USB4_TBT3_Not_Supported, Value.Tbt3Supported), null, null, new List<VIFId> { VIFId.USB4_TBT3_Not_Supported });
             AddVifFieldBuilder(d, VIFId.USB4_PCIe_Switch_Vendor_ID,             null,                       null,   null,   null);
             AddVifFieldBuilder(d, VIFId.USB4_PCIe_Switch_Device_ID,             null,                       null,   null,   null);
             AddVifFieldBuilder(d, VIFId.USB4_Num_PCIe_Endpoints,                null,                       null,   null,   null);
