@@ -2678,12 +2678,12 @@ namespace XmlVifEditor
             {
                 if (group.ItemIsRequired(new ValidatableId(VIFId.USB4_Num_DP_IN_Adapters)))
                 {
-                    setOutAdapters((VIFField) group.GetValidatableItem(VIFId.USB4_Num_DP_IN_Adapters));
+                    setOutAdapters(group.GetValidatableItem(VIFId.USB4_Num_DP_IN_Adapters));
                 }
 
                 if (group.ItemIsRequired(new ValidatableId(VIFId.USB4_Num_DP_OUT_Adapters)))
                 {
-                    setOutAdapters((VIFField) group.GetValidatableItem(VIFId.USB4_Num_DP_OUT_Adapters));
+                    setOutAdapters(group.GetValidatableItem(VIFId.USB4_Num_DP_OUT_Adapters));
                 }
             }
         }
