@@ -24,7 +24,7 @@ namespace XmlVifEditor
         static readonly Dictionary<VIFId, VIFFieldBuilder>  VifFieldBuilders;
         static readonly Dictionary<BundleId, CollectionBuilder>  CollectionBuilders;
         static readonly Dictionary<ValidatableId, IDescendentBuilder> Builders;
-        public static readonly Dictionary<string, ObsoleteFieldAndType> ObsoleteVifIdToString;
+        public static readonly Dictionary<string, ObsoleteFieldAndType> StringToObsoleteVifId;
         public static readonly Dictionary<VIFId, List<BundleId>> FieldTypes;
         public static readonly List<DependencyGroupBuilder> DependencyGroupBuilders;
 
@@ -66,7 +66,7 @@ namespace XmlVifEditor
 
             // Keys are the lower-case names ReadVif looks up; a string field keeps its '$'. Numeric
             // and YES/NO values go to VIFFieldNumeric fields, string values to VIFFieldString fields.
-            ObsoleteVifIdToString           = new Dictionary<string, ObsoleteFieldAndType>
+            StringToObsoleteVifId           = new Dictionary<string, ObsoleteFieldAndType>
             {
                 { "$product_name",                  new ObsoleteFieldAndType(ObsoleteVIFId.Product_Name,                ObsoleteFieldType.String) },
                 { "$version_info",                  new ObsoleteFieldAndType(ObsoleteVIFId.Version_Info,                ObsoleteFieldType.String) },
@@ -148,8 +148,8 @@ namespace XmlVifEditor
             var srcPdoIds       = new List<VIFId> { VIFId.Src_PDO_Supply_Type };
             var snkPdoIds       = new List<VIFId> { VIFId.Snk_PDO_Supply_Type };
             var ocpIds          = new List<VIFId> { VIFId.PD_OC_Protection, VIFId.PD_OCP_Method };
-            var ocp             = VIFDefsHelperFunctions.And(VIFDefsHelperFunctions.IsEqual(VIFId.PD_OC_Protection, 1), VIFDefsHelperFunctions.IsOneOf(VIFId.PD_OCP_Method, 0L, 2L));
-            var uvp             = VIFDefsHelperFunctions.And(VIFDefsHelperFunctions.IsEqual(VIFId.PD_OC_Protection, 1), VIFDefsHelperFunctions.IsOneOf(VIFId.PD_OCP_Method, 1L, 2L));
+            var ocp             = VIFDefsHelperFunctions.And(VIFDefsHelperFunctions.IsEqual(VIFId.PD_OC_Protection, 1), VIFDefsHelperFunctions.IsOneOf(VIFId.PD_OCP_Method, Value.PdOcpOcr, Value.PdOcpBoth));
+            var uvp             = VIFDefsHelperFunctions.And(VIFDefsHelperFunctions.IsEqual(VIFId.PD_OC_Protection, 1), VIFDefsHelperFunctions.IsOneOf(VIFId.PD_OCP_Method, Value.PdOcpUvr, Value.PdOcpBoth));
             var allBundles      = VIFDefsHelperFunctions.AlwaysTrue;
             Func<VIFId, Func<ValidatableItem, ValidatableItem, DataBundle, bool>> pdPowerAs =
                 id => (field, caller, container) => PdPowerAsValidate(id, container, caller);
@@ -282,7 +282,7 @@ namespace XmlVifEditor
             AddVifFieldBuilder(d, VIFId.Device_Gen2x1_tLinkTurnaround,          device,                     null,   null,   deviceIds);
 
             // Battery Charging 1.2: only a charging port has a charging port type.
-            AddVifFieldBuilder(d, VIFId.BC_1_2_Charging_Port_Type,              VIFDefsHelperFunctions.IsOneOf(VIFId.BC_1_2_Support, 2L, 3L), null, null, new List<VIFId> { VIFId.BC_1_2_Support });
+            AddVifFieldBuilder(d, VIFId.BC_1_2_Charging_Port_Type,              VIFDefsHelperFunctions.IsOneOf(VIFId.BC_1_2_Support, Value.BcChargingPort, Value.BcBoth), null, null, new List<VIFId> { VIFId.BC_1_2_Support });
 
             // PD Source
             AddVifFieldBuilder(d, VIFId.PD_Power_As_Source,                     pdSource,                   null,   pdPowerAs(VIFId.PD_Power_As_Source), pdIds);
@@ -371,8 +371,8 @@ namespace XmlVifEditor
             AddVifFieldBuilder(d, VIFId.Cable_Num_SVIDs_Max,                    cableModes,                 null,   null,   new List<VIFId>(cableModesIds) { VIFId.SVID_Fixed });
 
             // Retimer: a re-timer product, or the re-timers of an active cable.
-            AddVifFieldBuilder(d, VIFId.Retimer_Type,                           VIFDefsHelperFunctions.Or(VIFDefsHelperFunctions.VifProductTypeEqual(2L), isEqual(VIFId.Product_Type, 4)), null, null, productTypeIds);
-            AddVifFieldBuilder(d, VIFId.Repeater_Two_Type,                      isEqual(VIFId.Product_Type, 4), null, null, productTypeIds);
+            AddVifFieldBuilder(d, VIFId.Retimer_Type,                           VIFDefsHelperFunctions.Or(VIFDefsHelperFunctions.VifProductTypeEqual(Value.Retimer), isEqual(VIFId.Product_Type, Value.PtActiveCable)), null, null, productTypeIds);
+            AddVifFieldBuilder(d, VIFId.Repeater_Two_Type,                      isEqual(VIFId.Product_Type, Value.PtActiveCable), null, null, productTypeIds);
 
             // USB4 Router and PCIe Endpoint bundles
             var dpAdapterIds    = new List<VIFId>(usb4ProdIds) { VIFId.USB4_Router_ID, VIFId.USB4_Router_Index, VIFId.USB4_DP_Tunneling_Supported };
@@ -387,7 +387,7 @@ namespace XmlVifEditor
             AddVifFieldBuilder(d, VIFId.USB4_PCIe_Wake_Supported,               null,                       null,   null,   null);
             AddVifFieldBuilder(d, VIFId.USB4_USB3_Wake_Supported,               null,                       null,   null,   null);
             AddVifFieldBuilder(d, VIFId.USB4_Num_Unused_Adapters,               null,                       null,   null,   null);
-            AddVifFieldBuilder(d, VIFId.USB4_TBT3_VID,                          isEqual(VIFId.USB4_TBT3_Not_Supported, 0), null, null, new List<VIFId> { VIFId.USB4_TBT3_Not_Supported });
+            AddVifFieldBuilder(d, VIFId.USB4_TBT3_VID,                          isEqual(VIFId.USB4_TBT3_Not_Supported, Value.Tbt3Supported), null, null, new List<VIFId> { VIFId.USB4_TBT3_Not_Supported });
             AddVifFieldBuilder(d, VIFId.USB4_PCIe_Switch_Vendor_ID,             null,                       null,   null,   null);
             AddVifFieldBuilder(d, VIFId.USB4_PCIe_Switch_Device_ID,             null,                       null,   null,   null);
             AddVifFieldBuilder(d, VIFId.USB4_Num_PCIe_Endpoints,                null,                       null,   null,   null);
@@ -397,12 +397,12 @@ namespace XmlVifEditor
 
             // Source PDO bundles: the supply type picks the fields (see InitSourcePdoControlSet).
             AddVifFieldBuilder(d, VIFId.Src_PDO_Supply_Type,                    null,                       null,   null,   null);
-            AddVifFieldBuilder(d, VIFId.Src_PDO_Peak_Current,                   isEqual(VIFId.Src_PDO_Supply_Type, 0), null, null, srcPdoIds);
-            AddVifFieldBuilder(d, VIFId.Src_PDO_Voltage,                        isEqual(VIFId.Src_PDO_Supply_Type, 0), null, null, srcPdoIds);
-            AddVifFieldBuilder(d, VIFId.Src_PDO_Max_Current,                    VIFDefsHelperFunctions.IsOneOf(VIFId.Src_PDO_Supply_Type, 0L, 2L, 3L), null, null, srcPdoIds);
-            AddVifFieldBuilder(d, VIFId.Src_PDO_Min_Voltage,                    VIFDefsHelperFunctions.IsOneOf(VIFId.Src_PDO_Supply_Type, 1L, 2L, 3L), null, null, srcPdoIds);
-            AddVifFieldBuilder(d, VIFId.Src_PDO_Max_Voltage,                    VIFDefsHelperFunctions.IsOneOf(VIFId.Src_PDO_Supply_Type, 1L, 2L, 3L), null, null, srcPdoIds);
-            AddVifFieldBuilder(d, VIFId.Src_PDO_Max_Power,                      isEqual(VIFId.Src_PDO_Supply_Type, 1), null, null, srcPdoIds);
+            AddVifFieldBuilder(d, VIFId.Src_PDO_Peak_Current,                   isEqual(VIFId.Src_PDO_Supply_Type, Value.StFixed), null, null, srcPdoIds);
+            AddVifFieldBuilder(d, VIFId.Src_PDO_Voltage,                        isEqual(VIFId.Src_PDO_Supply_Type, Value.StFixed), null, null, srcPdoIds);
+            AddVifFieldBuilder(d, VIFId.Src_PDO_Max_Current,                    VIFDefsHelperFunctions.IsOneOf(VIFId.Src_PDO_Supply_Type, Value.StFixed, Value.StVariable, Value.StPps), null, null, srcPdoIds);
+            AddVifFieldBuilder(d, VIFId.Src_PDO_Min_Voltage,                    VIFDefsHelperFunctions.IsOneOf(VIFId.Src_PDO_Supply_Type, Value.StBattery, Value.StVariable, Value.StPps), null, null, srcPdoIds);
+            AddVifFieldBuilder(d, VIFId.Src_PDO_Max_Voltage,                    VIFDefsHelperFunctions.IsOneOf(VIFId.Src_PDO_Supply_Type, Value.StBattery, Value.StVariable, Value.StPps), null, null, srcPdoIds);
+            AddVifFieldBuilder(d, VIFId.Src_PDO_Max_Power,                      isEqual(VIFId.Src_PDO_Supply_Type, Value.StBattery), null, null, srcPdoIds);
             AddVifFieldBuilder(d, VIFId.Src_PD_OCP_OC_Debounce,                 ocp,                        null,   null,   ocpIds);
             AddVifFieldBuilder(d, VIFId.Src_PD_OCP_OC_Threshold,                ocp,                        OcThresholdMinCalc, null, new List<VIFId>(ocpIds) { VIFId.Src_PDO_Max_Current });
             AddVifFieldBuilder(d, VIFId.Src_PD_OCP_UV_Debounce,                 uvp,                        null,   null,   ocpIds);
@@ -411,11 +411,11 @@ namespace XmlVifEditor
 
             // Sink PDO bundles (see InitSinkPdoControlSet).
             AddVifFieldBuilder(d, VIFId.Snk_PDO_Supply_Type,                    null,                       null,   null,   null);
-            AddVifFieldBuilder(d, VIFId.Snk_PDO_Voltage,                        isEqual(VIFId.Snk_PDO_Supply_Type, 0), null, null, snkPdoIds);
-            AddVifFieldBuilder(d, VIFId.Snk_PDO_Op_Power,                       isEqual(VIFId.Snk_PDO_Supply_Type, 1), null, null, snkPdoIds);
-            AddVifFieldBuilder(d, VIFId.Snk_PDO_Min_Voltage,                    VIFDefsHelperFunctions.IsOneOf(VIFId.Snk_PDO_Supply_Type, 1L, 2L, 3L), null, null, snkPdoIds);
-            AddVifFieldBuilder(d, VIFId.Snk_PDO_Max_Voltage,                    VIFDefsHelperFunctions.IsOneOf(VIFId.Snk_PDO_Supply_Type, 1L, 2L, 3L), null, null, snkPdoIds);
-            AddVifFieldBuilder(d, VIFId.Snk_PDO_Op_Current,                     VIFDefsHelperFunctions.IsOneOf(VIFId.Snk_PDO_Supply_Type, 0L, 2L, 3L), null, null, snkPdoIds);
+            AddVifFieldBuilder(d, VIFId.Snk_PDO_Voltage,                        isEqual(VIFId.Snk_PDO_Supply_Type, Value.StFixed), null, null, snkPdoIds);
+            AddVifFieldBuilder(d, VIFId.Snk_PDO_Op_Power,                       isEqual(VIFId.Snk_PDO_Supply_Type, Value.StBattery), null, null, snkPdoIds);
+            AddVifFieldBuilder(d, VIFId.Snk_PDO_Min_Voltage,                    VIFDefsHelperFunctions.IsOneOf(VIFId.Snk_PDO_Supply_Type, Value.StBattery, Value.StVariable, Value.StPps), null, null, snkPdoIds);
+            AddVifFieldBuilder(d, VIFId.Snk_PDO_Max_Voltage,                    VIFDefsHelperFunctions.IsOneOf(VIFId.Snk_PDO_Supply_Type, Value.StBattery, Value.StVariable, Value.StPps), null, null, snkPdoIds);
+            AddVifFieldBuilder(d, VIFId.Snk_PDO_Op_Current,                     VIFDefsHelperFunctions.IsOneOf(VIFId.Snk_PDO_Supply_Type, Value.StFixed, Value.StVariable, Value.StPps), null, null, snkPdoIds);
 
             // SVID and mode bundles: fixed modes have an enter flag, the others a mask and value.
             var sopFixedIds     = new List<VIFId> { VIFId.SVID_Modes_Fixed_SOP };
@@ -598,7 +598,7 @@ namespace XmlVifEditor
         }
 
         public static int AlignValueColumn { get; } = 53;
-        public static int AlignCommentComment { get; } = 100;
+        public static int AlignCommentColumn { get; } = 100;
 
         public static Dictionary<ObsoleteVIFId, ObsoleteVifFields>  ObsoleteFieldValues { get; } = new Dictionary<ObsoleteVIFId, ObsoleteVifFields>();
 
@@ -646,7 +646,7 @@ namespace XmlVifEditor
             Dictionary<VIFId, VIFFieldBuilder> dict, 
             VIFId                              id,
             Func<ValidatableItem, ValidatableItem, DataBundle, bool> isRequired,
-            Action<ValidatableItem>            Update,
+            Action<ValidatableItem>            update,
             Func<ValidatableItem, ValidatableItem, DataBundle, bool> isValid,
             List<VIFId>                        fieldParents,
             List<BundleId> objectParents = null,
@@ -680,7 +680,7 @@ namespace XmlVifEditor
             }
 
 
-            dict[id]                      = new VIFFieldBuilder(id, isRequired, Update, isValid, parents, onLoad);
+            dict[id]                      = new VIFFieldBuilder(id, isRequired, update, isValid, parents, onLoad);
         }
 
         public static void CallOnLoadFunctions(DataBundle container, bool doProductLevel)
@@ -1539,22 +1539,22 @@ namespace XmlVifEditor
                 string label        = portLabel.StringValue.Trim();
 
                 // Peel off the leading digits of the label...
-                string s            = label;
+                string leadingDigits = label;
                 // Takes the leading digits of the trimmed label, so "12 Left" gives "12". A label
                 // with no leading digits gives "" and TryParse fails, which keeps matches false.
                 for(int i = 0; i < label.Length; ++ i)
                 {
                     if(!char.IsDigit(label[i]))
                     {
-                        s   = label.Substring(0, i);
+                        leadingDigits = label.Substring(0, i);
                         break;
                     }
                 }
 
-                long val;
-                if(Int64.TryParse(s, out val))
+                long labelNumber;
+                if(Int64.TryParse(leadingDigits, out labelNumber))
                 {
-                    matches = val == portNum;
+                    matches = labelNumber == portNum;
                 }
             }
 
@@ -1601,12 +1601,12 @@ namespace XmlVifEditor
                     new List<ConditionalUpdate<long>>
                     {
                         new ConditionalUpdate<long>(
-                            VIFDefsHelperFunctions.IsEqual(VIFId.PD_Port_Type, 5),
+                            VIFDefsHelperFunctions.IsEqual(VIFId.PD_Port_Type, Value.PdEMarker),
                             1),
                         new ConditionalUpdate<long>(
                             VIFDefsHelperFunctions.And(
                                 VIFDefsHelperFunctions.Unequal(VIFId.USB_PD_Support, 1),
-                                VIFDefsHelperFunctions.IsEqual(VIFId.Type_C_State_Machine, 0)),
+                                VIFDefsHelperFunctions.IsEqual(VIFId.Type_C_State_Machine, Value.SmSRC)),
                             0),
                         new ConditionalUpdate<long>(
                             VIFDefsHelperFunctions.IsEqual(VIFId.USB_Comms_Capable, 0),
@@ -1624,12 +1624,12 @@ namespace XmlVifEditor
                     new List<ConditionalUpdate<long>>
                     {
                         new ConditionalUpdate<long>(
-                            VIFDefsHelperFunctions.IsEqual(VIFId.PD_Port_Type, 5),
+                            VIFDefsHelperFunctions.IsEqual(VIFId.PD_Port_Type, Value.PdEMarker),
                             0),
                         new ConditionalUpdate<long>(
                             VIFDefsHelperFunctions.And(
                                 VIFDefsHelperFunctions.Unequal(VIFId.USB_PD_Support, 1),
-                                VIFDefsHelperFunctions.IsEqual(VIFId.Type_C_State_Machine, 1)),
+                                VIFDefsHelperFunctions.IsEqual(VIFId.Type_C_State_Machine, Value.SmSNK)),
                             0),
                         new ConditionalUpdate<long>(
                             VIFDefsHelperFunctions.IsEqual(VIFId.USB_Comms_Capable, 0),
@@ -1656,7 +1656,7 @@ namespace XmlVifEditor
         static bool PdUsbDataPortValidate(DependencyGroup group)
         {
             // These rules apply only to ports (product type 0); cables always pass.
-            if(group.Container.VIF.VIF_Product_Type != 0)
+            if(group.Container.VIF.VIF_Product_Type != Value.PortProduct)
             {
                 return true;
             }
@@ -2256,7 +2256,7 @@ namespace XmlVifEditor
                     var sourceSupplyType    = (VIFFieldNumeric) pdo1.Field(supplyTypeId);
                     var voltage             = (VIFFieldNumeric) pdo1.Field(voltageId);
 
-                    bool typeIfFixed        = sourceSupplyType.NumericValue == 0L;
+                    bool typeIfFixed        = sourceSupplyType.NumericValue == Value.StFixed;
                     // The first PDO must be Fixed at 5000 mV.
                     bool typeIfFive         = voltage.NumericValue          == 5000L;
 
@@ -2424,7 +2424,7 @@ namespace XmlVifEditor
         internal static void SetVoltageFactor(long stype, VIFFieldEdit field)
         {
             // PPS supply type (3) uses a 100 step for voltages; all other supply types use 50.
-            if (stype == 3L)
+            if (stype == Value.StPps)
             {
                 field.Factor    = 100L;
             }
@@ -2441,14 +2441,14 @@ namespace XmlVifEditor
             return   field.NumericValue != -1L && field.NumericValue >= 0L;
         }
 
-        static bool BothHaveValues(ref MinMaxFields b)
+        static bool BothHaveValues(ref MinMaxFields fields)
         {
-            return HasValue(b.min) && HasValue(b.max);
+            return HasValue(fields.min) && HasValue(fields.max);
         }
 
-        static bool OnlyOneHasValue(VIFFieldNumeric field, ref MinMaxFields b)
+        static bool OnlyOneHasValue(VIFFieldNumeric field, ref MinMaxFields fields)
         {
-            return HasValue(field) && !BothHaveValues(ref b);
+            return HasValue(field) && !BothHaveValues(ref fields);
         }
 
         static bool SvidModesMinMaxValidate(DependencyGroup group,
@@ -2477,41 +2477,41 @@ namespace XmlVifEditor
                 };
 
             var fixedYN             = (VIFFieldNumeric) group.Container.Field(isFixed);
-            var minYn               = (VIFFieldNumeric) group.GetValidatableItem(min);
-            var maxYn               = (VIFFieldNumeric) group.GetValidatableItem(max);
+            var minField            = (VIFFieldNumeric) group.GetValidatableItem(min);
+            var maxField            = (VIFFieldNumeric) group.GetValidatableItem(max);
             var svidCollectionField = (DataBundleCollection) group.GetValidatableItem(svidCollection);
 
-            bool minValid           = minYn.IsValid();
-            bool maxValid           = maxYn.IsValid();
+            bool minValid           = minField.IsValid();
+            bool maxValid           = maxField.IsValid();
             // A blank max lets min pass, and the reverse for maxRange. When the modes are fixed,
             // min and max must be equal; otherwise min must not exceed max.
-            bool minRange           =  maxYn.NumericValue == -1
+            bool minRange           =  maxField.NumericValue == -1
                                     || (    fixedYN.NumericValue == 1
-                                         && minYn.NumericValue == maxYn.NumericValue)
+                                         && minField.NumericValue == maxField.NumericValue)
                                     || (    fixedYN.NumericValue == 0
-                                         && minYn.NumericValue <= maxYn.NumericValue);
-            bool maxRange           =  minYn.NumericValue == -1
+                                         && minField.NumericValue <= maxField.NumericValue);
+            bool maxRange           =  minField.NumericValue == -1
                                     || (    fixedYN.NumericValue == 1
-                                         && minYn.NumericValue == maxYn.NumericValue)
+                                         && minField.NumericValue == maxField.NumericValue)
                                     || (    fixedYN.NumericValue == 0
-                                         && minYn.NumericValue <= maxYn.NumericValue);
+                                         && minField.NumericValue <= maxField.NumericValue);
 
-            if(minYn.IsRequired(false))
+            if(minField.IsRequired(false))
             {
-                group.ItemIsValid(minYn.Id, minValid && minRange);
+                group.ItemIsValid(minField.Id, minValid && minRange);
             }
 
             // Max must equal the number of bundles in the mode collection unless max is blank.
-            var maxSvidNumber       = maxYn.NumericValue == svidCollectionField.Bundles.Count
-                                        || maxYn.NumericValue == -1;
+            var maxSvidNumber       = maxField.NumericValue == svidCollectionField.Bundles.Count
+                                        || maxField.NumericValue == -1;
 
-            if(maxYn.IsRequired(false))
+            if(maxField.IsRequired(false))
             {
-                group.ItemIsValid(maxYn.Id, maxValid && maxRange && maxSvidNumber);
+                group.ItemIsValid(maxField.Id, maxValid && maxRange && maxSvidNumber);
             }
 
-            var svidCollectionHasRange  = maxYn.NumericValue == svidCollectionField.Bundles.Count
-                                            || maxYn.NumericValue == -1;
+            var svidCollectionHasRange  = maxField.NumericValue == svidCollectionField.Bundles.Count
+                                            || maxField.NumericValue == -1;
             var svidCollectionValid     = svidCollectionField.IsValid() && svidCollectionHasRange;
 
             if(svidCollectionField.IsRequired(false))
@@ -2519,39 +2519,39 @@ namespace XmlVifEditor
                 group.ItemIsValid(svidCollectionField.Id, svidCollectionValid);
             }
 
-            string tryFormatStr  = "{0} shall be equal to the number of {1}s in {2}.";
-            if(minYn.IsRequired(false))
+            string countFormat   = "{0} shall be equal to the number of {1}s in {2}.";
+            if(minField.IsRequired(false))
             {
-                minYn.AddDiagnosticMessage(
+                minField.AddDiagnosticMessage(
                     minAndMaxFormatString(fixedYN, true),
                     minRange,
                     false,
                     false,
-                    minYn, maxYn);
+                    minField, maxField);
             }
-            if(maxYn.IsRequired(false))
+            if(maxField.IsRequired(false))
             {
-                maxYn.AddDiagnosticMessage(
+                maxField.AddDiagnosticMessage(
                     minAndMaxFormatString(fixedYN, false),
                     maxRange,
                     false,
                     false,
-                    maxYn, minYn);
-                maxYn.AddDiagnosticMessage(
-                    tryFormatStr,
+                    maxField, minField);
+                maxField.AddDiagnosticMessage(
+                    countFormat,
                     maxSvidNumber,
                     false,
                     false,
-                    maxYn, svidCollectionField.IdString(), svidCollectionField);
+                    maxField, svidCollectionField.IdString(), svidCollectionField);
             }
             if (svidCollectionField.IsRequired(false))
             {
                 svidCollectionField.AddDiagnosticMessage(
-                    tryFormatStr,
+                    countFormat,
                     svidCollectionHasRange,
                     false,
                     false,
-                    maxYn, svidCollectionField.IdString(), svidCollectionField);
+                    maxField, svidCollectionField.IdString(), svidCollectionField);
             }
 
             return group.ItemIsValid(new ValidatableId(min))
@@ -2576,49 +2576,49 @@ namespace XmlVifEditor
             return
                 delegate(DependencyGroup group)
                 {
-                    var maxYn               = (VIFFieldNumeric) group.GetValidatableItem(id);
-                    var svidCollectionField = (DataBundleCollection) group.GetValidatableItem(type);
+                    var countField          = (VIFFieldNumeric) group.GetValidatableItem(id);
+                    var collectionField     = (DataBundleCollection) group.GetValidatableItem(type);
 
-                    var maxIdFull           = new ValidatableId(id);
-                    var svidCollectionFull  = new ValidatableId(type);
+                    var countFieldId        = new ValidatableId(id);
+                    var collectionId        = new ValidatableId(type);
 
-                    var maxSvidNumberValid  = maxYn.NumericValue == svidCollectionField.Bundles.Count;
-                    var maxSvidNumberRange  = maxSvidNumberValid || maxYn.NumericValue == -1;
+                    var countMatches        = countField.NumericValue == collectionField.Bundles.Count;
+                    var countFieldOk        = countMatches || countField.NumericValue == -1;
 
-                    var svidCollectionRange = maxSvidNumberValid || maxYn.NumericValue == -1;
+                    var collectionOk        = countMatches || countField.NumericValue == -1;
 
-                    if(maxYn.IsRequired(false))
+                    if(countField.IsRequired(false))
                     {
-                        group.ItemIsValid(maxIdFull, maxYn.IsValid() && maxSvidNumberRange);
+                        group.ItemIsValid(countFieldId, countField.IsValid() && countFieldOk);
                     }
 
-                    if(svidCollectionField.IsRequired(false))
+                    if(collectionField.IsRequired(false))
                     {
-                        group.ItemIsValid(svidCollectionFull, svidCollectionField.IsValid() && svidCollectionRange);
+                        group.ItemIsValid(collectionId, collectionField.IsValid() && collectionOk);
                     }
 
                     // Note that we really don't care how the individual checks turn out
-                    var isValid             = group.ItemIsValid(maxIdFull) && group.ItemIsValid(svidCollectionFull);
+                    var isValid             = group.ItemIsValid(countFieldId) && group.ItemIsValid(collectionId);
 
                     string format  = "{0} shall be equal to the number of {1}s in {2}.";
 
-                    if(maxYn.IsRequired(false))
+                    if(countField.IsRequired(false))
                     {
-                        maxYn.AddDiagnosticMessage(
+                        countField.AddDiagnosticMessage(
                             format,
-                            maxSvidNumberRange,
+                            countFieldOk,
                             false,
                             false,
-                            maxYn, svidCollectionField.IdString(), svidCollectionField);
+                            countField, collectionField.IdString(), collectionField);
                     }
-                    if(svidCollectionField.IsRequired(false))
+                    if(collectionField.IsRequired(false))
                     {
-                        svidCollectionField.AddDiagnosticMessage(
+                        collectionField.AddDiagnosticMessage(
                             format,
-                            svidCollectionRange,
+                            collectionOk,
                             false,
                             false,
-                            maxYn, svidCollectionField.IdString(), svidCollectionField);
+                            countField, collectionField.IdString(), collectionField);
                     }
 
                     return isValid;
@@ -2678,12 +2678,12 @@ namespace XmlVifEditor
             {
                 if (group.ItemIsRequired(new ValidatableId(VIFId.USB4_Num_DP_IN_Adapters)))
                 {
-                    setOutAdapters((VIFField) group.GetValidatableItem(VIFId.USB4_Num_DP_IN_Adapters));
+                    setOutAdapters(group.GetValidatableItem(VIFId.USB4_Num_DP_IN_Adapters));
                 }
 
                 if (group.ItemIsRequired(new ValidatableId(VIFId.USB4_Num_DP_OUT_Adapters)))
                 {
-                    setOutAdapters((VIFField) group.GetValidatableItem(VIFId.USB4_Num_DP_OUT_Adapters));
+                    setOutAdapters(group.GetValidatableItem(VIFId.USB4_Num_DP_OUT_Adapters));
                 }
             }
         }
@@ -2826,7 +2826,7 @@ namespace XmlVifEditor
             var pdType              = (VIFFieldNumeric) GetItem(VIFId.PD_Port_Type, group.Container);
 
             // An eMarker (PD port type 5) must be a captive cable and must not source VCONN.
-            if(pdType.NumericValue == 5L)
+            if(pdType.NumericValue == Value.PdEMarker)
             {
                 captive.SetOptions(new List<long>{ 1L });
                 if(sources.IsRequired(false))
@@ -2882,49 +2882,49 @@ namespace XmlVifEditor
             return
                 delegate(DependencyGroup group)
                 {
-                    MinMaxFields b;
-                    b.min         = (VIFFieldEdit) group.GetValidatableItem(minId);
-                    b.max         = (VIFFieldEdit) group.GetValidatableItem(maxId);
+                    MinMaxFields fields;
+                    fields.min      = (VIFFieldEdit) group.GetValidatableItem(minId);
+                    fields.max      = (VIFFieldEdit) group.GetValidatableItem(maxId);
 
-                    var minValid    = b.min.IsValid();
-                    var maxValid    = b.max.IsValid();
+                    var minValid    = fields.min.IsValid();
+                    var maxValid    = fields.max.IsValid();
 
                     // Integer division by each field's Factor compares the values in step units;
                     // with Factor 50, 5000 and 5049 both give 100, so they count as equal and fail
                     // the "strictly less" test.
-                    var ascOrder    =     b.min.NumericValue / b.min.Factor
-                                        < b.max.NumericValue / b.max.Factor;
+                    var ascOrder    =     fields.min.NumericValue / fields.min.Factor
+                                        < fields.max.NumericValue / fields.max.Factor;
 
                     // The message flags are true when both fields have values in ascending order,
                     // when only one field has a value, or when the field is blank, so the
                     // diagnostic shows as satisfied in those cases.
-                    var minErr      =      BothHaveValues(ref b) && ascOrder
-                                        || OnlyOneHasValue(b.min, ref b)
-                                        || b.min.NumericValue == -1L;
-                    var maxErr      =      BothHaveValues(ref b) && ascOrder
-                                        || OnlyOneHasValue(b.max, ref b)
-                                        || b.max.NumericValue == -1L;                    
+                    var minOrderOk  =      BothHaveValues(ref fields) && ascOrder
+                                        || OnlyOneHasValue(fields.min, ref fields)
+                                        || fields.min.NumericValue == -1L;
+                    var maxOrderOk  =      BothHaveValues(ref fields) && ascOrder
+                                        || OnlyOneHasValue(fields.max, ref fields)
+                                        || fields.max.NumericValue == -1L;                    
 
-                    if(b.min.IsRequired(false))
+                    if(fields.min.IsRequired(false))
                     {
                         // Validity requires ascending order unless the other field is blank (-1).
-                        group.ItemIsValid(b.min.Id, minValid && (ascOrder || b.max.NumericValue == -1L));
+                        group.ItemIsValid(fields.min.Id, minValid && (ascOrder || fields.max.NumericValue == -1L));
                     }
 
-                    if(b.max.IsRequired(false))
+                    if(fields.max.IsRequired(false))
                     {
-                        group.ItemIsValid(b.max.Id, maxValid && (ascOrder || b.min.NumericValue == -1L));
+                        group.ItemIsValid(fields.max.Id, maxValid && (ascOrder || fields.min.NumericValue == -1L));
                     }
 
-                    var result      = group.ItemIsValid(b.min.Id) && group.ItemIsValid(b.max.Id);
-                    if(b.min.IsRequired(false))
+                    var result      = group.ItemIsValid(fields.min.Id) && group.ItemIsValid(fields.max.Id);
+                    if(fields.min.IsRequired(false))
                     {
-                        b.min.AddDiagnosticMessage("{0} shall be strictly less than {1}.", minErr, false, false, b.min, b.max);
+                        fields.min.AddDiagnosticMessage("{0} shall be strictly less than {1}.", minOrderOk, false, false, fields.min, fields.max);
                     }
 
-                    if(b.max.IsRequired(false))
+                    if(fields.max.IsRequired(false))
                     {
-                        b.max.AddDiagnosticMessage("{0} shall be strictly greater than {1}.", maxErr, false, false, b.max, b.min);        
+                        fields.max.AddDiagnosticMessage("{0} shall be strictly greater than {1}.", maxOrderOk, false, false, fields.max, fields.min);        
                     }
 
                     return result;
@@ -2938,20 +2938,20 @@ namespace XmlVifEditor
         {
             // Each bad character is replaced one-for-one by '-', so "a/b:c" becomes "a-b-c"; an
             // empty input gives an empty string.
-            string[] s  = rawName.Split(BadFileNameChars);
-            string  val = "";
+            string[] parts    = rawName.Split(BadFileNameChars);
+            string  sanitized = "";
             bool isFirst = true;
-            foreach (var substring in s)
+            foreach (var substring in parts)
             {
                 if(!isFirst)
                 {
-                    val += "-";
+                    sanitized += "-";
                 }
 
                 isFirst = false;
-                val += substring;
+                sanitized += substring;
             }
-            return val;
+            return sanitized;
         }
 
         static bool CanGenerateDefaultComponentName(DataBundle dataBundle)
@@ -3133,13 +3133,13 @@ namespace XmlVifEditor
             var container   = field.Container;
             // An eMarker is limited to product type option 6; a cable gets option 3 or 4; other
             // cases leave the options unchanged.
-            if(((VIFFieldNumeric) container.Field(VIFId.PD_Port_Type)).NumericValue == 5)
+            if(((VIFFieldNumeric) container.Field(VIFId.PD_Port_Type)).NumericValue == Value.PdEMarker)
             {
-                ((VIFFieldCombo) container.Field(VIFId.Product_Type)).SetOptions(new List<long> { 6 });
+                ((VIFFieldCombo) container.Field(VIFId.Product_Type)).SetOptions(new List<long> { Value.PtEMarker });
             }
-            else if(field.Container.VIF.VIF_Product_Type == 1L)
+            else if(field.Container.VIF.VIF_Product_Type == Value.Cable)
             {   // We're configuring a cable -- choose passive (3) or active (4).
-                ((VIFFieldCombo) container.Field(VIFId.Product_Type)).SetOptions(new List<long> { 3L, 4L });
+                ((VIFFieldCombo) container.Field(VIFId.Product_Type)).SetOptions(new List<long> { Value.PtPassiveCable, Value.PtActiveCable });
             }
             // If we're configuring a port, the value will be set to "n/a"...
 
@@ -3158,13 +3158,13 @@ namespace XmlVifEditor
 
             // Restores the latency list that matches the loaded product type, keeping the value
             // read from the file.
-            if(productType == 3L)   // passive
+            if(productType == Value.PtPassiveCable)   // passive
             {
                 latencyField.ReplaceOptions(
                      CableProductTypeState.PassiveCableLatencyList,
                      latencyField.RawValueFromVif);
             }
-            else if(productType == 4L)  // active
+            else if(productType == Value.PtActiveCable)  // active
             {
                 latencyField.ReplaceOptions(
                     CableProductTypeState.ActiveCableLatencyList,
@@ -3196,14 +3196,14 @@ namespace XmlVifEditor
 
             // At this point, the cable latency field has only "n/a" in its options dictionary.
 
-            if(cableProductTypeField.NumericValue == 3L)
+            if(cableProductTypeField.NumericValue == Value.PtPassiveCable)
             {   // Passive Cable
                 
                 cableLatencyField.ReplaceOptions(
                     CableProductTypeState.PassiveCableLatencyList,
                         currentValue);
             }
-            else if(cableProductTypeField.NumericValue == 4L)
+            else if(cableProductTypeField.NumericValue == Value.PtActiveCable)
             {   // Active Cable
                 cableLatencyField.ReplaceOptions(
                     CableProductTypeState.ActiveCableLatencyList,
@@ -3226,7 +3226,7 @@ namespace XmlVifEditor
             {
                 return VIFDefsHelperFunctions
                              .And(
-                                VIFDefsHelperFunctions.VifProductTypeEqual(0L),
+                                VIFDefsHelperFunctions.VifProductTypeEqual(Value.PortProduct),
                                 VIFDefsHelperFunctions.IsEqual(VIFId.USB_PD_Support, 1));
             }
         }
@@ -3238,7 +3238,7 @@ namespace XmlVifEditor
                 return VIFDefsHelperFunctions
                              .And(
                                   IsPortWithPD,
-                                  VIFDefsHelperFunctions.Unequal(VIFId.PD_Port_Type, 5L));
+                                  VIFDefsHelperFunctions.Unequal(VIFId.PD_Port_Type, Value.PdEMarker));
             }
         }
 
@@ -3247,7 +3247,7 @@ namespace XmlVifEditor
             get
             {
                 return VIFDefsHelperFunctions
-                            .IsEqual(VIFId.Connector_Type, 2);
+                            .IsEqual(VIFId.Connector_Type, Value.TypeC);
             }
         }
 
@@ -3257,7 +3257,7 @@ namespace XmlVifEditor
             {
                 return VIFDefsHelperFunctions
                             .And(
-                                VIFDefsHelperFunctions.VifProductTypeEqual(0L),
+                                VIFDefsHelperFunctions.VifProductTypeEqual(Value.PortProduct),
                                 VIFDefsHelperFunctions.IsEqual(VIFId.USB4_Supported, 1));
             }
         }
@@ -3545,7 +3545,7 @@ namespace XmlVifEditor
             get
             {
                 return VIFDefsHelperFunctions
-                            .IsEqual(VIFId.PD_Specification_Revision, 2);
+                            .IsEqual(VIFId.PD_Specification_Revision, Value.SpecRev3);
             }
         }
 
@@ -3554,7 +3554,7 @@ namespace XmlVifEditor
             get
             {
                 return VIFDefsHelperFunctions
-                            .VifProductTypeEqual(1L);
+                            .VifProductTypeEqual(Value.Cable);
             }
         }
 
@@ -3564,7 +3564,7 @@ namespace XmlVifEditor
             {
                 return VIFDefsHelperFunctions
                         .Or(IsCable,
-                            VIFDefsHelperFunctions.IsEqual(VIFId.PD_Port_Type, 5));
+                            VIFDefsHelperFunctions.IsEqual(VIFId.PD_Port_Type, Value.PdEMarker));
             }
         }
 
@@ -3596,9 +3596,9 @@ namespace XmlVifEditor
             {
                 return VIFDefsHelperFunctions
                             .Or(VIFDefsHelperFunctions.IsOneOf( VIFId.Connector_Type,
-                                                                new long[] { 0, 3 }),
+                                                                new long[] { Value.TypeA, Value.TypeMicroAB }),
                                 VIFDefsHelperFunctions.IsOneOf( VIFId.Type_C_State_Machine,
-                                                                new long[] { 0, 2 }));
+                                                                new long[] { Value.SmSRC, Value.SmDRP }));
             }
         }
 
@@ -3608,7 +3608,7 @@ namespace XmlVifEditor
             {
                 return VIFDefsHelperFunctions
                             .IsOneOf(   VIFId.PD_Port_Type,
-                                        new long[] { 1, 2, 4 });
+                                        new long[] { Value.PdConsProv, Value.PdProvCons, Value.PdDRP });
             }
         }
 
@@ -3618,7 +3618,7 @@ namespace XmlVifEditor
             {
                 return VIFDefsHelperFunctions
                             .Or(VIFDefsHelperFunctions.IsOneOf(VIFId.Connector_Type,
-                                                               new long[] { 0,3 }),
+                                                               new long[] { Value.TypeA, Value.TypeMicroAB }),
                                 VIFDefsHelperFunctions.IsEqual(VIFId.Type_C_Can_Act_As_Host, 1));
             }
         }
@@ -3639,7 +3639,7 @@ namespace XmlVifEditor
             {
                 return VIFDefsHelperFunctions
                         .And(VIFDefsHelperFunctions.Or(
-                                VIFDefsHelperFunctions.IsOneOf(VIFId.Connector_Type, new long[] { 1L, 3L}),
+                                VIFDefsHelperFunctions.IsOneOf(VIFId.Connector_Type, new long[] { Value.TypeB, Value.TypeMicroAB }),
                                 VIFDefsHelperFunctions.IsEqual(VIFId.Type_C_Can_Act_As_Device, 1L)),
                                 VIFDefsHelperFunctions.Unequal(VIFId.Host_Is_Embedded, 1L));
             }
@@ -3739,7 +3739,7 @@ namespace XmlVifEditor
                 return VIFDefsHelperFunctions
                         .IsOneOf(
                             VIFId.PD_Port_Type,
-                            new long[] { 1L, 2L, 3L, 4L });
+                            new long[] { Value.PdConsProv, Value.PdProvCons, Value.PdProv, Value.PdDRP });
             }
         }
 
@@ -3750,7 +3750,7 @@ namespace XmlVifEditor
                 return VIFDefsHelperFunctions
                         .IsOneOf(
                             VIFId.PD_Port_Type,
-                            new long[] { 0L, 1L, 2L, 4L });
+                            new long[] { Value.PdCons, Value.PdConsProv, Value.PdProvCons, Value.PdDRP });
             }
         }
 
@@ -3771,18 +3771,18 @@ namespace XmlVifEditor
             get
             {
                 return VIFDefsHelperFunctions.IsEqual(
-                            VIFId.Product_Type_UFP_SOP, 5);
+                            VIFId.Product_Type_UFP_SOP, Value.PtAma);
             }
         }
 
         static void UvThresholdValueTypeMaxCalc(ValidatableItem field)
         {
-            var v               = (VIFFieldEdit) FindFieldById(VIFId.Src_PDO_Voltage, field.Container);
+            var voltage         = (VIFFieldEdit) FindFieldById(VIFId.Src_PDO_Voltage, field.Container);
             var threshold       = (VIFFieldEdit) field;
 
             // Maximum undervoltage threshold is 95% of the PDO voltage, using integer division:
             // 5000 mV gives 4750, 5001 gives 4750.
-            threshold.Max       = (v.NumericValue * 95) / 100;
+            threshold.Max       = (voltage.NumericValue * 95) / 100;
             // Keeps Max no lower than Min, so an empty or small voltage never leaves an inverted
             // range.
             if (threshold.Max < threshold.Min)
@@ -3804,12 +3804,11 @@ namespace XmlVifEditor
             return
                 delegate(ValidatableItem item)
                 {
-                    const BundleId usb4RouterList   = BundleId.USB4RouterList;
                     var itemBundleInfo              = BundleInfo.Settings(item.BundleType);
 
                     // Inside the router list, the router's own USB4_Router_ID is used; elsewhere
                     // USB4_Router_Index selects the router.
-                    bool includeRouterId            = itemBundleInfo.HasLineage(usb4RouterList);
+                    bool includeRouterId            = itemBundleInfo.HasLineage(BundleId.USB4RouterList);
                     VIFId indexId                   = VIFId.Unassigned;
                     if(includeRouterId)
                     {
@@ -3824,18 +3823,17 @@ namespace XmlVifEditor
 
                     // Counts components whose USB4_Router_Index equals this router, optionally
                     // narrowed by innerPred.
-                    var innerPredEffective          = VIFDefsHelperFunctions.IsEqual(VIFId.USB4_Router_Index, routerIndexField.NumericValue);
+                    var inThisRouter                = VIFDefsHelperFunctions.IsEqual(VIFId.USB4_Router_Index, routerIndexField.NumericValue);
 
-                    var realInnerPred               = innerPred == null ? innerPredEffective : VIFDefsHelperFunctions.And(innerPredEffective, innerPred);
+                    var countPred                   = innerPred == null ? inThisRouter : VIFDefsHelperFunctions.And(inThisRouter, innerPred);
 
-                    const BundleId component        = BundleId.Component;
-                    bool incMgr                     = true;
+                    bool allComponents              = true;
                     return 
                         VIFDefsHelperFunctions.PredicateSum(
                             VIFDefsHelperFunctions.Incrementer(multiplier),
-                            realInnerPred,
-                            component,
-                            incMgr)(item);
+                            countPred,
+                            BundleId.Component,
+                            allComponents)(item);
                 };
         }
 
@@ -3904,28 +3902,28 @@ namespace XmlVifEditor
 
             // Obsolete device types above 6 are not mapped; type 5 maps to a cable (1) and 0 to 6
             // otherwise map to a port (0).
-            if(field.NumericValue > 6L)
+            if(field.NumericValue > ObsoleteValue.UutTypeCOnly)
             {
                 return;
             }
 
             vif.SetVifProductType(
-                    field.NumericValue == 5L
-                    ? 1     // Cable
-                    : 0);   // Port
+                    field.NumericValue == ObsoleteValue.UutCable
+                    ? Value.Cable          // Cable
+                    : Value.PortProduct);  // Port
         }
 
         static void OnLoadConnectorType(ValidatableItem field)
         {
-            VIFFieldCombo cable     = (VIFFieldCombo) field;
+            VIFFieldCombo connectorType = (VIFFieldCombo) field;
 
             ObsoleteVifFields dt;
             if(ObsoleteFieldValues.TryGetValue(ObsoleteVIFId.UUT_Device_Type, out dt))
             {
                 // Any known obsolete device type other than 5 forces Connector_Type to 2.
-                if(dt.NumericValue != -1L && dt.NumericValue != 5L)
+                if(dt.NumericValue != -1L && dt.NumericValue != ObsoleteValue.UutCable)
                 {
-                    cable.NumericValue = 2L;
+                    connectorType.NumericValue = Value.TypeC;
                 }
             }
         }
@@ -3941,7 +3939,7 @@ namespace XmlVifEditor
                 {
                     // Obsolete device type 6 means no USB PD; every other set type means PD is
                     // supported.
-                    if(dt.NumericValue == 6L)
+                    if(dt.NumericValue == ObsoleteValue.UutTypeCOnly)
                     {
                         usbPd.NumericValue  = 0L;
                     }
@@ -3963,8 +3961,8 @@ namespace XmlVifEditor
                 // Types 5 and 6 have no PD port type equivalent; the other values are copied
                 // directly.
                 if(dt.NumericValue != -1L
-                    && dt.NumericValue != 6L
-                    && dt.NumericValue != 5L)
+                    && dt.NumericValue != ObsoleteValue.UutTypeCOnly
+                    && dt.NumericValue != ObsoleteValue.UutCable)
                 {
                     portType.NumericValue   = dt.NumericValue;
                 }
@@ -4037,15 +4035,15 @@ namespace XmlVifEditor
             // the string constructor throws.
             string spaces   = new string(' ', AlignValueColumn - name.Count());
 
-            string str      = name + ":" + spaces + value;
+            string nameAndValue = name + ":" + spaces + value;
 
-            string sp       = "";
+            string commentPrefix = "";
             if(!string.IsNullOrEmpty(comment))
             {
-                // The comment is placed at column AlignCommentComment (100), measured without the
+                // The comment is placed at column AlignCommentColumn (100), measured without the
                 // indent; if name plus value already reach column 100 it follows them directly.
-                sp          = new string(' ', 
-                                Math.Max(0, AlignCommentComment - str.Count())) + "; ";
+                commentPrefix = new string(' ', 
+                                Math.Max(0, AlignCommentColumn - nameAndValue.Count())) + "; ";
             }
 
             App.Log(
@@ -4057,7 +4055,7 @@ namespace XmlVifEditor
 
             // The indent, four spaces per level, is prepended after alignment, so nested lines
             // shift right as a whole and keep their relative columns.
-            return indents + str + sp + comment + "\n";
+            return indents + nameAndValue + commentPrefix + comment + "\n";
         }
     }
 }
